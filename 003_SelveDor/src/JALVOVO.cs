@@ -960,7 +960,7 @@ namespace SelveDor
                                     Finished = Finished.Substring(p + 1);
                                 }
 
-                                DBFile = Path.Combine(DBKDir, Finished);
+                                DBFile = Directory.GetFiles(DBKDir).FirstOrDefault(f => string.Equals(f, Path.Combine(DBKDir, Finished), StringComparison.OrdinalIgnoreCase)) ?? Path.Combine(DBKDir, Finished);
                                 double SPActiveNumber = 0;
                                 double SPNeededNumber = 0;
                                 if (SPNeeded.Length > 0)
@@ -999,7 +999,7 @@ namespace SelveDor
                                     log.WriteLine(filename + " wird übersprungen" + DBFile + (File.Exists(DBFile)?" existiert":" nicht gefunden") + " Stringlänge SPNeeded: " + SPNeeded.Length.ToString() + "Aktuelle Versionsnummer " + SPActiveNumber.ToString() + " Vergleich SPActiveNumber -- SPNeededNumber: " + SPActiveNumber.ToString() + " -- " + SPNeededNumber.ToString());
                                     DBBackup = ".Skipped_" + DateTime.Now.ToString("yyyyMMddHHmmss");
                                 }
-                                File.Move(file, filename + DBBackup);
+                                File.Move(file, file + DBBackup);
                                 if (!Finished.ToUpper().EndsWith("SCUSERS.DB") && !DBBackup.Contains("Skipped") && !UpdatedDBs.Contains(DBFile))
                                 {
                                     UpdatedDBs = UpdatedDBs + ";" + DBFile;

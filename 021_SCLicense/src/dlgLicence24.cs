@@ -51,7 +51,7 @@ namespace SCLicense {
             labelLicence.Visible = false;
             buttonMail.Visible = false;
             pictureBoxModules.Visible = true;
-            pictureBoxModules.Image = SCStandard.SCStd.GetResource("modulelicences_32x32");
+            pictureBoxModules.Image = (System.Drawing.Image)SCStandard.SCStd.GetResource("modulelicences_32x32");
             textBoxLicence.Text = 
                 "Seriennummer: " + SCStandard.SCStd.GetSerialNumber() + 
                 System.Environment.NewLine +

@@ -685,7 +685,7 @@ namespace SCStandard
         /// <returns></returns>
         public static string GetDBKDir()
         {
-            return Path.Combine(GetDataDir(),"DBK\\");
+            return Path.Combine(GetDataDir(),"DBK") + Path.DirectorySeparatorChar;
         }
 
 

@@ -1,0 +1,108 @@
+// Stand-in for the AutoCAD host program's command line: reads input lines from standard input
+// (a script can be piped in), runs registered commands, Lisp calls and a few host commands, and
+// answers the Editor's prompts with the following lines. Part of the host stand-in in stubs/AutoCAD.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using Autodesk.AutoCAD.ApplicationServices;
+using WinForms = System.Windows.Forms;
+
+namespace Autodesk.AutoCAD.Host
+{
+    internal static class CommandLine
+    {
+        private static readonly BlockingCollection<string> _stdin = new BlockingCollection<string>();
+        private static readonly Queue<string> _queued = new Queue<string>();
+        private static readonly List<Action> _idle = new List<Action>();
+        private static bool _atLineStart = true;
+        private static readonly bool _echo = Console.IsInputRedirected;
+
+        internal static void Start()
+        {
+            var t = new Thread(() =>
+            {
+                string line;
+                while ((line = Console.In.ReadLine()) != null) _stdin.Add(line);
+                _stdin.CompleteAdding();
+            }) { IsBackground = true };
+            t.Start();
+        }
+
+        /// <summary>Writes to standard output; a leading new line is dropped at the start of a line.</summary>
+        internal static void Write(string text)
+        {
+            if (string.IsNullOrEmpty(text)) return;
+            text = text.Replace("\r\n", "\n").Replace('\r', '\n');
+            if (_atLineStart && text[0] == '\n') text = text.Substring(1);
+            if (text.Length == 0) return;
+            Console.Write(text);
+            _atLineStart = text[text.Length - 1] == '\n';
+        }
+
+        internal static void WriteLine(string text) { Write("\n" + text); Write("\n"); }
+
+        /// <summary>Text sent by a plug-in (SendStringToExecute): a space or new line ends each input, as typed.</summary>
+        internal static void Queue(string text, bool echo)
+        {
+            foreach (string line in Split(text)) lock (_queued) _queued.Enqueue(line);
+        }
+
+        /// <summary>Input items of the text: a space or new line ends an item, except inside a Lisp expression or string;
+        /// text after the last separator counts as typed and submitted.</summary>
+        internal static IEnumerable<string> Split(string text)
+        {
+            var item = new System.Text.StringBuilder();
+            int depth = 0;
+            bool str = false;
+            foreach (char c in text.Replace("\r", ""))
+            {
+                if ((c == ' ' || c == '\n') && depth == 0 && !str) { yield return item.ToString(); item.Clear(); continue; }
+                if (c == '"') str = !str;
+                else if (!str && c == '(') depth++;
+                else if (!str && c == ')') depth--;
+                item.Append(c);
+            }
+            if (item.Length > 0) yield return item.ToString();
+        }
+
+        /// <summary>Runs the action the next time the host waits for input.</summary>
+        internal static void WhenIdle(Action action) { lock (_idle) _idle.Add(action); }
+
+        /// <summary>Shows the prompt and returns the next input line (null at the end of the input).</summary>
+        internal static string Read(string prompt)
+        {
+            prompt = (prompt ?? "").Replace("\r\n", "\n").Replace('\r', '\n');
+            bool queued;
+            lock (_queued) queued = _queued.Count > 0;
+            if (!queued) Idle();
+            if (!_atLineStart && !prompt.StartsWith("\n")) prompt = "\n" + prompt;
+            Write(prompt);
+            string line = Next();
+            if (_echo || queued) { Write(line ?? ""); Write("\n"); }
+            else _atLineStart = true;
+            return line;
+        }
+
+        /// <summary>The host waits for input: pending idle actions run and Application.Idle is raised.</summary>
+        private static void Idle()
+        {
+            Action[] idle;
+            lock (_idle) { idle = _idle.ToArray(); _idle.Clear(); }
+            foreach (var a in idle) a();
+            ApplicationServices.Core.Application.OnIdle();
+        }
+
+        private static string Next()
+        {
+            lock (_queued) if (_queued.Count > 0) return _queued.Dequeue();
+            while (true)
+            {
+                if (WinForms.Application.OpenForms.Count > 0) WinForms.Application.DoEvents();
+                if (_stdin.TryTake(out string line, 30)) return line;
+                if (_stdin.IsCompleted) return null;
+            }
+        }
+    }
+}

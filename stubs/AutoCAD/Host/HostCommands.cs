@@ -1,0 +1,243 @@
+// Stand-in for the AutoCAD host's own commands that make input and show output: LINE, PLINE,
+// CIRCLE, POINT, TEXT, LAYER, LIST, SAVE, OPEN and NETLOAD. Part of the host stand-in in stubs/AutoCAD.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using Autodesk.AutoCAD.ApplicationServices;
+using Autodesk.AutoCAD.Colors;
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.EditorInput;
+using Autodesk.AutoCAD.Geometry;
+using CoreApp = Autodesk.AutoCAD.ApplicationServices.Core.Application;
+
+namespace Autodesk.AutoCAD.Host
+{
+    internal static class HostCommands
+    {
+        private static Document Doc => CoreApp.DocumentManager.MdiActiveDocument;
+        private static Editor Ed => Doc.Editor;
+
+        internal static Action Find(string name)
+        {
+            switch (name.ToUpperInvariant())
+            {
+                case "LINE": return Line;
+                case "PLINE": return PLine;
+                case "CIRCLE": return Circle;
+                case "POINT": return Point;
+                case "TEXT": return Text;
+                case "LAYER": return Layer;
+                case "LIST": return List;
+                case "SAVE": case "SAVEAS": return Save;
+                case "OPEN": return Open;
+                case "NETLOAD": return () => { var r = Ed.GetString("\nAssembly file name: "); if (r.Status == PromptStatus.OK) Program.NetLoad(r.StringResult); };
+                default: return null;
+            }
+        }
+
+        /// <summary>Adds the entity to the current space on the current layer.</summary>
+        private static void Append(Entity e)
+        {
+            Database db = Doc.Database;
+            using (Transaction tr = db.TransactionManager.StartTransaction())
+            {
+                var space = (BlockTableRecord)tr.GetObject(db.CurrentSpaceId, OpenMode.ForWrite);
+                e.SetDatabaseDefaults(db);
+                space.AppendEntity(e);
+                tr.AddNewlyCreatedDBObject(e, true);
+                tr.Commit();
+            }
+        }
+
+        private static void Line()
+        {
+            var first = Ed.GetPoint("\nSpecify first point: ");
+            if (first.Status != PromptStatus.OK) return;
+            Point3d start = first.Value, prev = first.Value;
+            int n = 0;
+            while (true)
+            {
+                var o = new PromptPointOptions("\nSpecify next point or [" + (n >= 2 ? "Close/" : "") + "Undo]: ", n >= 2 ? "Close Undo" : "Undo") { UseBasePoint = true, BasePoint = prev, AllowNone = true };
+                var r = Ed.GetPoint(o);
+                if (r.Status == PromptStatus.Keyword && r.StringResult == "Close") { Append(new Line(prev, start)); return; }
+                if (r.Status == PromptStatus.Keyword) { Ed.WriteMessage("\nNothing to undo."); continue; }
+                if (r.Status != PromptStatus.OK) return;
+                Append(new Line(prev, r.Value));
+                prev = r.Value;
+                n++;
+            }
+        }
+
+        /// <summary>Points make line segments; A asks for a bulge that makes the next segment an arc; C closes.</summary>
+        private static void PLine()
+        {
+            var first = Ed.GetPoint("\nSpecify start point: ");
+            if (first.Status != PromptStatus.OK) return;
+            var pl = new Polyline();
+            pl.AddVertexAt(0, new Point2d(first.Value.X, first.Value.Y), 0, 0, 0);
+            double bulge = 0;
+            while (true)
+            {
+                var o = new PromptPointOptions("\nSpecify next point or [Arc/Close/Line]: ", "Arc Close Line") { UseBasePoint = true, BasePoint = pl.GetPoint3dAt(pl.NumberOfVertices - 1), AllowNone = true };
+                var r = Ed.GetPoint(o);
+                if (r.Status == PromptStatus.Keyword)
+                {
+                    if (r.StringResult == "Close") { pl.SetBulgeAt(pl.NumberOfVertices - 1, bulge); pl.Closed = true; break; }
+                    if (r.StringResult == "Line") { bulge = 0; continue; }
+                    var b = Ed.GetDouble("\nSpecify bulge of the arc segment: ");
+                    if (b.Status == PromptStatus.OK) bulge = b.Value;
+                    continue;
+                }
+                if (r.Status != PromptStatus.OK) break;
+                pl.SetBulgeAt(pl.NumberOfVertices - 1, bulge);
+                pl.AddVertexAt(pl.NumberOfVertices, new Point2d(r.Value.X, r.Value.Y), 0, 0, 0);
+                bulge = 0;
+            }
+            if (pl.NumberOfVertices > 1) Append(pl);
+        }
+
+        private static void Circle()
+        {
+            var c = Ed.GetPoint("\nSpecify center point for circle: ");
+            if (c.Status != PromptStatus.OK) return;
+            var r = Ed.GetDouble("\nSpecify radius of circle: ");
+            if (r.Status == PromptStatus.OK) Append(new Circle(c.Value, Vector3d.ZAxis, r.Value));
+        }
+
+        private static void Point()
+        {
+            var p = Ed.GetPoint("\nSpecify a point: ");
+            if (p.Status == PromptStatus.OK) Append(new DBPoint(p.Value));
+        }
+
+        private static void Text()
+        {
+            var p = Ed.GetPoint("\nSpecify start point of text: ");
+            if (p.Status != PromptStatus.OK) return;
+            double height = Convert.ToDouble(CoreApp.GetSystemVariable("TEXTSIZE"));
+            var h = Ed.GetString("\nSpecify height <" + height.ToString(CultureInfo.InvariantCulture) + ">: ");
+            if (h.Status == PromptStatus.OK && !double.TryParse(h.StringResult, NumberStyles.Float, CultureInfo.InvariantCulture, out height)) return;
+            var s = Ed.GetString("\nEnter text: ");
+            if (s.Status == PromptStatus.OK) Append(new DBText { Position = p.Value, Height = height, TextString = s.StringResult });
+        }
+
+        /// <summary>The command line form of LAYER: ? lists, Make/Set/New/ON/OFF/Lock/Unlock/Color change layers.</summary>
+        private static void Layer()
+        {
+            Database db = Doc.Database;
+            var opt = new PromptPointOptions("") { AllowNone = true };
+            opt.SetMessageAndKeywords("\nEnter an option [?/Make/Set/New/ON/OFF/Color/Lock/Unlock]: ", "? Make Set New ON OFF Color Lock Unlock");
+            while (true)
+            {
+                var k = Ed.GetPoint(opt);
+                if (k.Status != PromptStatus.Keyword) return;
+                using (Transaction tr = db.TransactionManager.StartTransaction())
+                {
+                    var lt = (LayerTable)tr.GetObject(db.LayerTableId, OpenMode.ForRead);
+                    if (k.StringResult == "?")
+                    {
+                        foreach (ObjectId id in lt)
+                        {
+                            var l = (LayerTableRecord)tr.GetObject(id, OpenMode.ForRead);
+                            Ed.WriteMessage("\n\"" + l.Name + "\"  " + (l.IsOff ? "Off" : "On") + "  " + (l.IsLocked ? "Locked" : "Unlocked") + "  Color " + l.Color + (id == db.Clayer ? "  (current)" : ""));
+                        }
+                        tr.Commit();
+                        continue;
+                    }
+                    short color = 7;
+                    if (k.StringResult == "Color")
+                    {
+                        var c = Ed.GetString("\nEnter color number (1-255): ");
+                        if (!short.TryParse(c.StringResult, out color) || color < 1 || color > 255) { Ed.WriteMessage("\nInvalid color."); continue; }
+                    }
+                    var names = Ed.GetString("\nEnter name list of layer(s): ");
+                    if (names.Status != PromptStatus.OK) return;
+                    foreach (string name in names.StringResult.Split(',').Select(n => n.Trim()).Where(n => n.Length > 0))
+                    {
+                        bool make = k.StringResult == "Make" || k.StringResult == "New";
+                        if (!lt.Has(name))
+                        {
+                            if (!make) { Ed.WriteMessage("\nCannot find layer \"" + name + "\"."); continue; }
+                            lt.UpgradeOpen();
+                            var rec = new LayerTableRecord { Name = name };
+                            lt.Add(rec);
+                            tr.AddNewlyCreatedDBObject(rec, true);
+                        }
+                        var l = (LayerTableRecord)tr.GetObject(lt[name], OpenMode.ForWrite);
+                        switch (k.StringResult)
+                        {
+                            case "Make": case "Set": db.Clayer = l.ObjectId; break;
+                            case "ON": l.IsOff = false; break;
+                            case "OFF": l.IsOff = true; break;
+                            case "Lock": l.IsLocked = true; break;
+                            case "Unlock": l.IsLocked = false; break;
+                            case "Color": l.Color = Color.FromColorIndex(ColorMethod.ByAci, color); break;
+                        }
+                    }
+                    tr.Commit();
+                }
+            }
+        }
+
+        private static string F(double d) => d.ToString("0.0000", CultureInfo.InvariantCulture);
+        private static string P(Point3d p) => "X=" + F(p.X) + "  Y=" + F(p.Y) + "  Z=" + F(p.Z);
+
+        /// <summary>Every entity of the drawing with its handle, type, layer, geometry, length/area and XData.</summary>
+        private static void List()
+        {
+            Database db = Doc.Database;
+            using (Transaction tr = db.TransactionManager.StartTransaction())
+            {
+                int n = 0;
+                foreach (Entity e in Ed.Entities(true))
+                {
+                    n++;
+                    var s = new List<string> { e.GetRXClass().DxfName + "  Layer: \"" + e.Layer + "\"  Handle = " + e.Handle };
+                    switch (e)
+                    {
+                        case Line l: s.Add("from point, " + P(l.StartPoint)); s.Add("to point, " + P(l.EndPoint)); break;
+                        case Circle c: s.Add("center point, " + P(c.Center)); s.Add("radius " + F(c.Radius)); break;
+                        case Arc a: s.Add("center point, " + P(a.Center)); s.Add("radius " + F(a.Radius)); break;
+                        case Polyline pl:
+                            s.Add(pl.Closed ? "Closed" : "Open");
+                            for (int i = 0; i < pl.NumberOfVertices; i++)
+                                s.Add("at point " + P(pl.GetPoint3dAt(i)) + (pl.GetBulgeAt(i) != 0 ? "  bulge " + F(pl.GetBulgeAt(i)) : ""));
+                            break;
+                        case DBPoint pt: s.Add("at point " + P(pt.Position)); break;
+                        case DBText t: s.Add("text \"" + t.TextString + "\"  height " + F(t.Height)); s.Add("start point " + P(t.Position)); break;
+                        case BlockReference br: s.Add("block \"" + br.Name + "\"  at point " + P(br.Position)); break;
+                    }
+                    if (e is Curve cu)
+                    {
+                        try { s.Add("length " + F(cu.GetDistanceAtParameter(cu.EndParam))); } catch (System.Exception) { }
+                        if (cu.Closed || cu is Circle) try { s.Add("area " + F(cu.Area)); } catch (System.Exception) { }
+                    }
+                    else if (e.Bounds is Extents3d x) s.Add("extents " + P(x.MinPoint) + " to " + P(x.MaxPoint));
+                    if (e.XData != null) s.Add("XData: " + string.Join(" ", e.XData.AsArray().Select(v => "(" + v.TypeCode + " . " + Lisp.Print(v.Value) + ")")));
+                    Ed.WriteMessage("\n" + string.Join("\n    ", s));
+                }
+                Ed.WriteMessage("\n" + n + " entities.");
+                tr.Commit();
+            }
+        }
+
+        private static void Save()
+        {
+            var r = Ed.GetString("\nEnter file name <" + Doc.Name + ">: ");
+            if (r.Status == PromptStatus.Cancel) return;
+            string name = r.StringResult.Length > 0 ? r.StringResult : Doc.Name;
+            Doc.Database.SaveAs(name, DwgVersion.Current);
+            Doc.Name = Doc.Database.Filename;
+            Ed.WriteMessage("\nSaved " + Doc.Name);
+        }
+
+        private static void Open()
+        {
+            var r = Ed.GetString("\nEnter name of drawing to open: ");
+            if (r.Status != PromptStatus.OK || r.StringResult.Length == 0) return;
+            try { CoreApp.DocumentManager.Open(r.StringResult); Ed.WriteMessage("\nOpened " + Doc.Name); }
+            catch (Runtime.Exception e) { Ed.WriteMessage("\n" + e.Message); }
+        }
+    }
+}

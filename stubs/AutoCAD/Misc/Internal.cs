@@ -1,0 +1,50 @@
+// Stand-in for the AutoCAD host's internal helpers (Autodesk.AutoCAD.Internal), the plot factory and the COM
+// application object (Autodesk.AutoCAD.Interop). Part of the host stand-in in stubs/AutoCAD.
+using System;
+using System.IO;
+
+namespace Autodesk.AutoCAD.Internal
+{
+    /// <summary>The host's colour themes (COLORTHEME 0 = dark, 1 = light).</summary>
+    public enum ColorThemeEnum { BadTheme = -1, Dark = 0, Light = 1, DarkTheme = Dark, LightTheme = Light }
+}
+
+namespace Autodesk.AutoCAD.Interop
+{
+    /// <summary>The late-bound application object (Application.AcadApplication): its preferences.</summary>
+    public class AcadApplication
+    {
+        public AcadPreferences Preferences { get; } = new AcadPreferences();
+    }
+
+    public class AcadPreferences
+    {
+        public AcadPreferencesFiles Files { get; } = new AcadPreferencesFiles();
+    }
+
+    public class AcadPreferencesFiles
+    {
+        /// <summary>Support search path: the host's own folder, then the folders of the loaded plug-ins.</summary>
+        public string SupportPath
+        {
+            get { return string.Join(";", DatabaseServices.HostApplicationServices.Current.SearchPaths); }
+            set
+            {
+                var paths = DatabaseServices.HostApplicationServices.Current.SearchPaths;
+                paths.Clear();
+                foreach (string p in (value ?? "").Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)) paths.Add(p);
+            }
+        }
+    }
+}
+
+namespace Autodesk.AutoCAD.PlottingServices
+{
+    public enum ProcessPlotState { NotPlotting = 0, ForegroundPlotting = 1, BackgroundPlotting = 2 }
+
+    /// <summary>The host's plot engine factory; the stand-in never plots.</summary>
+    public static class PlotFactory
+    {
+        public static ProcessPlotState ProcessPlotState => ProcessPlotState.NotPlotting;
+    }
+}

@@ -1,0 +1,36 @@
+using System;
+using System.IO;
+using SCStandard;
+
+// A DataDir of the tests' own: the databases made by the build from data/DBK/*.sql, copied to a
+// temporary folder, and a selratix.xml beside SCStandard.dll that names it.
+static class SCTestData
+{
+    static readonly Lazy<string> dataDir = new Lazy<string>(() =>
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "braraVia.Tests." + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(Path.Combine(dir, "DBK"));
+        foreach (string db in new[] { "SCSys.db", "SCUsers.db" })
+            File.Copy(Path.Combine(RepoDBK, db), Path.Combine(dir, "DBK", db));
+        string bin = Path.GetDirectoryName(new Uri(typeof(SCStd).Assembly.CodeBase).LocalPath);
+        File.WriteAllText(Path.Combine(bin, "selratix.xml"),
+            "<SelraTix><Directories><DataDir>" + dir + "</DataDir></Directories></SelraTix>");
+        return dir;
+    });
+
+    public static string DataDir => dataDir.Value;
+
+    public static string DBK => Path.Combine(DataDir, "DBK");
+
+    // data/DBK of the repository, found upwards from the test folder
+    public static string RepoDBK
+    {
+        get
+        {
+            for (var d = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); d != null; d = d.Parent)
+                if (File.Exists(Path.Combine(d.FullName, "data", "DBK", "SCSys.sql")))
+                    return Path.Combine(d.FullName, "data", "DBK");
+            throw new DirectoryNotFoundException("data/DBK");
+        }
+    }
+}

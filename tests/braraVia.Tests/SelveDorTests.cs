@@ -1,0 +1,51 @@
+using System.Collections.Generic;
+using System.IO;
+using SelveDor;
+using Xunit;
+
+public class SelveDorTests
+{
+    static string NewDBK()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "SelveDor." + System.Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        File.Copy(Path.Combine(SCTestData.RepoDBK, "SCSys.db"), Path.Combine(dir, "SCSys.db"));
+        return dir;
+    }
+
+    [Fact]
+    public void TableIsBuiltFromSCSysAndFilled()
+    {
+        string dir = NewDBK();
+        string db = Path.Combine(dir, "SCObjects");
+        Assert.True(JALVOVO.ChkDataBase(db));
+        JALVOVO.ChkTable(Path.Combine(dir, "SCSys"), db, "PROFILE");
+
+        using (var t = new JALVOVO(db, "PROFILE"))
+        {
+            Assert.Equal(1, t.Execute("insert into PROFILE (UNIQUEID,PNAME) values (@id,@name)",
+                new List<KeyValuePair<string, object>> { new KeyValuePair<string, object>("@id", "P1"), new KeyValuePair<string, object>("@name", "Straße") }));
+            Assert.Equal("Straße", t.GetString("PNAME", "UNIQUEID='P1'"));
+            Assert.Equal("", t.GetString("INFO", "UNIQUEID='P1'"));
+            Assert.True(t.Exists("UNIQUEID", "P1", true));
+            Assert.False(t.Exists("UNIQUEID", "P2", true));
+        }
+        Assert.Contains(new[] { "UNIQUEID", "TEXT" }, JALVOVO.GetStructure(db, "PROFILE", true));
+    }
+
+    [Fact]
+    public void UpdateScriptRunsOnceAndIsRenamed()
+    {
+        string dir = NewDBK();
+        string script = Path.Combine(dir, "update_SCSys.sql");
+        File.WriteAllLines(script, new[] { "-- neue Einstellung", "insert into SETTINGS (CATEGORIE,NAME,VALUE) values ('TEST','A','1');" });
+
+        string updated = JALVOVO.UpdateSQLDb(dir, "");
+
+        Assert.False(File.Exists(script));
+        Assert.Single(Directory.GetFiles(dir, "*.Run_*"));
+        Assert.Contains("SCSys", updated, System.StringComparison.OrdinalIgnoreCase);
+        using (var t = new JALVOVO(Path.Combine(dir, "SCSys.db"), "SETTINGS"))
+            Assert.Equal("1", t.GetString("VALUE", "CATEGORIE='TEST' and NAME='A'"));
+    }
+}
