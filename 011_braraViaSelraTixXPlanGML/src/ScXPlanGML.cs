@@ -9,6 +9,7 @@ using braraVia.Common;
 using braraVia.ADO;
 using braraVia.Properties;
 using System.IO;
+using Convert = System.Convert;
 
 namespace braraVia.SelraTix.XPlanGML
 {
@@ -42,31 +43,31 @@ namespace braraVia.SelraTix.XPlanGML
             // All five icons are rebuilt from the resource bytes on every call, whichever type is
             // asked for. A missing or empty resource leaves that icon null, so null can be
             // returned. Icons made with FromHandle do not free the handle from GetHicon.
-            byte[] iconBytes = (byte[])Resources.ResourceManager.GetObject("icoMultiClass_bytes");
+            byte[] iconBytes = (byte[])braraVia.Properties.Resources.ResourceManager.GetObject("icoMultiClass_bytes");
             if (iconBytes != null && iconBytes.Length > 0)
                 using (MemoryStream iconStream = new MemoryStream(iconBytes))
                 using (Bitmap bitmap = new Bitmap(iconStream))
                     mixed = Icon.FromHandle(bitmap.GetHicon());
 
-            iconBytes = (byte[])Resources.ResourceManager.GetObject("icoLine_bytes");
+            iconBytes = (byte[])braraVia.Properties.Resources.ResourceManager.GetObject("icoLine_bytes");
             if (iconBytes != null && iconBytes.Length > 0)
                 using (MemoryStream iconStream = new MemoryStream(iconBytes))
                 using (Bitmap bitmap = new Bitmap(iconStream))
                     line = Icon.FromHandle(bitmap.GetHicon());
 
-            iconBytes = (byte[])Resources.ResourceManager.GetObject("icoPolygon_bytes");
+            iconBytes = (byte[])braraVia.Properties.Resources.ResourceManager.GetObject("icoPolygon_bytes");
             if (iconBytes != null && iconBytes.Length > 0)
                 using (MemoryStream iconStream = new MemoryStream(iconBytes))
                 using (Bitmap bitmap = new Bitmap(iconStream))
                     polygon = Icon.FromHandle(bitmap.GetHicon());
 
-            iconBytes = (byte[])Resources.ResourceManager.GetObject("icoPoint_bytes");
+            iconBytes = (byte[])braraVia.Properties.Resources.ResourceManager.GetObject("icoPoint_bytes");
             if (iconBytes != null && iconBytes.Length > 0)
                 using (MemoryStream iconStream = new MemoryStream(iconBytes))
                 using (Bitmap bitmap = new Bitmap(iconStream))
                     point = Icon.FromHandle(bitmap.GetHicon());
 
-            iconBytes = (byte[])Resources.ResourceManager.GetObject("icoFolderClosed_bytes");
+            iconBytes = (byte[])braraVia.Properties.Resources.ResourceManager.GetObject("icoFolderClosed_bytes");
             if (iconBytes != null && iconBytes.Length > 0)
                 using (MemoryStream iconStream = new MemoryStream(iconBytes))
                 using (Bitmap bitmap = new Bitmap(iconStream))

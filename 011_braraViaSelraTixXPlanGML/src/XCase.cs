@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
+using Convert = System.Convert;
 
 namespace braraVia.SelraTix.XPlanGML
 {

@@ -5,6 +5,7 @@ using System.Linq;
 using braraVia.ADO;
 using braraVia.Common;
 using braraVia.SelraTix.XPlanGML.SQL;
+using Convert = System.Convert;
 
 namespace braraVia.SelraTix.XPlanGML
 {

@@ -7,7 +7,11 @@ namespace braraVia.SelraTix.XPlanGML
         BPlan,
         LPlan,
         RPlan,
-        SoPlan
+        SoPlan,
+        PlanaufstellungKompakt,
+        Undefined = None,
+        UNDEFINED = None,
+        Unknown = None
     }
 
     /// <summary>
@@ -66,7 +70,13 @@ namespace braraVia.SelraTix.XPlanGML
         Polygon,
         LineString,
         Point,
-        VariableGeometry
+        VariableGeometry,
+        None = UnknownOrFolder,
+        Undefined = UnknownOrFolder,
+        Surface = Polygon,
+        Line = LineString,
+        Polyline = LineString,
+        PointGeom = Point
     }
 
     public enum XTextType
@@ -75,6 +85,14 @@ namespace braraVia.SelraTix.XPlanGML
         /// Text is 0 and is the default text kind.
         /// </summary>
         Text,
-        Justification
+        Justification,
+        SymbolText,
+        Abschnitt = Text,
+        Textabschnitte = Text,
+        SO_Inhalt = Justification,
+        PlanRecht = Justification,
+        Begruendung = Justification,
+        Begruendungsabschnitte = Justification,
+        XPlan_Begruendungstext = Justification
     }
 }

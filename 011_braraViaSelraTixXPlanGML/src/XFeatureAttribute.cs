@@ -6,7 +6,7 @@ using braraVia.SelraTix.XPlanGML;
 
 namespace braraVia.SelraTix.XPlanGML
 {
-    public class XFeatureAttribute
+    public partial class XFeatureAttribute
     {
         /// <summary>
         /// Falls back to the raw value when it is empty, or when the feature (matched by exact

@@ -42,35 +42,35 @@ namespace braraVia.SelraTix.XPlanGML
         {
           switch (ScObject.Topology)
           {
-            case GeometryType.Point:
+            case SelraTix.GeometryType.Point:
               nPitIdx = 4;
               break;
-            case GeometryType.PointOf:
+            case SelraTix.GeometryType.PointOf:
               nPitIdx = 4;
               break;
-            case GeometryType.Grid:
+            case SelraTix.GeometryType.Grid:
               // A grid that is a block uses the point image.
               nPitIdx = (IsBlock ? 4 : 2);
               break;
-            case GeometryType.Polyline:
+            case SelraTix.GeometryType.Polyline:
               nPitIdx = 3;
               break;
-            case GeometryType.Symbol:
+            case SelraTix.GeometryType.Symbol:
               nPitIdx = 11;
               break;
-            case GeometryType.Surface:
+            case SelraTix.GeometryType.Surface:
               nPitIdx = 13;
               break;
-            case GeometryType.Void:
+            case SelraTix.GeometryType.Void:
               nPitIdx = 12;
               break;
-            case GeometryType.Border:
+            case SelraTix.GeometryType.Border:
               nPitIdx = 16;
               break;
-            case GeometryType.Intersection:
+            case SelraTix.GeometryType.Intersection:
               nPitIdx = 15;
               break;
-            case GeometryType.SurfaceBorders:
+            case SelraTix.GeometryType.SurfaceBorders:
               nPitIdx = 14;
               break;
             default:

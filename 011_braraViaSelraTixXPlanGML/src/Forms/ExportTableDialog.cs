@@ -10,6 +10,7 @@ namespace braraVia.SelraTix.XPlanGML.Forms
     using braraVia.ADO;
     using braraVia.Common;
     using braraVia.SelraTix.XPlanGML.SQL;
+    using Convert = System.Convert;
 
     public partial class ExportTableDialog : braraVia.Forms.StdModal
     {
@@ -91,7 +92,7 @@ namespace braraVia.SelraTix.XPlanGML.Forms
             // from the values, so it is not shared between items.
             string[] contents = new string[2];
             // Codes of geometry type ts are never listed and so cannot be assigned.
-            foreach (ScDbObj code in codes.Where(o => o.Type != GeometryType.ts))
+            foreach (ScDbObj code in codes.Where(o => o.Type != SelraTix.GeometryType.ts))
             {
                 contents[0] = code.Code;
                 contents[1] = code.Name;

@@ -9,6 +9,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using Convert = System.Convert;
 
 namespace braraVia.SelraTix.XPlanGML.Forms
 {
@@ -199,7 +200,7 @@ namespace braraVia.SelraTix.XPlanGML.Forms
       // One array is reused for every row. The ListViewItem constructor turns each string into its
       // own subitem, so later writes don't change earlier rows.
       string[] txts = new string[2];
-      foreach (ScDbObj entry in ActiveProfileContent.Where(o => o.Type != GeometryType.Undefined))
+      foreach (ScDbObj entry in ActiveProfileContent.Where(o => o.Type != SelraTix.GeometryType.Undefined))
       {
         txts[0] = entry.Code;
         txts[1] = entry.Name;

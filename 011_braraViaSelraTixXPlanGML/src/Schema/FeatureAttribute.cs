@@ -273,12 +273,12 @@ namespace braraVia.SelraTix.XPlanGML.Schema
 
 				Domain = enumerations.Where(f => f.Name == attTypeName).FirstOrDefault();
 
-				using (StreamWriter fout = new StreamWriter(@"E:\SelraTix\XPlanung\6.1\FeatureAttribut275.log", true))
+				using (StreamWriter fout = new StreamWriter(System.IO.Path.Combine(ScProduct.GetDir("DBK"), "FeatureAttribut275.log"), true))
 				{
 					fout.WriteLine(@"Anzahl Enumerations: " + enumerations.Count.ToString() + " atttypename: " + attTypeName + " Domain: " + ((Domain == null) ? @"null" : Domain.Name));
-					if (Domain == null && !File.Exists(@"E:\SelraTix\XPlanung\6.1\Enums_" + enumerations.Count.ToString() + ".log"))
+					if (Domain == null && !File.Exists(System.IO.Path.Combine(ScProduct.GetDir("DBK"), "Enums_" + enumerations.Count.ToString() + ".log")))
 					{
-						using (StreamWriter fout2 = new StreamWriter(@"E:\SelraTix\XPlanung\6.1\Enums_" + enumerations.Count.ToString() + ".log", true))
+						using (StreamWriter fout2 = new StreamWriter(System.IO.Path.Combine(ScProduct.GetDir("DBK"), "Enums_" + enumerations.Count.ToString() + ".log"), true))
 						{
 							for (int i = 0; i < enumerations.Count; i++)
 							{

@@ -1,5 +1,5 @@
 using braraVia.ADO;
-using braraVia.ADO.SQLite;
+using static braraVia.ADO.SQLite;
 using braraVia.SelraTix.Database;
 using System;
 using System.Collections.Generic;
@@ -46,7 +46,7 @@ namespace braraVia.SelraTix.XPlanGML.Schema
         /// </summary>
         public FeatureType Add(string name, string type, string basetype = null, bool isabstract = false)
         {
-            using (StreamWriter sw = new StreamWriter(@"E:\SelraTix\XPlanung\6.1\FeatureType.LOG", true))
+            using (StreamWriter sw = new StreamWriter(System.IO.Path.Combine(ScProduct.GetDir("DBK"), "FeatureType.LOG"), true))
             {
                 sw.WriteLine("FeatureType: " + name + " " + type + " " + (basetype == null ? "null" : basetype));
             }
@@ -122,7 +122,7 @@ namespace braraVia.SelraTix.XPlanGML.Schema
                 if (!string.IsNullOrEmpty(ftype.BaseTypeName) && types.ContainsKey(ftype.BaseTypeName))
                     ftype.BaseType = types[ftype.BaseTypeName];
             }
-            foreach (FeatureType ftype in ToList())
+            foreach (FeatureType ftype in this.ToList())
             {
                 // Only the plan type itself gets its Plan here; derived types keep whatever Plan
                 // they already hold.
@@ -134,7 +134,7 @@ namespace braraVia.SelraTix.XPlanGML.Schema
             // A feature inherits the geometry of its nearest ancestor that has one. The assignment
             // happens on every step, so if no ancestor has a geometry, the feature ends up with
             // GeometryType.None, even if it had a geometry of its own.
-            foreach (FeatureType ftype in Where(t => t.Usage == UsageType.Feature).ToList())
+            foreach (FeatureType ftype in this.Where(t => t.Usage == UsageType.Feature).ToList())
             {
                 FeatureType basetype = ftype.BaseType;
                 while (basetype != null)
@@ -147,7 +147,7 @@ namespace braraVia.SelraTix.XPlanGML.Schema
             // Only polygon features are classified. Walking up the chain, the nearest base-layer
             // ancestor makes the type not an overlay. An overlay ancestor, or no marked ancestor
             // at all, makes it an overlay.
-            foreach (FeatureType ftype in Where(t => t.Usage == UsageType.Feature && t.Geometry == GeometryType.Polygon).ToList())
+            foreach (FeatureType ftype in this.Where(t => t.Usage == UsageType.Feature && t.Geometry == GeometryType.Polygon).ToList())
             {
                 FeatureType basetype = ftype.BaseType;
                 bool tmpbaselayer = true;
@@ -223,7 +223,7 @@ namespace braraVia.SelraTix.XPlanGML.Schema
                 dtObjs.Rows.Add(oRow);
 
                 // The log is reopened and its header line is written again for every feature type.
-                StreamWriter oWriter = new StreamWriter(@"E:\SelraTix\XPlanung\6.1\61_import.log", true);
+                StreamWriter oWriter = new StreamWriter(System.IO.Path.Combine(ScProduct.GetDir("DBK"), "61_import.log"), true);
                 oWriter.WriteLine("FTYPE;ATT_NAME;ATT_DESC;PROPDOMAIN;ATT_LIST");
                 foreach (FeatureAttribute fattr in ftype.Properties)
                 {
@@ -269,7 +269,7 @@ namespace braraVia.SelraTix.XPlanGML.Schema
             }
             // Each base-type link gets position 1; the ID of 0 is handed to the insert command
             // built below.
-            foreach (FeatureType ftype in Where(f => f.BaseType != null))
+            foreach (FeatureType ftype in this.Where(f => f.BaseType != null))
                 dtRef.Rows.Add(0, ftype.Id, ftype.BaseType.Id, 1);
             // Insert order: plans, objects, attributes, structure. Objects refer to plans, and
             // attributes refer to objects.

@@ -15,6 +15,7 @@ namespace braraVia.SelraTix.XPlanGML.Schema
         Feature,
         Raster,
         Geometry,
-        Featurebase
+        Featurebase,
+        Schedule = Feature
     }
 }

@@ -1,0 +1,1 @@
+delete from CONV_EXPORT where ID in ({0})

@@ -1,0 +1,1 @@
+delete from CONV_IMPORT where ID in ({0})

@@ -1,0 +1,1 @@
+select ATT_DESC from DEF_ATTVALUE where ATT_LIST = {0} and ATT_VALUE = '{1}'

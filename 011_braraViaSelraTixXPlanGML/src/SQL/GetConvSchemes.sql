@@ -1,0 +1,1 @@
+select ID, NAME, "DESC" from CONV_SCHEMES order by NAME

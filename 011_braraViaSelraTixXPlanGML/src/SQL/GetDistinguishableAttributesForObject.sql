@@ -1,0 +1,6 @@
+select r.OBJ_ID, a.ID, a.ATT_NAME, a.ATT_DESC, a.ATT_ISREL, a.ATT_SBN, a.ATT_ISIDENT, a.ATT_ISSONDER, a.ATT_GRDTYPE, a.ATT_TYPE, a.ATT_LIST,
+ a.ATT_POS, a.ATT_CARD, s.OBJ_ID as REFOBJ_ID, ro.OBJ_NAME as REFOBJ_NAME
+from DEF_OBJREFS_ALL r join DEF_ATTNAME a on a.ATT_OBJ = r.REF_ID
+ left join DEF_ATTSTRUC s on s.ATT_ID = a.ID left join DEF_OBJNAME ro on ro.ID = s.OBJ_ID
+where r.OBJ_ID = {0} and (a.ATT_ISIDENT = 1 or a.ATT_ISSONDER = 1 or a.ATT_TYPE = 7)
+order by r.POS_ID desc, a.ATT_POS

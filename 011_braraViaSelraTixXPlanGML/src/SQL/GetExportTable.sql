@@ -1,0 +1,1 @@
+select ID, CASE_ID, SC_PROF, SC_CODE, SC_TEXT from CONV_EXPORT

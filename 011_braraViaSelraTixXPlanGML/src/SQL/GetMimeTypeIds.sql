@@ -1,0 +1,1 @@
+select v.ID, v.ATT_VALUE from DEF_ATTVALUE v join DEF_ATTLIST l on l.ID = v.ATT_LIST where l.NAME = 'XP_MimeTypes' order by v.ID

@@ -1,0 +1,1 @@
+select ID, PLAN_NAME, PLAN_OBJID, OBJ_NAME from qry_PLANS order by PLAN_NAME

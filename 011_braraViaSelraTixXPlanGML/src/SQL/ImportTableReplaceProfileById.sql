@@ -1,0 +1,1 @@
+update CONV_IMPORT set SC_PROF = '{0}' where ID in ({1})

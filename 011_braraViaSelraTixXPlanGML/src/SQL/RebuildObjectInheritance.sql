@@ -1,0 +1,2 @@
+delete from DEF_OBJREFS_ALL;
+insert into DEF_OBJREFS_ALL (OBJ_ID, REF_ID, POS_ID) select OBJ_ID, REF_ID, POS_ID from qry_OBJREF_ORDERPARENT
