@@ -263,7 +263,7 @@ namespace braraVia.SelraTix.XPlanGML.Schema
             // "6.1" use the *.definitions.xml naming. Local folders return every top-level *.xml
             // file.
             if (path.ToUpper().StartsWith("HTTP")) return braraVia.Common.Network.GetFiles(path, path.Contains("6.1") ? definitionFilesPattern61 : definitionFilesPattern);
-            string[] strFiles = System.IO.Directory.GetFiles(path.Replace('/', '\\'), "*.xml", System.IO.SearchOption.TopDirectoryOnly);
+            string[] strFiles = System.IO.Directory.GetFiles(path.Replace('/', System.IO.Path.DirectorySeparatorChar), "*.xml", System.IO.SearchOption.TopDirectoryOnly);
             return strFiles;
         }
 
