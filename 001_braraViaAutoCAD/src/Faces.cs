@@ -2,9 +2,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Teigha.DatabaseServices;
-using Teigha.Geometry;
-using TD = Teigha.DatabaseServices;
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.Geometry;
+using TD = Autodesk.AutoCAD.DatabaseServices;
 
 namespace braraVia.AutoCAD
 {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using Teigha.DatabaseServices;
+using Autodesk.AutoCAD.DatabaseServices;
 
 namespace braraVia.AutoCAD;
 

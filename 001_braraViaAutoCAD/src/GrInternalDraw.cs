@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
-using Teigha.Geometry;
-using Teigha.DatabaseServices;
-using Teigha.Runtime;
+using Autodesk.AutoCAD.Geometry;
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.Runtime;
 
 namespace braraVia.AutoCAD;
 

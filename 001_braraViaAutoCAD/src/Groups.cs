@@ -1,4 +1,4 @@
-using Teigha.DatabaseServices;
+using Autodesk.AutoCAD.DatabaseServices;
 using System;
 using System.Globalization;
 using System.Linq;

@@ -1,6 +1,6 @@
-using Teigha.DatabaseServices;
-using Teigha.Geometry;
-using Teigha.Runtime;
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.Geometry;
+using Autodesk.AutoCAD.Runtime;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -5,10 +5,10 @@ using System.IO;
 using System.Collections.Generic;
 using System.Linq;
 
-using Teigha.DatabaseServices;
-using Teigha.LayerManager;
-using Bricscad.ApplicationServices;
-using Bricscad.PlottingServices;
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.LayerManager;
+using Autodesk.AutoCAD.ApplicationServices;
+using Autodesk.AutoCAD.PlottingServices;
 using braraVia.SelraTix;
 using braraVia.Properties;
 
@@ -168,7 +168,7 @@ namespace braraVia.AutoCAD
 			{
 				oCreated.FilterExpression = this.Filter;
 			}
-			catch (Teigha.Runtime.Exception e)
+			catch (Autodesk.AutoCAD.Runtime.Exception e)
 			{
 				String strError = e.Message;
 			}

@@ -1,5 +1,5 @@
 using System;
-using Teigha.DatabaseServices;
+using Autodesk.AutoCAD.DatabaseServices;
 
 using Tci = braraVia.Common;
 
@@ -180,7 +180,7 @@ public static class Layer {
 			if((short)SysVar.Get(nameof(SysVar.Values.DIASTAT)) == 1) strRet = SysVar.Get(nameof(SysVar.Values.CLAYER)).ToString();
 			// The previous current layer is restored unless it was erased in the dialog.
 			if(!doKeepActive && !Objects.Erased(oCurLayer)) Docs.CurrentDb.Clayer = oCurLayer;
-		} catch(Teigha.Runtime.Exception ex) {
+		} catch(Autodesk.AutoCAD.Runtime.Exception ex) {
 			string tt = ex.Message;
 		}
 		return strRet;

@@ -3,8 +3,8 @@ using System.IO;
 using System.Text;
 using System;
 
-using Teigha.Runtime;
-using Bricscad.ApplicationServices;
+using Autodesk.AutoCAD.Runtime;
+using Autodesk.AutoCAD.ApplicationServices;
 
 namespace braraVia.AutoCAD
 {

@@ -3,8 +3,8 @@ using System;
 using System.Runtime.InteropServices;
 using System.Reflection;
 
-using Teigha.DatabaseServices;
-using Bricscad.ApplicationServices;
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.ApplicationServices;
 
 namespace braraVia.AutoCAD
 {
@@ -120,10 +120,10 @@ namespace braraVia.AutoCAD
 
 		// LISP 
 		public static Boolean IsSym(String strName) { return Lisp.GetSym(strName) != null; }
-		public static Teigha.DatabaseServices.ResultBuffer GetSym(String strName) { return Bricscad.Global.Editor.GetLispSymbol(strName); }
-		public static int SetSym(String strName, Teigha.DatabaseServices.ResultBuffer rb)
+		public static Autodesk.AutoCAD.DatabaseServices.ResultBuffer GetSym(String strName) { var v = Docs.CurrentDoc.GetLispSymbol(strName); return v as ResultBuffer ?? (v == null ? null : new ResultBuffer(v.ToTypedValue())); }
+		public static int SetSym(String strName, Autodesk.AutoCAD.DatabaseServices.ResultBuffer rb)
 		{
-			Bricscad.Global.Editor.SetLispSymbol(strName, rb);
+			Docs.CurrentDoc.SetLispSymbol(strName, rb);
 			return 0;
 		}
 

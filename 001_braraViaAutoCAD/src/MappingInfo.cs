@@ -2,11 +2,10 @@ using System;
 using System.Drawing;
 using System.Collections.Generic;
 
-using Teigha.DatabaseServices;
-using Teigha.Geometry;
-using Teigha.Runtime;
-using Bricscad.ApplicationServices;
-using braraVia.SelraTix.FileHandling;
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.Geometry;
+using Autodesk.AutoCAD.Runtime;
+using Autodesk.AutoCAD.ApplicationServices;
 
 namespace braraVia.AutoCAD
 {

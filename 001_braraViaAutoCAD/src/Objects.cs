@@ -1,15 +1,15 @@
-using Bricscad.ApplicationServices;
+using Autodesk.AutoCAD.ApplicationServices;
 using braraVia.SelraTix;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
-using Teigha.Colors;
-using Teigha.DatabaseServices;
-using Teigha.GraphicsInterface;
-using Teigha.Geometry;
-using Teigha.Runtime;
+using Autodesk.AutoCAD.Colors;
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.GraphicsInterface;
+using Autodesk.AutoCAD.Geometry;
+using Autodesk.AutoCAD.Runtime;
 
 namespace braraVia.AutoCAD
 {
@@ -84,7 +84,7 @@ namespace braraVia.AutoCAD
 		public static ResultBuffer EntGet(ObjectId nObj)
 		{
 			ResultBuffer oData = new ResultBuffer();
-			oData = Bricscad.Global.Database.EntGet(nObj);
+			oData = Autodesk.AutoCAD.Internal.Utils.EntGet(nObj);
 			return oData;
 		}
 
@@ -423,7 +423,7 @@ namespace braraVia.AutoCAD
 					oEnt.UpgradeOpen();
 				oEnt.TransformBy(manip);
 			}
-			catch (Teigha.Runtime.Exception ex)
+			catch (Autodesk.AutoCAD.Runtime.Exception ex)
 			{
 				string msg = ex.Message;
 			}
@@ -440,7 +440,7 @@ namespace braraVia.AutoCAD
 					{
 						oEnt.TransformBy(manip);
 					}
-					catch (Teigha.Runtime.Exception ex)
+					catch (Autodesk.AutoCAD.Runtime.Exception ex)
 					{
 						string msg = ex.Message;
 					}
@@ -461,7 +461,7 @@ namespace braraVia.AutoCAD
 						{
 							oEnt.TransformBy(manip);
 						}
-						catch (Teigha.Runtime.Exception ex)
+						catch (Autodesk.AutoCAD.Runtime.Exception ex)
 						{
 							string msg = ex.Message;
 						}
@@ -483,7 +483,7 @@ namespace braraVia.AutoCAD
 						{
 							oEnt.TransformBy(manip);
 						}
-						catch (Teigha.Runtime.Exception ex)
+						catch (Autodesk.AutoCAD.Runtime.Exception ex)
 						{
 							string msg = ex.Message;
 						}
@@ -525,7 +525,7 @@ namespace braraVia.AutoCAD
 					oEnt.UpgradeOpen();
 				oEnt.TransformBy(manip);
 			}
-			catch (Teigha.Runtime.Exception ex)
+			catch (Autodesk.AutoCAD.Runtime.Exception ex)
 			{
 				string msg = ex.Message;
 			}
@@ -542,7 +542,7 @@ namespace braraVia.AutoCAD
 					{
 						oEnt.TransformBy(manip);
 					}
-					catch (Teigha.Runtime.Exception ex)
+					catch (Autodesk.AutoCAD.Runtime.Exception ex)
 					{
 						string msg = ex.Message;
 					}
@@ -563,7 +563,7 @@ namespace braraVia.AutoCAD
 						{
 							oEnt.TransformBy(manip);
 						}
-						catch (Teigha.Runtime.Exception ex)
+						catch (Autodesk.AutoCAD.Runtime.Exception ex)
 						{
 							string msg = ex.Message;
 						}
@@ -585,7 +585,7 @@ namespace braraVia.AutoCAD
 						{
 							oEnt.TransformBy(manip);
 						}
-						catch (Teigha.Runtime.Exception ex)
+						catch (Autodesk.AutoCAD.Runtime.Exception ex)
 						{
 							string msg = ex.Message;
 						}

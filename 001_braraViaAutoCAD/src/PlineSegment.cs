@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Teigha.Geometry;
-using Teigha.DatabaseServices;
+using Autodesk.AutoCAD.Geometry;
+using Autodesk.AutoCAD.DatabaseServices;
 
 namespace braraVia.AutoCAD
 {
@@ -407,7 +407,7 @@ namespace braraVia.AutoCAD
                 }
                 else return Line3d.IntersectWith(oSeg);
             }
-            catch (Teigha.Runtime.Exception)
+            catch (Autodesk.AutoCAD.Runtime.Exception)
             {
             }
             return null;
@@ -427,7 +427,7 @@ namespace braraVia.AutoCAD
                     else return Line3d.IntersectWith(oSeg.Line3d);
                 }
             }
-            catch (Teigha.Runtime.Exception)
+            catch (Autodesk.AutoCAD.Runtime.Exception)
             {
             }
             return null;

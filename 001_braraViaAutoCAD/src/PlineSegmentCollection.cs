@@ -3,14 +3,14 @@ using System.Collections.Generic;
 using System.Linq;
 using braraVia.Common;
 using braraVia.SelraTix;
-using Bricscad.ApplicationServices;
-using Bricscad.EditorInput;
-using Teigha.BoundaryRepresentation;
-using Teigha.Colors;
-using Teigha.DatabaseServices;
-using Teigha.Geometry;
-using Teigha.GraphicsInterface;
-using Teigha.Runtime;
+using Autodesk.AutoCAD.ApplicationServices;
+using Autodesk.AutoCAD.EditorInput;
+using Autodesk.AutoCAD.BoundaryRepresentation;
+using Autodesk.AutoCAD.Colors;
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.Geometry;
+using Autodesk.AutoCAD.GraphicsInterface;
+using Autodesk.AutoCAD.Runtime;
 using Conv = braraVia.Common.Convert;
 using braraVia.Forms;
 
@@ -360,7 +360,7 @@ namespace braraVia.AutoCAD {
                             }
                             oVertex.Dispose();
                         }
-                    } catch (Teigha.Runtime.Exception ex) {
+                    } catch (Autodesk.AutoCAD.Runtime.Exception ex) {
                         string sInfo = "Fehler bei Subentity " + nRow.ToString() + "\n" + ex.Message;
                     }
                 }
@@ -369,7 +369,7 @@ namespace braraVia.AutoCAD {
             });
             try {
                 TransactionHelper.RunIn(oPoly.Database, _tranHandler);
-            } catch (Teigha.Runtime.Exception ex) {
+            } catch (Autodesk.AutoCAD.Runtime.Exception ex) {
                 string sInfo = ex.Message;
             }
         }
@@ -1432,7 +1432,7 @@ namespace braraVia.AutoCAD {
                             else
                                 oResult = lstSec1;
                         }
-                    } catch (Teigha.Runtime.Exception ex) {
+                    } catch (Autodesk.AutoCAD.Runtime.Exception ex) {
                         string sInfo = ex.Message;
                     } finally {
                         _ed.PointMonitor -= evtPointMonitor;
@@ -1697,7 +1697,7 @@ namespace braraVia.AutoCAD {
                     && oCurrent != null) {
                     oResult = lstPoly[oCurrent];
                 }
-            } catch (Teigha.Runtime.Exception ex) {
+            } catch (Autodesk.AutoCAD.Runtime.Exception ex) {
                 string sInfo = ex.Message;
             } finally {
                 // The preview polylines are erased from the screen and disposed here. The chosen
@@ -1827,7 +1827,7 @@ namespace braraVia.AutoCAD {
                                 strAdd = "\r\n";
                             e.AppendToolTipText(strAdd + strToolTip);
                             doc.Editor.SetCurrentView(doc.Editor.GetCurrentView());
-                        } catch (Teigha.Runtime.Exception ex) {
+                        } catch (Autodesk.AutoCAD.Runtime.Exception ex) {
                             string sInfo = ex.Message;
                         }
                     };
@@ -1939,7 +1939,7 @@ namespace braraVia.AutoCAD {
                         oDlg.Dispose();
                     }
                     #endregion
-                } catch (Teigha.Runtime.Exception ex) {
+                } catch (Autodesk.AutoCAD.Runtime.Exception ex) {
                     string sInfo = ex.Message;
                 } finally {
                     if (evtPointMonitor != null)

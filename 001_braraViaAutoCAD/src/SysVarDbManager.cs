@@ -18,8 +18,8 @@ using System.Xml;
 
 using Microsoft.Win32;
 
-using Teigha.Colors;
-using Teigha.Geometry;
+using Autodesk.AutoCAD.Colors;
+using Autodesk.AutoCAD.Geometry;
 
 using Kernel = braraVia.AutoCAD.AcadApp;
 
@@ -733,11 +733,11 @@ namespace braraVia.AutoCAD
               switch (oVar.Attributes["type"].Value)
               {
               case "Point2d":
-                Teigha.Geometry.Point2d ptD2 = Points.ToPoint2d(oVar.Value);
+                Autodesk.AutoCAD.Geometry.Point2d ptD2 = Points.ToPoint2d(oVar.Value);
                 objVal = ptD2;
                 break;
               case "Point3d":
-                Teigha.Geometry.Point3d ptD3 = Points.ToPoint3d(oVar.Value);
+                Autodesk.AutoCAD.Geometry.Point3d ptD3 = Points.ToPoint3d(oVar.Value);
                 objVal = ptD3;
                 break;
               case "Int16":

@@ -2,8 +2,8 @@ using NetTopologySuite.Geometries;
 using NetTopologySuite.Triangulate;
 using System.Collections.Generic;
 using System.Linq;
-using Teigha.DatabaseServices;
-using Teigha.Geometry;
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.Geometry;
 
 namespace braraVia.AutoCAD {
 

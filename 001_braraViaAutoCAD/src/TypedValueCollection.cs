@@ -1,13 +1,14 @@
-using Bricscad.EditorInput;
-using Bricscad.Runtime;
+using Autodesk.AutoCAD.EditorInput;
+using Autodesk.AutoCAD.Runtime;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using Teigha.DatabaseServices;
-using Teigha.Geometry;
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.Geometry;
 using braraVia.Common;
+using Convert = System.Convert;
 
 namespace braraVia.AutoCAD {
 

@@ -1,4 +1,4 @@
-using TD = Teigha.DatabaseServices;
+using TD = Autodesk.AutoCAD.DatabaseServices;
 
 namespace braraVia.AutoCAD
 {

@@ -220,7 +220,7 @@ namespace braraVia.AutoCAD
 
 			// A closed outline gets its first point repeated at the end unless it is already
 			// there. An empty segment list would fail on the index access here.
-			if (lstSegments.Closed && lstResult[0].DistanceTo(lstResult[^1]) > 0)
+			if (lstSegments.Closed && lstResult[0].DistanceTo(lstResult[lstResult.Count - 1]) > 0)
 				lstResult.Add(lstResult[0]);
 
 			return lstResult;
@@ -653,7 +653,7 @@ namespace braraVia.AutoCAD
 									string sLayer = oCurve.Layer;
 									// The first four characters of the class name are dropped, so
 									// the line shows the name without the "AcDb" prefix.
-									string sKey = sType[4..] + "\t\t" + sLayer + "\t\t";
+									string sKey = sType.Substring(4) + "\t\t" + sLayer + "\t\t";
 
 									// Open and zero-area outlines are reported on their own and
 									// are not checked for doubled or crossing points.

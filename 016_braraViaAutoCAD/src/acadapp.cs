@@ -14,7 +14,7 @@ namespace braraVia.AutoCAD
 	/// <summary>
 	/// Klasse AcadApp
 	/// </summary>
-	public static class AcadApp
+	public static partial class AcadApp
 	{
 		static AcadApp()
 		{

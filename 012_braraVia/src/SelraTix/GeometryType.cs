@@ -25,6 +25,13 @@ namespace braraVia.SelraTix
 		LT = 7,
 		PT = 8, eText = 8,
 		NS = 9,
+		Grid = 1, // the names of 023's overview (XOverviewItem), by the image they show there
+		Void = 5,
+		Surface = 6,
+		SurfaceBorders = 7,
+		Intersection = 8,
+		Border = 9,
+		PointOf = 11, // a point image; no catalogue digit
 		/// <summary>Point entity of a drawing; stored like Block.</summary>
 		Point = 10, POINTOBJ = 10
 	}

@@ -36,6 +36,7 @@ namespace Autodesk.AutoCAD.ApplicationServices.Core
             ["MEASUREMENT"] = (short)1, ["ATTREQ"] = (short)1, ["ATTDIA"] = (short)0, ["EXPERT"] = (short)0,
             ["LOGINNAME"] = Environment.UserName, ["DATE"] = 0.0, ["CDATE"] = 0.0, ["SCREENSIZE"] = new Point2d(1600, 900),
             ["VIEWSIZE"] = 100.0, ["VIEWCTR"] = new Point3d(0, 0, 0), ["USERI1"] = (short)0, ["USERR1"] = 0.0, ["USERS1"] = "",
+            ["PICKSTYLE"] = (short)1, ["LAYERDLGMODE"] = (short)1, ["DIASTAT"] = (short)1, ["CPROFILE"] = "<<Unnamed Profile>>",
         };
 
         public static object GetSystemVariable(string name)
@@ -110,6 +111,8 @@ namespace Autodesk.AutoCAD.ApplicationServices
         /// <summary>Menus come from the loaded CUI files; the stand-in has none, so it says so.</summary>
         public static void ReloadAllMenus() => DocumentManager.MdiActiveDocument?.Editor.WriteMessage("\nMenus reloaded.");
         public static void ShowModelessDialog(System.Windows.Forms.Form form) => form.Show();
+        /// <summary>Shows a modal dialog; script lines click its buttons (Host/CommandLine.cs).</summary>
+        public static System.Windows.Forms.DialogResult ShowModalDialog(System.Windows.Forms.Form form) => form.ShowDialog();
         public static void ShowModelessWindow(System.Windows.Window window) => CoreApp.ShowModelessWindow(window);
     }
 

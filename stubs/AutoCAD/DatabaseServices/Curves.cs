@@ -55,6 +55,10 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
         public Point3d GetPoint3dAt(int index) => ToWcs(At(index).P, Elevation, _normal);
         public double GetBulgeAt(int index) => At(index).B;
+        public Point2d GetPoint2dAt(int index) => At(index).P;
+        public void RemoveVertexAt(int index) { AssertWrite(); _v.RemoveAt(index); }
+        /// <summary>Key of the profile component the polyline belongs to; empty for a plain polyline.</summary>
+        public string MasterKey { get; set; } = "";
         public void SetBulgeAt(int index, double bulge) { AssertWrite(); var x = At(index); x.B = bulge; _v[index] = x; }
         internal override List<Curve3d> Pieces()
         {

@@ -99,6 +99,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public static class SymbolUtilityServices
     {
         public static ObjectId GetLinetypeContinuousId(Database db) => db.TableOf<LinetypeTable>(db.LinetypeTableId)["Continuous"];
+        public static ObjectId GetBlockModelSpaceId(Database db) => db.TableOf<BlockTable>(db.BlockTableId)[BlockTableRecord.ModelSpace];
     }
 
     public class HostApplicationServices

@@ -28,6 +28,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public Extents3d(Point3d min, Point3d max) { MinPoint = min; MaxPoint = max; }
         public Point3d MinPoint { get; private set; }
         public Point3d MaxPoint { get; private set; }
+        public static Point3d BoxCenter(Extents3d e) => e.MinPoint + (e.MaxPoint - e.MinPoint) / 2;
         public void AddPoint(Point3d p)
         {
             MinPoint = new Point3d(Math.Min(MinPoint.X, p.X), Math.Min(MinPoint.Y, p.Y), Math.Min(MinPoint.Z, p.Z));
@@ -93,10 +94,11 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
         public double LinetypeScale { get; set; } = 1;
         public Color Color { get => _color; set { AssertWrite(); _color = value; } }
-        public short ColorIndex { get => _color.ColorIndex; set => Color = Color.FromColorIndex(ColorMethod.ByAci, value); }
+        public int ColorIndex { get => _color.ColorIndex; set => Color = Color.FromColorIndex(ColorMethod.ByAci, (short)value); }
         public LineWeight LineWeight { get; set; } = LineWeight.ByLayer;
         public Transparency Transparency { get; set; }
         public bool Visible { get; set; } = true;
+        public double Thickness { get; set; }
         public string Material => _material;
         public ObjectId MaterialId
         {
@@ -134,6 +136,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public void RecordGraphicsModified(bool setModifiedFlag) { }
         /// <summary>The host ends the highlight on screen; the stand-in has no display.</summary>
         public void Unhighlight() { }
+        /// <summary>The host shows the entity highlighted; the stand-in has no display.</summary>
+        public void Highlight() { }
 
         /// <summary>The line and arc pieces of a curve; empty for other entities.</summary>
         internal virtual List<Curve3d> Pieces() => new List<Curve3d>();

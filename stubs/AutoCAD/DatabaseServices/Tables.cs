@@ -160,6 +160,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
     public class DBVisualStyle : DBObject
     {
         public string Name { get; set; } = "";
+        public bool InternalUseOnly { get; set; }
     }
 
     public class Material : DBObject

@@ -34,13 +34,13 @@ namespace Autodesk.AutoCAD.EditorInput
         public void WriteMessage(string message, params object[] parameter) => CommandLine.Write(string.Format(message, parameter));
 
         #region Prompts
-        /// <summary>Reads answers until accept takes one; empty input gives None, end of input Cancel.</summary>
+        /// <summary>Reads answers until accept takes one; empty input gives None, end of input or ^C (Esc) Cancel.</summary>
         private PromptResult Ask(PromptOptions opt, string message, bool allowNone, Func<string, bool> accept, string invalid)
         {
             while (true)
             {
                 string s = CommandLine.Read(message);
-                if (s == null) return new PromptResult(PromptStatus.Cancel, "");
+                if (s == null || s == "^C") return new PromptResult(PromptStatus.Cancel, "");
                 if (s.Length == 0)
                 {
                     if (allowNone) return new PromptResult(PromptStatus.None, "");
@@ -136,7 +136,7 @@ namespace Autodesk.AutoCAD.EditorInput
             while (true)
             {
                 string s = CommandLine.Read(options.MessageForAdding);
-                if (s == null) return new PromptSelectionResult(PromptStatus.Cancel, null);
+                if (s == null || s == "^C") return new PromptSelectionResult(PromptStatus.Cancel, null);
                 if (s.Length == 0) break;
                 var added = new List<SelectedObject>();
                 var tok = s.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
@@ -388,6 +388,9 @@ namespace Autodesk.AutoCAD.EditorInput
                 case 67: return Compare(Layout(e) == "Model" ? 0 : 1, Convert.ToDouble(tv.Value), relation);
                 case 410: return Wild(Layout(e), s);
                 case 100: for (var c = e.GetRXClass(); c != null; c = c.MyParent) if (Wild(c.Name, s)) return true; return false;
+                case 70: int flags = e is Polyline3d p3 ? 8 | (p3.Closed ? 1 : 0) : e is Curve cv && (e is Polyline || e is Polyline2d) && cv.Closed ? 1 : 0, v = Convert.ToInt32(tv.Value);
+                    return relation == "&=" ? (flags & v) == v : relation == "&" ? (flags & v) != 0 : Compare(flags, v, relation);
+                case -3: return true; // XData follows: the 1001 items test its applications
                 case 1001: return e.XData != null && e.XData.AsArray().Any(x => x.TypeCode == 1001 && Wild(Convert.ToString(x.Value), s));
                 default: return false;
             }

@@ -16,7 +16,7 @@ namespace Autodesk.AutoCAD.Geometry
     }
 
     /// <summary>A parametric curve; a bounded one runs from StartParam to EndParam.</summary>
-    public abstract class Curve3d
+    public abstract class Curve3d : Runtime.RXObject
     {
         internal abstract Point3d Eval(double t);
         internal abstract double StartParam { get; }
@@ -29,6 +29,7 @@ namespace Autodesk.AutoCAD.Geometry
         public virtual bool HasEndPoint => Bounded;
         public virtual Point3d StartPoint => Eval(StartParam);
         public virtual Point3d EndPoint => Eval(EndParam);
+        public Point3d EvaluatePoint(double param) => Eval(param);
 
         public virtual PointOnCurve3d GetClosestPointTo(Point3d p) => new PointOnCurve3d(this, ClosestParam(p));
 
@@ -216,7 +217,7 @@ namespace Autodesk.AutoCAD.Geometry
     }
 
     /// <summary>2d curves are their 3d twins in the plane z = 0.</summary>
-    public abstract class Curve2d
+    public abstract class Curve2d : Runtime.RXObject
     {
         internal abstract Curve3d In3d { get; }
         internal static Point3d P3(Point2d p) => new Point3d(p.X, p.Y, 0);

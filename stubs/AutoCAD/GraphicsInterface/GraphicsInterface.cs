@@ -51,6 +51,8 @@ namespace Autodesk.AutoCAD.GraphicsInterface
     }
 
     public class MaterialTexture { }
+    /// <summary>A texture read from an image file.</summary>
+    public class ImageFileTexture : MaterialTexture { public string SourceFileName { get; set; } = ""; }
 
     public class MaterialColor
     {

@@ -28,7 +28,32 @@ namespace Autodesk.AutoCAD.Host
                 _stdin.CompleteAdding();
             }) { IsBackground = true };
             t.Start();
+            // While a modal dialog waits, the input lines click its buttons by their text or fill its focused text box; the end of the input cancels it.
+            var clicker = new WinForms.Timer { Interval = 500 };
+            clicker.Tick += (s, e) => ClickDialogButton();
+            clicker.Start();
         }
+
+        private static bool _reading;
+        private static string _click;
+
+        /// <summary>The user at a modal dialog: the next input line names the button to click, once it is enabled,
+        /// or else is typed into the dialog's focused text box (such as a file dialog's file name).</summary>
+        private static void ClickDialogButton()
+        {
+            var dlg = WinForms.Application.OpenForms.Cast<WinForms.Form>().LastOrDefault(f => f.Modal && f.Visible);
+            if (_reading || dlg == null) return;
+            if (_click == null) lock (_queued) if (_queued.Count > 0) _click = _queued.Dequeue();
+            if (_click == null && !_stdin.TryTake(out _click)) { if (_stdin.IsCompleted) dlg.Close(); return; }
+            var button = Buttons(dlg).FirstOrDefault(b => b.Text.Replace("&", "").Equals(_click, StringComparison.OrdinalIgnoreCase) || b.Name == _click);
+            var box = dlg.ActiveControl is WinForms.TextBox || dlg.ActiveControl is WinForms.ComboBox ? dlg.ActiveControl : null;
+            if (button == null && box != null) { WriteLine("[" + dlg.Text + "] " + _click); box.Text = _click; _click = null; }
+            else if (button == null) { WriteLine("[" + dlg.Text + "] no button " + _click); _click = null; }
+            else if (button.Enabled) { WriteLine("[" + dlg.Text + "] " + _click); _click = null; button.PerformClick(); }
+        }
+
+        private static IEnumerable<WinForms.Button> Buttons(WinForms.Control c) =>
+            c.Controls.Cast<WinForms.Control>().SelectMany(x => x is WinForms.Button b ? new[] { b } : Buttons(x));
 
         /// <summary>Writes to standard output; a leading new line is dropped at the start of a line.</summary>
         internal static void Write(string text)
@@ -79,7 +104,9 @@ namespace Autodesk.AutoCAD.Host
             if (!queued) Idle();
             if (!_atLineStart && !prompt.StartsWith("\n")) prompt = "\n" + prompt;
             Write(prompt);
+            _reading = true;
             string line = Next();
+            _reading = false;
             if (_echo || queued) { Write(line ?? ""); Write("\n"); }
             else _atLineStart = true;
             return line;

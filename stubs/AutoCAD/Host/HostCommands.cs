@@ -1,5 +1,5 @@
 // Stand-in for the AutoCAD host's own commands that make input and show output: LINE, PLINE,
-// CIRCLE, POINT, TEXT, LAYER, LIST, SAVE, OPEN and NETLOAD. Part of the host stand-in in stubs/AutoCAD.
+// CIRCLE, POINT, TEXT, BLOCK, INSERT, REGION, BOX, XDATA, LAYER, LIST, SAVE, OPEN and NETLOAD. Part of the host stand-in in stubs/AutoCAD.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -27,6 +27,11 @@ namespace Autodesk.AutoCAD.Host
                 case "CIRCLE": return Circle;
                 case "POINT": return Point;
                 case "TEXT": return Text;
+                case "BLOCK": return Block;
+                case "INSERT": return Insert;
+                case "REGION": return Region;
+                case "BOX": return Box;
+                case "XDATA": return XData;
                 case "LAYER": return Layer;
                 case "LIST": return List;
                 case "SAVE": case "SAVEAS": return Save;
@@ -122,6 +127,107 @@ namespace Autodesk.AutoCAD.Host
             if (s.Status == PromptStatus.OK) Append(new DBText { Position = p.Value, Height = height, TextString = s.StringResult });
         }
 
+        /// <summary>The command line form of BLOCK: the selected entities become the block's, relative to its base point.</summary>
+        private static void Block()
+        {
+            var n = Ed.GetString("\nEnter block name: ");
+            if (n.Status != PromptStatus.OK || n.StringResult.Length == 0) return;
+            var p = Ed.GetPoint("\nSpecify insertion base point: ");
+            if (p.Status != PromptStatus.OK) return;
+            var sel = Ed.GetSelection();
+            if (sel.Status != PromptStatus.OK) return;
+            Database db = Doc.Database;
+            using (Transaction tr = db.TransactionManager.StartTransaction())
+            {
+                var bt = (BlockTable)tr.GetObject(db.BlockTableId, OpenMode.ForWrite);
+                if (bt.Has(n.StringResult)) { Ed.WriteMessage("\nBlock \"" + n.StringResult + "\" already exists."); return; }
+                var btr = new BlockTableRecord { Name = n.StringResult };
+                bt.Add(btr);
+                tr.AddNewlyCreatedDBObject(btr, true);
+                foreach (ObjectId id in sel.Value.GetObjectIds())
+                {
+                    var e = (Entity)tr.GetObject(id, OpenMode.ForWrite);
+                    var c = (Entity)e.Clone();
+                    c.TransformBy(Matrix3d.Displacement(Point3d.Origin - p.Value));
+                    btr.AppendEntity(c);
+                    tr.AddNewlyCreatedDBObject(c, true);
+                    e.Erase();
+                }
+                tr.Commit();
+            }
+        }
+
+        /// <summary>The command line form of INSERT: a reference to a block of the drawing.</summary>
+        private static void Insert()
+        {
+            var n = Ed.GetString("\nEnter block name: ");
+            if (n.Status != PromptStatus.OK) return;
+            ObjectId block;
+            using (Transaction tr = Doc.Database.TransactionManager.StartTransaction())
+            {
+                var bt = (BlockTable)tr.GetObject(Doc.Database.BlockTableId, OpenMode.ForRead);
+                if (!bt.Has(n.StringResult)) { Ed.WriteMessage("\nBlock \"" + n.StringResult + "\" not found."); return; }
+                block = bt[n.StringResult];
+            }
+            var p = Ed.GetPoint("\nSpecify insertion point: ");
+            if (p.Status == PromptStatus.OK) Append(new BlockReference(p.Value, block));
+        }
+
+        /// <summary>The command line form of REGION: each selected closed curve becomes a region in its place.</summary>
+        private static void Region()
+        {
+            var sel = Ed.GetSelection();
+            if (sel.Status != PromptStatus.OK) return;
+            var curves = new DBObjectCollection();
+            using (Transaction tr = Doc.Database.TransactionManager.StartTransaction())
+            {
+                foreach (ObjectId id in sel.Value.GetObjectIds()) if (tr.GetObject(id, OpenMode.ForWrite) is Curve c && c.Closed) curves.Add(c);
+                var space = (BlockTableRecord)tr.GetObject(Doc.Database.CurrentSpaceId, OpenMode.ForWrite);
+                if (curves.Count > 0) foreach (Entity r in DatabaseServices.Region.CreateFromCurves(curves)) { space.AppendEntity(r); tr.AddNewlyCreatedDBObject(r, true); }
+                foreach (Curve c in curves) c.Erase();
+                tr.Commit();
+            }
+            Ed.WriteMessage("\n" + curves.Count + " Region" + (curves.Count == 1 ? "" : "s") + " created.");
+        }
+
+        /// <summary>The command line form of BOX: a 3d solid from its first corner, its lengths and its height.</summary>
+        private static void Box()
+        {
+            var p = Ed.GetPoint("\nSpecify first corner: ");
+            if (p.Status != PromptStatus.OK) return;
+            var l = new[] { "length", "width", "height" }.Select(n => Ed.GetDouble("\nSpecify " + n + ": ")).ToArray();
+            if (l.Any(r => r.Status != PromptStatus.OK)) return;
+            var box = new Solid3d();
+            box.CreateBox(l[0].Value, l[1].Value, l[2].Value);
+            box.TransformBy(Matrix3d.Displacement(p.Value + new Vector3d(l[0].Value, l[1].Value, l[2].Value) / 2 - Point3d.Origin));
+            Append(box);
+        }
+
+        /// <summary>The command line form of XDATA (Express Tools): a text of an application, registered if new, on an entity.</summary>
+        private static void XData()
+        {
+            var e = Ed.GetEntity("\nSelect object: ");
+            if (e.Status != PromptStatus.OK) return;
+            var app = Ed.GetString("\nEnter application name: ");
+            if (app.Status != PromptStatus.OK || app.StringResult.Length == 0) return;
+            var text = Ed.GetString("\nEnter string value: ");
+            if (text.Status != PromptStatus.OK) return;
+            Database db = Doc.Database;
+            using (Transaction tr = db.TransactionManager.StartTransaction())
+            {
+                var rat = (RegAppTable)tr.GetObject(db.RegAppTableId, OpenMode.ForRead);
+                if (!rat.Has(app.StringResult))
+                {
+                    rat.UpgradeOpen();
+                    var rec = new RegAppTableRecord { Name = app.StringResult };
+                    rat.Add(rec);
+                    tr.AddNewlyCreatedDBObject(rec, true);
+                }
+                tr.GetObject(e.ObjectId, OpenMode.ForWrite).XData = new ResultBuffer(new TypedValue(1001, app.StringResult), new TypedValue(1000, text.StringResult));
+                tr.Commit();
+            }
+        }
+
         /// <summary>The command line form of LAYER: ? lists, Make/Set/New/ON/OFF/Lock/Unlock/Color change layers.</summary>
         private static void Layer()
         {
@@ -140,8 +246,13 @@ namespace Autodesk.AutoCAD.Host
                         foreach (ObjectId id in lt)
                         {
                             var l = (LayerTableRecord)tr.GetObject(id, OpenMode.ForRead);
-                            Ed.WriteMessage("\n\"" + l.Name + "\"  " + (l.IsOff ? "Off" : "On") + "  " + (l.IsLocked ? "Locked" : "Unlocked") + "  Color " + l.Color + (id == db.Clayer ? "  (current)" : ""));
+                            Ed.WriteMessage("\n\"" + l.Name + "\"  " + (l.IsOff ? "Off" : "On") + "  " + (l.IsLocked ? "Locked" : "Unlocked") + "  Color " + l.Color
+                                + "  Transparency " + (100 - (int)Math.Ceiling(l.Transparency.Alpha * 100 / 255.0)) + (id == db.Clayer ? "  (current)" : ""));
                         }
+                        // The layer filters below the root, nested ones indented, with their expressions.
+                        Action<LayerManager.LayerFilter, string> tree = null;
+                        tree = (f, indent) => { foreach (var n in f.NestedFilters) { Ed.WriteMessage("\n" + indent + "Filter \"" + n.Name + "\"  " + n.FilterExpression); tree(n, indent + "  "); } };
+                        tree(db.LayerFilters.Root, "");
                         tr.Commit();
                         continue;
                     }

@@ -253,7 +253,7 @@ namespace Autodesk.AutoCAD.Host
                     case LispDataType.DottedPair:
                         if (stack.Count == 1) break;
                         var items = stack.Pop();
-                        stack.Peek().Add("(" + (tv.TypeCode == (short)LispDataType.DottedPair && items.Count == 2 ? items[0] + " . " + items[1] : string.Join(" ", items)) + ")");
+                        stack.Peek().Add(items.Count == 0 ? "nil" : "(" + (tv.TypeCode == (short)LispDataType.DottedPair && items.Count == 2 ? items[0] + " . " + items[1] : string.Join(" ", items)) + ")");
                         break;
                     case LispDataType.Nil: stack.Peek().Add("nil"); break;
                     case LispDataType.T_atom: stack.Peek().Add("T"); break;

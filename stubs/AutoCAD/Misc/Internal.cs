@@ -7,6 +7,21 @@ namespace Autodesk.AutoCAD.Internal
 {
     /// <summary>The host's colour themes (COLORTHEME 0 = dark, 1 = light).</summary>
     public enum ColorThemeEnum { BadTheme = -1, Dark = 0, Light = 1, DarkTheme = Dark, LightTheme = Light }
+
+    public static class Utils
+    {
+        /// <summary>The managed form of the host's acdbEntGet: the object's DXF data (-1 name, 0 type, 5 handle,
+        /// 330 owner, 8 layer of an entity, the data of an Xrecord); the stand-in knows no further groups.</summary>
+        public static DatabaseServices.ResultBuffer EntGet(DatabaseServices.ObjectId id)
+        {
+            var o = id.GetObject(DatabaseServices.OpenMode.ForRead);
+            var rb = new DatabaseServices.ResultBuffer(new DatabaseServices.TypedValue(-1, id), new DatabaseServices.TypedValue(0, o.GetRXClass().DxfName),
+                new DatabaseServices.TypedValue(5, o.Handle.ToString()), new DatabaseServices.TypedValue(330, o.OwnerId));
+            if (o is DatabaseServices.Entity e) rb.Add(new DatabaseServices.TypedValue(8, e.Layer));
+            if (o is DatabaseServices.Xrecord x && x.Data != null) foreach (var tv in x.Data) rb.Add(tv);
+            return rb;
+        }
+    }
 }
 
 namespace Autodesk.AutoCAD.Interop

@@ -2,14 +2,14 @@ namespace braraVia.Forms
 {
 	using System.Linq;
 	using System.Windows.Forms;
-	using Bricscad.ApplicationServices;
-	using Bricscad.EditorInput;
+	using Autodesk.AutoCAD.ApplicationServices;
+	using Autodesk.AutoCAD.EditorInput;
 	using braraVia.AutoCAD;
 	using braraVia.Common;
-	using Teigha.DatabaseServices;
-	using Teigha.Geometry;
-	using Teigha.GraphicsInterface;
-	using Teigha.Runtime;
+	using Autodesk.AutoCAD.DatabaseServices;
+	using Autodesk.AutoCAD.Geometry;
+	using Autodesk.AutoCAD.GraphicsInterface;
+	using Autodesk.AutoCAD.Runtime;
 	using Exception = System.Exception;
 	using Math = System.Math;
 

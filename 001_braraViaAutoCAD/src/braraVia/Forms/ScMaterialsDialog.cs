@@ -1,4 +1,4 @@
-using Bricscad.Windows;
+using Autodesk.AutoCAD.Windows;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -7,7 +7,8 @@ using System.Windows.Forms;
 using braraVia.AutoCAD;
 using braraVia.Common;
 using braraVia.SelraTix;
-using Teigha.DatabaseServices;
+using Autodesk.AutoCAD.DatabaseServices;
+using OpenFileDialog = Autodesk.AutoCAD.Windows.OpenFileDialog;
 
 namespace braraVia.Forms
 {
@@ -69,7 +70,7 @@ namespace braraVia.Forms
 				// refused as well.
 				if (!Materials.GetMaterials(null).Select((MappingInfo oMat) => oMat.Name.ToUpper()).Contains(strName.ToUpper()))
 				{
-					ObjectId nMatId = Materials.Create(strName, oData, Teigha.GraphicsInterface.Projection.Planar);
+					ObjectId nMatId = Materials.Create(strName, oData, Autodesk.AutoCAD.GraphicsInterface.Projection.Planar);
 					// ObjectId.Null means the material was not created.
 					if (nMatId != ObjectId.Null)
 					{

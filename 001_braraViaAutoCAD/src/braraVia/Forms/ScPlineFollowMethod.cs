@@ -9,6 +9,7 @@ using braraVia.Properties;
 
 namespace braraVia.Forms
 {
+    using Resources = braraVia.Properties.Resources;
     /// <summary>
     /// Klasse ScPlineFollowMethod
     /// Methode für die Erstellung von FollowUps an einer Polyline
