@@ -225,7 +225,7 @@ namespace SCServerumzug
             // Setzen des Datenverzeichnis in der SCUsers.DB setzen...
             try
             {
-                SCStd.SetUserSetting("VEZEICHNISSE", "DATADIR", this.m_NewDataDir, "ALLUSERS");
+                SCStd.SetUserSetting("VERZEICHNISSE", "DATADIR", this.m_NewDataDir, "ALLUSERS");
             }
             catch (Exception exc)
             {
@@ -235,7 +235,7 @@ namespace SCServerumzug
 
             // Setzen des Datenverzeichnisses im SelraTix.XML setzen...
             string SCProgramDir = SCStd.GetProgramDir();
-            string path = Path.Combine(SCProgramDir, "BIN", "SelraTix.XML");
+            string path = Path.Combine(SCProgramDir.TrimEnd('\\'), "BIN", "selratix.xml");
             try
             {
                 XmlDocument xmlDocument = new XmlDocument();

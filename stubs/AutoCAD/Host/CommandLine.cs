@@ -35,6 +35,7 @@ namespace Autodesk.AutoCAD.Host
         }
 
         private static bool _reading;
+        private static WinForms.Form[] _readingForms = new WinForms.Form[0];  // open when the reading began: a dialog opened since (by an idle or async action) is the user's
         private static string _click;
 
         /// <summary>The user at a modal dialog: the next input line names the button to click, once it is enabled,
@@ -42,14 +43,25 @@ namespace Autodesk.AutoCAD.Host
         private static void ClickDialogButton()
         {
             var dlg = WinForms.Application.OpenForms.Cast<WinForms.Form>().LastOrDefault(f => f.Modal && f.Visible);
-            if (_reading || dlg == null) return;
+            if (dlg == null || _reading && _readingForms.Contains(dlg)) return;
             if (_click == null) lock (_queued) if (_queued.Count > 0) _click = _queued.Dequeue();
             if (_click == null && !_stdin.TryTake(out _click)) { if (_stdin.IsCompleted) dlg.Close(); return; }
             var button = Buttons(dlg).FirstOrDefault(b => b.Text.Replace("&", "").Equals(_click, StringComparison.OrdinalIgnoreCase) || b.Name == _click);
             var box = dlg.ActiveControl is WinForms.TextBox || dlg.ActiveControl is WinForms.ComboBox ? dlg.ActiveControl : null;
             if (button == null && box != null) { WriteLine("[" + dlg.Text + "] " + _click); box.Text = _click; _click = null; }
             else if (button == null) { WriteLine("[" + dlg.Text + "] no button " + _click); _click = null; }
-            else if (button.Enabled) { WriteLine("[" + dlg.Text + "] " + _click); _click = null; button.PerformClick(); }
+            else if (button.Enabled) { WriteLine("[" + dlg.Text + "] " + _click); _click = null; dlg.BeginInvoke((Action)button.PerformClick); }
+        }
+
+        /// <summary>The user at a modeless dialog: a line naming one of its buttons clicks it.</summary>
+        internal static bool ClickModeless(string text)
+        {
+            var button = WinForms.Application.OpenForms.Cast<WinForms.Form>().Where(f => !f.Modal && f.Visible).SelectMany(Buttons)
+                .FirstOrDefault(b => b.Visible && b.Enabled && b.Text.Replace("&", "").Equals(text, StringComparison.OrdinalIgnoreCase));
+            if (button == null) return false;
+            WriteLine("[" + button.FindForm().Text + "] " + text);
+            button.PerformClick();
+            return true;
         }
 
         private static IEnumerable<WinForms.Button> Buttons(WinForms.Control c) =>
@@ -105,6 +117,7 @@ namespace Autodesk.AutoCAD.Host
             if (!_atLineStart && !prompt.StartsWith("\n")) prompt = "\n" + prompt;
             Write(prompt);
             _reading = true;
+            _readingForms = WinForms.Application.OpenForms.Cast<WinForms.Form>().ToArray();
             string line = Next();
             _reading = false;
             if (_echo || queued) { Write(line ?? ""); Write("\n"); }
