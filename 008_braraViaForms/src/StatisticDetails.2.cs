@@ -18,6 +18,7 @@ using braraVia.SelraTix;
 using braraVia.Properties;
 using braraVia.Drawing;
 using Version = braraVia.Properties.Version;
+using Convert = System.Convert;
 
 namespace braraVia.Forms
 {
@@ -76,7 +77,7 @@ namespace braraVia.Forms
           _SuppressRebuildTree = true; _HasDeletedObjects = false;
           Document CurrentDoc = Docs.CurrentDoc;
           using (CurrentDoc.LockDocument())
-            TransactionHelper.RunIn(CurrentDoc.Database, delegate ()
+            TransactionHelper.RunIn(CurrentDoc.Database, delegate
             {
               // MAKEUSREV is switched off for the length of the transaction. It is restored on
               // every exit path: both early returns and the normal end.
@@ -344,13 +345,13 @@ namespace braraVia.Forms
           foreach (ListViewItem.ListViewSubItem Cell in Row.SubItems) strWk = strWk + Cell.Text + "\t";
           strWk = strWk.Substring(0, strWk.Length - 1) + "\r\n";
         }
-        System.Windows.Clipboard.Clear();
-        System.Windows.Clipboard.SetText(strWk);
-        if (System.Windows.Clipboard.ContainsText()) MsgBox.ShowInfo("Ich habe die ausgewählten Zeilen in die Zwischenablage kopiert, " + ScProduct.ScUserName + "!", "Daten in die Zwischenablage kopieren");
+        System.Windows.Forms.Clipboard.Clear();
+        System.Windows.Forms.Clipboard.SetText(strWk);
+        if (System.Windows.Forms.Clipboard.ContainsText()) MsgBox.ShowInfo("Ich habe die ausgewählten Zeilen in die Zwischenablage kopiert, " + ScProduct.ScUserName + "!", "Daten in die Zwischenablage kopieren");
         // The text is written again after the info box, so it is on the clipboard after the dialog
         // has closed.
-        System.Windows.Clipboard.Clear();
-        System.Windows.Clipboard.SetText(strWk);
+        System.Windows.Forms.Clipboard.Clear();
+        System.Windows.Forms.Clipboard.SetText(strWk);
       }
       else
         ShowNoSelected();
@@ -420,7 +421,7 @@ namespace braraVia.Forms
         _SuppressRebuildTree = true;
         _HasDeletedObjects = false;
         using (Docs.CurrentDoc.LockDocument())
-          TransactionHelper.Run(delegate ()
+          TransactionHelper.Run(delegate
           {
             var hDatums1 = CStatisticDatum.StatisticDatums;
             double dSize = Docs.CurrentDoc.Editor.GetScreenSize(0.0125);
@@ -828,7 +829,7 @@ namespace braraVia.Forms
           pgProgress.Minimum = 0; pgProgress.Value = 0; pgProgress.Maximum = lstItems.Count; pgProgress.Visible = true;
           ObjectId? oId = null;
           using (Docs.CurrentDoc.LockDocument())
-            TransactionHelper.Run(delegate ()
+            TransactionHelper.Run(delegate
             {
               foreach (ListViewItem Row in lstItems)
               {

@@ -206,7 +206,7 @@ namespace braraVia.Forms
                 pgProgress.Maximum = selItems.Count;
                 pgProgress.Visible = true;
 
-                ObjectId? oId = null;
+                object oId = null;
                 // While this batch runs, per-object changes must not rebuild the tree on every
                 // update; _HasDeletedObjects collects whether any object vanished so the tree is
                 // rebuilt once at the end.
@@ -278,7 +278,7 @@ namespace braraVia.Forms
 
                 if (selItems?.Count > 0)
                 {
-                    ObjectId? oId = null;
+                    object oId = null;
                     ScStatisticObjs oStObjs = Current.Objects;
                     List<ObjectId> oIds = new List<ObjectId>();
                     List<ListViewItem> lstItems = new List<ListViewItem>();
@@ -366,7 +366,7 @@ namespace braraVia.Forms
                 pgProgress.Maximum = selItems.Count;
                 pgProgress.Visible = true;
 
-                ObjectId? oId = null;
+                object oId = null;
                 _SuppressRebuildTree = true;
                 _HasDeletedObjects = false;
 
@@ -428,7 +428,7 @@ namespace braraVia.Forms
                     pgProgress.Maximum = selItems.Count;
                     pgProgress.Visible = true;
 
-                    ObjectId? oId = null;
+                    object oId = null;
                     _SuppressRebuildTree = true;
                     _HasDeletedObjects = false;
 
@@ -514,7 +514,7 @@ namespace braraVia.Forms
                     // starts.
                     statusBar.Refresh();
 
-                    ObjectId? oId = null;
+                    object oId = null;
                     _SuppressRebuildTree = true;
                     _HasDeletedObjects = false;
 

@@ -11,7 +11,6 @@ using braraVia.AutoCAD;
 using braraVia.SelraTix;
 using braraVia.SelraTix.Layouts;
 using AutoCADColor = Autodesk.AutoCAD.Colors.Color;
-using AutoCADColorMethods = Autodesk.AutoCAD.Colors.ColorMethods;
 using ScDBRecords = braraVia.Analyse.Statistic;
 using View = braraVia.AutoCAD.View;
 

@@ -641,7 +641,6 @@ namespace braraVia.Forms
 
                             pgProgress.PerformStep();
                         }
-                        return null;
                     });
                 }
 
@@ -700,7 +699,6 @@ namespace braraVia.Forms
 
                             pgProgress.PerformStep();
                         }
-                        return null;
                     });
                 }
                 if (_HasDeletedObjects)
@@ -769,7 +767,6 @@ namespace braraVia.Forms
                                     }
                                 pgProgress.PerformStep();
                             }
-                            return null;
                         });
                     }
                     // The suppression flags are cleared before the full rebuild, because erased

@@ -3,8 +3,8 @@ using braraVia.AutoCAD;
 using braraVia.Analyse;
 using braraVia.Common;
 using braraVia.Office;
-using braraVia.Projects;
 using braraVia.Properties;
+using Version = braraVia.Properties.Version;
 using Autodesk.AutoCAD.DatabaseServices;
 using AnchorStyles = System.Windows.Forms.AnchorStyles;
 using ColumnClickEventArgs = System.Windows.Forms.ColumnClickEventArgs;
@@ -512,7 +512,7 @@ namespace braraVia.Forms
 		{
 			// A null result means no table was written. In that case no prompt is shown and focus
 			// stays where it is.
-			string mTable = Export.ReportSummaryDatabase(Current.AcadDoc.Name, null);
+			string mTable = Export.ReportSummaryDatabase(null);
 			if (mTable != null)
 			{
 				if (MsgBox.Ask("Ich habe die Übersicht in die Datei " + mTable + " exportiert, " + SelraTix.ScProduct.ScUserName + ".\nSoll ich das Dokument jetzt öffnen?", Version.Name + "-Statistik", false))

@@ -9,6 +9,8 @@ using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.Runtime;
 using Autodesk.AutoCAD.Windows;
 using CloseReason = System.Windows.Forms.CloseReason;
+using Convert = System.Convert;
+using Version = braraVia.Properties.Version;
 
 using braraVia.SelraTix;
 using braraVia.Common;
@@ -20,7 +22,7 @@ namespace braraVia.Forms
 {
     //====================================================================================================
     /// <summary>Statistik-Palette für die Anzeige der Statistik der aktuellen Zeichnung.</summary>
-    public static class StatisticPalette
+    public static partial class StatisticPalette
     {
     #region Felder
         private static PaletteSet  _Palette       = null;
@@ -319,7 +321,7 @@ namespace braraVia.Forms
                     _Palette.Help += new PaletteSetHelpEventHandler(OnHelp);
                     _Palette.PaletteActivated += new PaletteActivatedEventHandler(OnTabActivated);
                     Acad.Core.Application.DocumentManager.DocumentActivated += new DocumentCollectionEventHandler(OnDocActivated);
-                    byte[] arrIcon = (byte[])Resources.ResourceManager.GetObject("icoProduct_bytes");
+                    byte[] arrIcon = (byte[])Properties.Resources.ResourceManager.GetObject("icoProduct_bytes");
                     if (arrIcon != null && arrIcon.Length != 0)
                     {
                         using (MemoryStream oMemory = new MemoryStream(arrIcon))
@@ -354,7 +356,7 @@ namespace braraVia.Forms
                 {
                     // An existing palette takes its icon directly from the resources, without the
                     // byte conversion.
-                    _Palette.Icon = Resources.icoProduct;
+                    _Palette.Icon = Properties.Resources.icoProduct;
                     _Palette.Name = Version.Name + "-Statistik";
                     _Palette.Visible = true;
                     Redraw();

@@ -12,6 +12,7 @@ using braraVia.ADO;
 using braraVia.Common;
 using braraVia.Forms;
 using braraVia.SelraTix;
+using Convert = System.Convert;
 
 namespace braraVia
 {

@@ -46,7 +46,7 @@ public partial class ScFunctions : IExtensionApplication
     {
       var crs_uri = String.Empty;
       var crs_epsg = String.Empty;
-      if(CoordinateSystem.GetCrs(Docs.CurrentDb, ref crs_uri, ref crs_epsg))
+      if(CoordinateSystem.GetCrs(Docs.CurrentDb, out crs_uri, out crs_epsg))
       {
         rb = new ResultBuffer();
         if(!String.IsNullOrEmpty(crs_uri)) rb.Add(new TypedValue((int)LispDataType.Text, crs_uri));
@@ -69,7 +69,7 @@ public partial class ScFunctions : IExtensionApplication
     {
       var crs_uri = String.Empty;
       var crs_epsg = String.Empty;
-      if(!CoordinateSystem.GetCrs(Docs.CurrentDb, ref crs_uri, ref crs_epsg)) return null;
+      if(!CoordinateSystem.GetCrs(Docs.CurrentDb, out crs_uri, out crs_epsg)) return null;
       if(!String.IsNullOrEmpty(crs_epsg)) return "srsName=\"EPSG:"+crs_epsg+"\"";
       if(!String.IsNullOrEmpty(crs_uri))
       {

@@ -86,6 +86,7 @@ namespace braraVia
         /// <summary> Methode für den .NET Bundle-Support </summary>
         public void Initialize()
         {
+            CleanupSettings.ReadFromDwg = keys => GlobalSettingUtils.Read(Docs.CurrentDb, keys);
             // Load messages are written to the editor of the current document.
             Docs.CurrentEd.WriteMessage("\n" + Properties.Version.Name + "-Funktionsbibliothek wird geladen...");
 

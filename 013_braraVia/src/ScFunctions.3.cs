@@ -129,7 +129,7 @@ namespace braraVia
                     PointMonitorEventHandler pmh = (object sender, PointMonitorEventArgs e) =>
                     {
                         oLine.StartPoint = e.Context.ComputedPoint;
-                        oLine.EndPoint = lstPoints.Nearest(oLine.StartPoint);
+                        oLine.EndPoint = Points.Nearest(lstPoints, oLine.StartPoint);
 
                         _TM.UpdateTransient(oLine, lstViews);
                         
@@ -155,7 +155,7 @@ namespace braraVia
                     {
                         // The clicked point is snapped to the nearest candidate, so the result is
                         // always one of the offered points and never the raw click.
-                        p3dFoundPoint = lstPoints.Nearest(ppr.Value);
+                        p3dFoundPoint = Points.Nearest(lstPoints, ppr.Value);
                         boFoundPoint = true;
                     }
 

@@ -611,9 +611,9 @@ namespace braraVia
                             var vals = new TypedValueCollection();
                             foreach (ObjectId o in lstObjs)
                             {
-                                vals.Add(LispDataType.ObjectId, o);
+                                vals.Add(o);
                             }
-                            vals.Add(LispDataType.ObjectId, plDrawId);
+                            vals.Add(plDrawId);
                             rb = vals.ToResultBuffer();
                         }
                     });

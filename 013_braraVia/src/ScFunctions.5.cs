@@ -15,7 +15,6 @@ using braraVia.AutoCAD;
 using braraVia.ProjProject;
 using braraVia.DIB;
 using braraVia.Common;
-using R = ScResources.Resources;
 
 #pragma warning disable 1591
 
@@ -43,7 +42,7 @@ namespace braraVia
                 // entity gives an empty result.
                 if (!Objects.Erased(nObj)) TransactionHelper.Run(delegate(Transaction tr)
                 {
-                    resultCollector.AddRange(tr.GetObject(nObj, OpenMode.ForRead).GetPline2dCollection());
+                    resultCollector.AddRange(new PlineSegmentCollection(nObj).AsList());
                 });
             }
             else if (iValCount == 3 && tvArr[0].TypeCode == (short)LispDataType.ObjectId && tvArr[1].TypeCode == (short)LispDataType.Point3d && tvArr[2].TypeCode == (short)LispDataType.Point3d)
@@ -58,11 +57,11 @@ namespace braraVia
                     Curve cCurve = tr.GetObject(nObj, OpenMode.ForRead) as Curve;
                     if (cCurve != null)
                     {
-                        PlineSegmentCollection pColl = new PlineSegmentCollection(cCurve, ptStart, ptEnd);
-                        resultCollector.AddRange(pColl.ToLispValues());
-                        // Dispose is called only after ToLispValues has copied the segments into
+                        PlineSegmentCollection pColl = new PlineSegmentCollection(cCurve).GetSegments(ptStart, ptEnd);
+                        resultCollector.AddRange(pColl.AsList());
+                        // Clear is called only after AsList has copied the segments into
                         // resultCollector. Moving it earlier would lose the segment data.
-                        pColl.Dispose();
+                        pColl.Clear();
                     }
                 });
             }
@@ -78,9 +77,9 @@ namespace braraVia
                     Curve cCurve = tr.GetObject(nObj, OpenMode.ForRead) as Curve;
                     if (cCurve != null)
                     {
-                        PlineSegmentCollection pColl = new PlineSegmentCollection(cCurve, ptStart, ptEnd, ptMid);
-                        resultCollector.AddRange(pColl.ToLispValues());
-                        pColl.Dispose();
+                        PlineSegmentCollection pColl = new PlineSegmentCollection(cCurve).GetSegments(ptStart, ptEnd, ptMid);
+                        resultCollector.AddRange(pColl.AsList());
+                        pColl.Clear();
                     }
                 });
             }
@@ -96,9 +95,9 @@ namespace braraVia
                     Curve cCurve = tr.GetObject(nObj, OpenMode.ForRead) as Curve;
                     if (cCurve != null)
                     {
-                        PlineSegmentCollection pColl = new PlineSegmentCollection(cCurve, ptStart, ptEnd, nDir);
-                        resultCollector.AddRange(pColl.ToLispValues());
-                        pColl.Dispose();
+                        PlineSegmentCollection pColl = new PlineSegmentCollection(cCurve).GetSegments(ptStart, ptEnd, nDir);
+                        resultCollector.AddRange(pColl.AsList());
+                        pColl.Clear();
                     }
                 });
             }
@@ -110,7 +109,7 @@ namespace braraVia
                     Curve cCurve = tr.GetObject(nObj, OpenMode.ForRead) as Curve;
                     if (cCurve != null)
                         resultCollector.AddRange(
-                            cCurve.GetPline2dCollection());
+                            new PlineSegmentCollection(cCurve).AsList());
                 });
             }
             return resultCollector.ToResultBuffer();
@@ -161,7 +160,7 @@ namespace braraVia
                         Curve curve = tr.GetObject((ObjectId)arrVals[0].Value, OpenMode.ForRead) as Curve;
                         if (curve != null)
                         {
-                            isClockwise = curve.IsClockwise();
+                            isClockwise = Pline.IsClockwise(curve);
                             curve.Dispose();
                         }
                     });
@@ -181,7 +180,7 @@ namespace braraVia
                             coll.Add((Point3d)tvl.Value);
                         else { ok = false; break; }
                     }
-                    if (ok) isClockwise = coll.IsClockwise();
+                    if (ok) isClockwise = Points.IsClockwise(coll);
                 }
             }
             return isClockwise;

@@ -19,8 +19,8 @@ using braraVia;
 using braraVia.AutoCAD;
 using braraVia.Analyse;
 using braraVia.SelraTix;
-using braraVia.Projects;
 using braraVia.Common;
+using View = braraVia.AutoCAD.View;
 
 namespace braraVia
 {

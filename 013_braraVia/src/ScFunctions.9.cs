@@ -21,7 +21,7 @@ namespace braraVia
     /// Exposes the object manager to AutoLISP. Each function logs its raw arguments and starts a
     /// protocol first; argument shapes that are not recognised generally yield nil.
     /// </summary>
-    public class ScFunctions : Autodesk.AutoCAD.Runtime.IExtensionApplication
+    public partial class ScFunctions : Autodesk.AutoCAD.Runtime.IExtensionApplication
     {
         #region Commands / LISP-Functions
 

@@ -618,7 +618,7 @@ namespace braraVia
                 TransactionHelper.RunIn(Docs.CurrentDb, delegate(Transaction trans)
                 {
                     var dbDic = trans.GetObject(nDic, OpenMode.ForRead) as DBDictionary;
-                    if (dbDic != null) names = dbDic.GetNames();
+                    if (dbDic != null) names = ExtDic.GetNames(dbDic);
                 });
 
                 var typs = new TypedValueCollection();

@@ -18,7 +18,7 @@ namespace braraVia.Analyse
   /// A list of statistic entries with sorting, polygon checks and an island calculation. The island
   /// step uses the static geometry cache, so two island runs must not overlap.
   /// </summary>
-  public class ScStatisticObjs : List<ScStatisticObj>
+  public partial class ScStatisticObjs : List<ScStatisticObj>
   {
     /// <summary>
     /// Holds the outline data of the closed polygons only while UpdateIslands runs, and is null

@@ -14,6 +14,7 @@ using Autodesk.AutoCAD.EditorInput;
 using braraVia.Resources;
 using braraVia.AutoCAD;
 using braraVia.Properties;
+using Version = braraVia.Properties.Version;
 
 namespace braraVia.Analyse
 {

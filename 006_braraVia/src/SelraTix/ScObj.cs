@@ -11,7 +11,7 @@ namespace braraVia.SelraTix;
 /// Diese Klasse kann für Codes aus lokalen (nicht eingebundenen) Profilen verwendet werden.
 /// Beim Einlesen aus der Datenbank werden die nicht vorhandenen Codes automatisch durch die aktuelle Datenbank ersetzt.
 /// </remarks>
-public class ScObj : ScObjData
+public partial class ScObj : ScObjData
 {
   private string _ObjectName = "";
 

@@ -1,0 +1,11 @@
+// Namespaces that the ScFunctions files import; no type of them is used.
+namespace braraVia.ScMath { }
+namespace braraVia.DB { }
+namespace braraVia.DIB { }
+namespace braraVia.ProjProject { }
+namespace braraVia.SelraTix.Profiles { }
+namespace braraVia.AutoCAD.Extensions { }
+namespace braraVia.AutoCAD.Interfaces { }
+namespace braraVia.AutoCAD.ObjectEditor { }
+namespace braraVia.AutoCAD.ProjectExplorer { }
+namespace Autodesk.AutoCAD.DatabaseServices.Filters { }
