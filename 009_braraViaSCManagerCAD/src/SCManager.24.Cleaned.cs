@@ -29,7 +29,7 @@ using DataColumn = System.Data.DataColumn;
 using DataRow = System.Data.DataRow;
 
 namespace braraVia.SCManager.CAD {
-    public class SCManager4CAD : IExtensionApplication {
+    public partial class SCManager4CAD : IExtensionApplication {
         private bool m_NewProfiles = false;
         private DocumentCollection docMgr = Application.DocumentManager;
         private Document doc = Application.DocumentManager.CurrentDocument;
@@ -323,7 +323,7 @@ namespace braraVia.SCManager.CAD {
             if (File.Exists(Path.Combine(tmpDir, "OED_OBJECTS.XML"))) {
                 System.Data.SQLite.SQLiteConnection scon = new System.Data.SQLite.SQLiteConnection();
                 scon.ConnectionString =
-                    "Data Source=" + JALVOVO.ChkDBFileName(Path.Combine(SCStd.GetDBKDir(), "SCObjects.DB"));
+                    "Data Source=" + JALVOVO.ChkDBFileName(Path.Combine(SCStd.GetDBKDir(), "SCObjects.db"));
                 scon.Open();
                 System.Data.SQLite.SQLiteCommand com = new System.Data.SQLite.SQLiteCommand(scon);
                 DataSet dsXML = new DataSet();
@@ -1239,7 +1239,7 @@ namespace braraVia.SCManager.CAD {
                         }
 
                         if (defVal.Length > 0) {
-                            retVal = SCStd.GetUserSettingAsString(iniSection, iniKey, defVal);
+                            retVal = SCStd.GetDefaultUserSettingAsString(iniSection, iniKey, defVal);
                         }
                         else {
                             retVal = SCStd.GetUserSettingAsString(iniSection, iniKey);
@@ -2022,7 +2022,7 @@ namespace braraVia.SCManager.CAD {
                                          DateTime.Today.Day.ToString().PadLeft(2, '0') +
                                          DateTime.Now.Hour.ToString().PadLeft(2, '0') +
                                          DateTime.Now.Minute.ToString().PadLeft(2, '0') +
-                                         DateTime.Now.Second.ToString().PadLeft(2, '0') + "\\";
+                                         DateTime.Now.Second.ToString().PadLeft(2, '0') + Path.DirectorySeparatorChar;
                     using (XmlWriter xml = XmlWriter.Create(Path.Combine(SCStd.GetDBKDir(), "ArchivRestore.xml"))) {
                         try {
                             xml.WriteStartDocument();
@@ -2054,9 +2054,9 @@ namespace braraVia.SCManager.CAD {
                             string projektName = items.First().Value;
                             xml.WriteElementString("ProjectName", projektName);
                             bool toProject = false;
-                            using (JALVOVO db = new JALVOVO(Path.Combine(SCStd.GetProjectDBDir(), "SCPROJEKTE.DB"),
+                            using (JALVOVO db = new JALVOVO(Path.Combine(SCStd.GetProjectDBDir(), "SCProjekte.db"),
                                        "PROJEKTE")) {
-                                if (db.Exists("PNAME", projektName)) {
+                                if (db.Exists("NAME", projektName)) {
                                     if (MessageBox.Show("Ich habe das Projekt " + projektName +
                                                         " bereits in der Projektliste gefunden.\n Soll ich die Daten in das bestehende Projekt integrieren?",
                                             "Projektimport",
@@ -2087,7 +2087,7 @@ namespace braraVia.SCManager.CAD {
                                     el = item.Element("DBFieldName");
                                     string tabTitle = el.Value;
                                     if (toProject) {
-                                        string projektDir = (string)db.GetValue(tabTitle, "PNAME='" + SqlText(projektName) + "'");
+                                        string projektDir = (string)db.GetValue(tabTitle, "NAME='" + SqlText(projektName) + "'");
                                         fileItems.Add(new[] { tabTitle, projektDir });
                                         colDir.Add(tabTitle, projektDir);
                                     }
@@ -2100,7 +2100,7 @@ namespace braraVia.SCManager.CAD {
                                 if (!toProject) {
                                     // Projekt anlegen
                                     string insProject =
-                                        "insert into projekte (NAME,BEARBEITER,BEARB_NAME,ERZEUGER,ERZ_NAME,K_PFAD,M_PFAD,R_PFAD,S_PFAD,T_PFAD,Z_PFAD) values ('{0}','{1}','{2}','{3}','{4}','{5}','{6}','{7}','{8}','{9}','{10}','{11}')";
+                                        "insert into projekte (NAME,BEARBEITER,BEARB_NAME,ERZEUGER,ERZ_NAME,K_PFAD,M_PFAD,R_PFAD,S_PFAD,T_PFAD,Z_PFAD) values ('{0}','{1}','{2}','{3}','{4}','{5}','{6}','{7}','{8}','{9}','{10}')";
                                     string kPath = colDir.FirstOrDefault(x => x.Key == "K_PFAD").Value.ToString();
                                     xml.WriteStartElement("ProjectCreate");
                                     try {
@@ -2313,7 +2313,7 @@ namespace braraVia.SCManager.CAD {
                             List<string> supportPaths = GetAcadSupportPath();
                             // Bloecke
                             xml.WriteStartElement("BlockFiles");
-                            string strDir = supportPaths.Find(s => s.ToUpper().EndsWith("\\GFK\\"));
+                            string strDir = supportPaths.Find(s => s.ToUpper().EndsWith(Path.DirectorySeparatorChar + "GFK" + Path.DirectorySeparatorChar));
                             if (!Directory.Exists(strDir)) {
                                 Directory.CreateDirectory(strDir);
                             }
@@ -2356,7 +2356,7 @@ namespace braraVia.SCManager.CAD {
                             xml.WriteEndElement();
                             // Schraffuren
                             xml.WriteStartElement("HatchFiles");
-                            strDir = supportPaths.Find(s => s.ToUpper().EndsWith("\\PAT\\"));
+                            strDir = supportPaths.Find(s => s.ToUpper().EndsWith(Path.DirectorySeparatorChar + "PAT" + Path.DirectorySeparatorChar));
                             if (!Directory.Exists(strDir)) {
                                 Directory.CreateDirectory(strDir);
                             }
@@ -2388,7 +2388,7 @@ namespace braraVia.SCManager.CAD {
                             xml.WriteEndElement();
                             // Linientypen
                             xml.WriteStartElement("LineTypeFiles");
-                            strDir = supportPaths.Find(s => s.ToUpper().EndsWith("\\LIN\\"));
+                            strDir = supportPaths.Find(s => s.ToUpper().EndsWith(Path.DirectorySeparatorChar + "LIN" + Path.DirectorySeparatorChar));
                             if (!Directory.Exists(strDir)) {
                                 Directory.CreateDirectory(strDir);
                             }
@@ -2526,7 +2526,7 @@ namespace braraVia.SCManager.CAD {
             Editor ed = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor;
             TransmittalOperation obj =
                 (TransmittalOperation)Activator.CreateInstance(
-                    Type.GetTypeFromCLSID(new Guid("A994CA23-17EB-4C43-8345-EDEE893F2186")));
+                    typeof(TransmittalOperationClass));
             string fName = FileName;
             List<string[]> lstSC = new List<string[]>();
             ed.WriteMessage("Ich analysiere die Datei " + fName + "\n");
@@ -2615,12 +2615,6 @@ namespace braraVia.SCManager.CAD {
         private string m_ProjectID = string.Empty;
         private IntPtr m_BalanceHandle = IntPtr.Zero;
         private string m_BalanceType = string.Empty;
-
-        [DllImport("user32.dll")]
-        public static extern int SendMessage(IntPtr hWnd, uint wMsg, IntPtr wParam, IntPtr lParam);
-
-        [DllImport("user32.dll")]
-        public static extern IntPtr FindWindow(string lpClassName, string lpWindowName);
 
         private DocumentLock m_docLock = null;
         private readonly List<string> m_UsedProfiles = new List<string>();

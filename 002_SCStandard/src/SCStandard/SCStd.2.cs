@@ -580,9 +580,9 @@ namespace SCStandard
         {
             string PRDIR = GetUserSettingAsString("PROJEKTE", "PROJEKTVERZEICHNIS");
             // Without a valid project folder, DBK is used. The returned path always ends with a
-            // backslash.
+            // directory separator.
             if (PRDIR == "" || !Directory.Exists(PRDIR)) PRDIR = GetDBKDir();
-            if (!PRDIR.EndsWith("\\")) PRDIR = PRDIR + "\\";
+            if (!PRDIR.EndsWith(Path.DirectorySeparatorChar.ToString())) PRDIR += Path.DirectorySeparatorChar;
             return PRDIR;
         }
 

@@ -618,9 +618,8 @@ namespace SCStandard
                     using (JALVOVO SCObjects = new JALVOVO(Path.Combine(GetDBKDir(), "SCObjects"), "OBJEKTE"))
                     {
                         string Filter = "UNIQUEID='" + EscapeSqlValue(UniqueID) + "'";
-                        // Without a code list this is "CODE_NR= DESC", passed on as the sort
-                        // clause as it stands.
-                        string OrderBy = "CODE_NR=" + " DESC";
+                        // Without a code list the objects are sorted by their code.
+                        string OrderBy = "CODE_NR";
                         if (ExportCodes.Length > 0)
                         {
                             // The codes are re-quoted and escaped, so the IN list and the sort

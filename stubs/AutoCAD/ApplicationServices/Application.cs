@@ -104,8 +104,8 @@ namespace Autodesk.AutoCAD.ApplicationServices
         public static object AcadApplication { get; } = new Interop.AcadApplication();
 
         private static Windows.Window _main;
-        /// <summary>The host's main window, a hidden form that owns the dialogs.</summary>
-        public static Windows.Window MainWindow => _main ?? (_main = new Windows.Window(new System.Windows.Forms.Form { Text = "AutoCAD", ShowInTaskbar = false }));
+        /// <summary>The host's main window, a form that owns the dialogs, shown as the host shows it.</summary>
+        public static Windows.Window MainWindow => _main ?? (_main = new Windows.Window(new System.Windows.Forms.Form { Text = "AutoCAD", ShowInTaskbar = false, Visible = true }));
         public static Windows.StatusBar StatusBar { get; } = new Windows.StatusBar();
 
         /// <summary>Menus come from the loaded CUI files; the stand-in has none, so it says so.</summary>

@@ -102,6 +102,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
             List<TypedValue> cur = null;
             foreach (var tv in data)
             {
+                if (tv.TypeCode == (short)DxfCode.XDataStart) continue; // the -3 marker that may open the list
                 if (tv.TypeCode == (short)DxfCode.ExtendedDataRegAppName) res[(string)tv.Value] = cur = new List<TypedValue>();
                 else if (cur == null) throw Err.Of(ErrorStatus.BadDxfSequence);
                 cur.Add(tv);

@@ -265,11 +265,27 @@ namespace Autodesk.AutoCAD.DatabaseServices
             foreach (ObjectId id in ids)
             {
                 if (!(id.Obj is Entity e) || e.IsErased) continue;
-                var c = (Entity)e.Clone();
-                c.CopyTableRefs(target);
+                var c = CopyTo(target, e);
                 c.TransformBy(move);
                 ms.AppendEntity(c);
             }
+        }
+
+        /// <summary>A copy of the entity for the target drawing, which gets the layer, linetype and block definition it names.</summary>
+        static Entity CopyTo(Database target, Entity e)
+        {
+            var c = (Entity)e.Clone();
+            c.CopyTableRefs(target);
+            if (!(c is BlockReference br && br.BlockTableRecord.Obj is BlockTableRecord src)) return c;
+            var bt = target.TableOf<BlockTable>(target.BlockTableId);
+            if (!bt.Has(src.Name))
+            {
+                var btr = new BlockTableRecord { Name = src.Name, Origin = src.Origin };
+                bt.ForceWrite(); bt.Add(btr); btr.ForceWrite();
+                foreach (ObjectId id in src) if (id.Obj is Entity s && !s.IsErased) btr.AppendEntity(CopyTo(target, s));
+            }
+            br.BlockTableRecord = bt[src.Name];
+            return c;
         }
 
         /// <summary>Clones the objects into the owner (a block table record); the mapping lists the pairs.</summary>

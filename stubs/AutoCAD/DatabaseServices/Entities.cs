@@ -151,8 +151,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
             AssertWrite();
             _loops.Add((loopType, dbObjIds.Cast<ObjectId>().SelectMany(i => ((Entity)i.Obj).Pieces()).ToList()));
         }
-        /// <summary>A loop of boundary entities that are not in the drawing.</summary>
-        public void AppendLoop(HatchLoopTypes loopType, IEnumerable<Entity> entities) { AssertWrite(); _loops.Add((loopType, entities.SelectMany(e => e.Pieces()).ToList())); }
+        /// <summary>A loop of boundary entities that are not in the drawing; their zero-length pieces draw nothing and are left out.</summary>
+        public void AppendLoop(HatchLoopTypes loopType, IEnumerable<Entity> entities) { AssertWrite(); _loops.Add((loopType, entities.SelectMany(e => e.Pieces()).Where(p => !(p is LineSegment3d l && l.Length == 0)).ToList())); }
         /// <summary>The host computes the pattern lines; the stand-in checks that each loop closes.</summary>
         public void EvaluateHatch(bool underEstimateNumLines)
         {

@@ -47,7 +47,10 @@ namespace Autodesk.AutoCAD.Host
             if (_click == null) lock (_queued) if (_queued.Count > 0) _click = _queued.Dequeue();
             if (_click == null && !_stdin.TryTake(out _click)) { if (_stdin.IsCompleted) dlg.Close(); return; }
             var button = Buttons(dlg).FirstOrDefault(b => b.Text.Replace("&", "").Equals(_click, StringComparison.OrdinalIgnoreCase) || b.Name == _click);
-            var box = dlg.ActiveControl is WinForms.TextBox || dlg.ActiveControl is WinForms.ComboBox ? dlg.ActiveControl : null;
+            var box = dlg.ActiveControl is WinForms.TextBox || dlg.ActiveControl is WinForms.ListControl ? dlg.ActiveControl : null;
+            // A number, the dialog's focus elsewhere, goes into its number box as the user types it there.
+            if (button == null && box == null && decimal.TryParse(_click, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out decimal num) && dlg.Controls.OfType<WinForms.NumericUpDown>().FirstOrDefault() is WinForms.NumericUpDown upDown)
+            { WriteLine("[" + dlg.Text + "] " + _click); upDown.Value = Math.Max(upDown.Minimum, Math.Min(upDown.Maximum, num)); _click = null; return; }
             if (button == null && box != null) { WriteLine("[" + dlg.Text + "] " + _click); box.Text = _click; _click = null; }
             else if (button == null) { WriteLine("[" + dlg.Text + "] no button " + _click); _click = null; }
             else if (button.Enabled) { WriteLine("[" + dlg.Text + "] " + _click); _click = null; dlg.BeginInvoke((Action)button.PerformClick); }

@@ -1,5 +1,5 @@
 // Stand-in for the AutoCAD host's own commands that make input and show output: LINE, PLINE,
-// CIRCLE, POINT, TEXT, BLOCK, INSERT, REGION, BOX, XDATA, LAYER, LIST, SAVE, OPEN and NETLOAD. Part of the host stand-in in stubs/AutoCAD.
+// CIRCLE, POINT, TEXT, MTEXT, BLOCK, INSERT, REGION, BOX, XDATA, LAYER, LIST, SAVE, OPEN and NETLOAD. Part of the host stand-in in stubs/AutoCAD.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -27,6 +27,7 @@ namespace Autodesk.AutoCAD.Host
                 case "CIRCLE": return Circle;
                 case "POINT": return Point;
                 case "TEXT": return Text;
+                case "MTEXT": return MultilineText;
                 case "BLOCK": return Block;
                 case "INSERT": return Insert;
                 case "REGION": return Region;
@@ -127,6 +128,15 @@ namespace Autodesk.AutoCAD.Host
             if (s.Status == PromptStatus.OK) Append(new DBText { Position = p.Value, Height = height, TextString = s.StringResult });
         }
 
+        /// <summary>The command line form of MTEXT: insertion point and contents with their format codes (\P a new paragraph).</summary>
+        private static void MultilineText()
+        {
+            var p = Ed.GetPoint("\nSpecify insertion point: ");
+            if (p.Status != PromptStatus.OK) return;
+            var s = Ed.GetString("\nEnter text: ");
+            if (s.Status == PromptStatus.OK) Append(new MText { Location = p.Value, Contents = s.StringResult });
+        }
+
         /// <summary>The command line form of BLOCK: the selected entities become the block's, relative to its base point.</summary>
         private static void Block()
         {
@@ -206,8 +216,10 @@ namespace Autodesk.AutoCAD.Host
         /// <summary>The command line form of XDATA (Express Tools): a text of an application, registered if new, on an entity.</summary>
         private static void XData()
         {
-            var e = Ed.GetEntity("\nSelect object: ");
-            if (e.Status != PromptStatus.OK) return;
+            // Any object by its handle (the named objects dictionary too), an entity also by L.
+            var e = Ed.GetString("\nSelect object: ");
+            ObjectId id = e.Status == PromptStatus.OK ? Ed.Resolve(e.StringResult) : ObjectId.Null;
+            if (id.IsNull) return;
             var app = Ed.GetString("\nEnter application name: ");
             if (app.Status != PromptStatus.OK || app.StringResult.Length == 0) return;
             var text = Ed.GetString("\nEnter string value: ");
@@ -223,7 +235,7 @@ namespace Autodesk.AutoCAD.Host
                     rat.Add(rec);
                     tr.AddNewlyCreatedDBObject(rec, true);
                 }
-                tr.GetObject(e.ObjectId, OpenMode.ForWrite).XData = new ResultBuffer(new TypedValue(1001, app.StringResult), new TypedValue(1000, text.StringResult));
+                tr.GetObject(id, OpenMode.ForWrite).XData = new ResultBuffer(new TypedValue(1001, app.StringResult), new TypedValue(1000, text.StringResult));
                 tr.Commit();
             }
         }

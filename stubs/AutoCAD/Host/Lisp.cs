@@ -19,7 +19,7 @@ using CoreApp = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 
 namespace Autodesk.AutoCAD.Host
 {
-    internal static class Lisp
+    internal static partial class Lisp
     {
         private sealed class Sym { public string Name; public override string ToString() => Name; }
         private sealed class Dotted { public object Car, Cdr; }
@@ -127,6 +127,7 @@ namespace Autodesk.AutoCAD.Host
                             }
                             return v;
                     }
+                    if (VisualLisp(head, args, out object vl)) return vl;
                     if (head.StartsWith("C:") && Program.Commands.ContainsKey(head.Substring(2))) { Program.Run(head.Substring(2)); return null; }
                     if (!Program.LispFunctions.TryGetValue(head, out MethodInfo m)) throw new MissingMethodException("no function definition: " + head);
                     ResultBuffer rb = null;

@@ -19,6 +19,7 @@ namespace Autodesk.AutoCAD.Internal
                 new DatabaseServices.TypedValue(5, o.Handle.ToString()), new DatabaseServices.TypedValue(330, o.OwnerId));
             if (o is DatabaseServices.Entity e) rb.Add(new DatabaseServices.TypedValue(8, e.Layer));
             if (o is DatabaseServices.Xrecord x && x.Data != null) foreach (var tv in x.Data) rb.Add(tv);
+            if (o is DatabaseServices.VlispLData l) foreach (var tv in l.Data) rb.Add(tv);
             return rb;
         }
     }

@@ -113,6 +113,7 @@ namespace Autodesk.AutoCAD.Runtime
             ["ViewportTableRecord"] = new[] { "AcDbViewportTableRecord", "VPORT" }, ["ViewTableRecord"] = new[] { "AcDbViewTableRecord", "VIEW" },
             ["DrawOrderTable"] = new[] { "AcDbSortentsTable", "SORTENTSTABLE" }, ["DBObject"] = new[] { "AcDbObject", "" },
             ["DBVisualStyle"] = new[] { "AcDbVisualStyle", "VISUALSTYLE" }, ["Drawable"] = new[] { "AcGiDrawable", "" }, ["GeoLocationData"] = new[] { "AcDbGeoData", "GEODATA" },
+            ["VlispLData"] = new[] { "vlo_VL", "VLO-VL" },
         };
 
         private RXClass(string name, string dxfName, RXClass parent) { Name = name; DxfName = dxfName; MyParent = parent; }
