@@ -733,23 +733,23 @@ namespace braraVia.AutoCAD
               switch (oVar.Attributes["type"].Value)
               {
               case "Point2d":
-                Autodesk.AutoCAD.Geometry.Point2d ptD2 = Points.ToPoint2d(oVar.Value);
+                Autodesk.AutoCAD.Geometry.Point2d ptD2 = Points.ToPoint2d(oVar.InnerText);
                 objVal = ptD2;
                 break;
               case "Point3d":
-                Autodesk.AutoCAD.Geometry.Point3d ptD3 = Points.ToPoint3d(oVar.Value);
+                Autodesk.AutoCAD.Geometry.Point3d ptD3 = Points.ToPoint3d(oVar.InnerText);
                 objVal = ptD3;
                 break;
               case "Int16":
-                Int32 nVal = 0;
+                Int32 nVal = Int32.Parse(oVar.InnerText, System.Globalization.CultureInfo.InvariantCulture);
                 objVal = nVal;
                 break;
               case "Double":
-                Double dVal = 0;
+                Double dVal = Double.Parse(oVar.InnerText, System.Globalization.CultureInfo.InvariantCulture);
                 objVal = dVal;
                 break;
               case "String":
-                objVal = oVar.Value;
+                objVal = oVar.InnerText;
                 break;
               }
 

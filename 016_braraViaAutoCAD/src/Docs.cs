@@ -34,8 +34,8 @@ namespace braraVia.AutoCAD
                 if (result == "")
                     result = Application.GetSystemVariable("DWGPREFIX").ToString();
                 // Always ends with a backslash so a file name can be appended directly.
-                if (result.Substring(result.Length - 1) != "\\")
-                    result += "\\";
+                if (result.Substring(result.Length - 1) != Path.DirectorySeparatorChar.ToString())
+                    result += Path.DirectorySeparatorChar;
                 return result;
             }
         }

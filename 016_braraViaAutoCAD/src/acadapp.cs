@@ -262,7 +262,7 @@ namespace braraVia.AutoCAD
 				string strPaths;
 
 				// Lese Registry
-				object oPath = Registry.GetValue(Path.Combine("HKEY_CURRENT_USER", AcadProfileRegKey, "General"), "ACAD", null);
+				object oPath = Registry.GetValue(Path.Combine("HKEY_CURRENT_USER\\" + AcadProfileRegKey, "General"), "ACAD", null);
 				// When the profile has no ACAD value in the registry, the ACAD environment setting
 				// is used instead.
 				if (oPath == null) strPaths = SysVar.GetEnv("ACAD");
@@ -382,7 +382,7 @@ namespace braraVia.AutoCAD
 			// A theme file is chosen from the install folder; the dark one is used only from
 			// release 20 on and when COLORTHEME is 0.
 			string strFile = AcadRel >= 20 && ActiveTheme == Autodesk.AutoCAD.Internal.ColorThemeEnum.Dark ? "DarkTheme.xbel" : "LightTheme.xbel";
-			return DisplayTheme.FromFile(Path.Combine(AcadInstallPath, "Themes\\" + strFile));
+			return DisplayTheme.FromFile(Path.Combine(AcadInstallPath, "Themes", strFile));
 		}
 		/// <summary>
 		/// Rückgabe eines Pfades für eine Datei

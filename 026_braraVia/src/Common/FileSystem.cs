@@ -14,7 +14,7 @@ namespace braraVia.Common
         /// <summary>The path with a trailing backslash.</summary>
         public static string EndWithBackslash(string path)
         {
-            return path.EndsWith("\\") || path.EndsWith("/") ? path : path + "\\";
+            return path.EndsWith("\\") || path.EndsWith("/") ? path : path + Path.DirectorySeparatorChar;
         }
 
         /// <summary>The folder of a file, ending with a backslash ("" without a folder).</summary>
