@@ -194,8 +194,9 @@ namespace braraVia.AutoCAD {
                     if (oColl.Count() > 0) oColl.ToList().ForEach(nObj => Add(nObj.ToTypedValue()));
                 } else {
                     // Add a simple dotted pair
-                    AddDottedPair();
                     base.Add(oValue.ToTypedValue());
+                    AddDottedPair();
+                    return;
                 }
             }
             AddListEnd();
