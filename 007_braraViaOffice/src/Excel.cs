@@ -82,7 +82,7 @@ namespace braraVia.Office
 													// and trimming blanks and quotes leaves the bare exe
 													// path. A path that itself contains '/' would be cut
 													// short.
-													strExec = o.ToString().Split('/')[0].Trim().Trim('"');
+													strExec = o.ToString().Split(new[] { " /" }, 0)[0].Trim().Trim('"');
 												}
 												else 
 												{
@@ -102,7 +102,6 @@ namespace braraVia.Office
 												{
 													step++;
 													Executable = strExec;
-													Type = Type.GetTypeFromProgID(strCurVer);
 													ProgID = strCurVer;
 													ProgGUID = strCLSID;
 													IsInstalled = true;
@@ -298,7 +297,7 @@ namespace braraVia.Office
 					string strMesage = ex.Message;
 				}
 				if (oExcel == null)
-					oExcel = Activator.CreateInstance(Type);
+					oExcel = Microsoft.VisualBasic.Interaction.CreateObject(ProgID);
 				if (oExcel != null)
 					Set (oExcel, "Visible", true);
 				return (oExcel);

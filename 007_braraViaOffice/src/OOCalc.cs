@@ -68,13 +68,13 @@ namespace braraVia.Office
 									{
 										// Strips switches and quotes from the server command line
 										// so that File.Exists receives a bare path.
-										strStdHandle = o.ToString().Split('/')[0].Trim().Trim('"');
+										strStdHandle = o.ToString().Split(new[] { " /" }, 0)[0].Trim().Trim('"');
 										if (File.Exists (strStdHandle))
 										{
 											// This assumes DirectoryOf returns the folder with a
 											// trailing separator, because "scalc.exe" is appended
 											// directly.
-											strExec = Common.FileSystem.DirectoryOf (strStdHandle) + "scalc.exe";
+											strExec = Path.Combine(Path.GetDirectoryName(strStdHandle), "scalc.exe");
 											_IsInstalled = strExec != "" && File.Exists(strExec);
 										}
 										else
@@ -87,7 +87,6 @@ namespace braraVia.Office
 											// Automation goes through the UNO ServiceManager
 											// ProgID, not the document ProgID that was found
 											// above.
-											_ServiceManager = Type.GetTypeFromProgID ("com.sun.star.ServiceManager");
 											_Release = Common.Convert.ToDouble(strVersion);
 											// The product name comes from the file description of
 											// the server exe. "StarCalc" is appended, with a
@@ -164,7 +163,7 @@ namespace braraVia.Office
 					string strMesage = ex.Message;
 				}
 				if (oServMan == null)
-					oServMan = Activator.CreateInstance (_ServiceManager);
+					oServMan = Microsoft.VisualBasic.Interaction.CreateObject ("com.sun.star.ServiceManager");
 				if (oServMan != null)
 				{
 					object[] lstArgs = new object[lstProps.Count];

@@ -125,12 +125,14 @@ namespace braraVia.Analyse
       EntityZ = (oExt.MaxPoint.Z > oExt.MinPoint.Z) ? new Line(oExt.MinPoint, new Autodesk.AutoCAD.Geometry.Point3d(oExt.MinPoint.X, oExt.MinPoint.Y, oExt.MaxPoint.Z)) : null;
     }
 
+    /// <summary>The new entities take the solid's colour and the profile in their XData.</summary>
     public void SetProfile(Transaction _tr, string strProfile)
     {
+      EED.RegApp("SelraTix_OP");
       foreach (Entity oEnt in new[] { EntityInside, EntityBoundary, EntityZ }) {
         if (oEnt == null) continue;
         oEnt.Color = _Color;
-        oEnt.SetEEDString("SelraTix_OP", strProfile);
+        oEnt.XData = new ResultBuffer(new TypedValue(1001, "SelraTix_OP"), new TypedValue(1000, strProfile));
       }
     }
   }

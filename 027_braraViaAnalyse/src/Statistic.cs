@@ -21,7 +21,6 @@ namespace braraVia.Analyse
     static int _ReadSonder = ReadSetting("ScStatisticAnalyseSpecialTypus");
 
     public Document AcadDoc { get; private set; }
-    public string Name { get { return (AcadDoc.Name); } }
     public ScStatisticObjs Objects { get; private set; } = new ScStatisticObjs();
     public ScStatisticObjDefs UsedDefinitions { get; private set; } = new ScStatisticObjDefs();
     public ScStatisticProfs UsedProfiles { get; private set; } = new ScStatisticProfs();
@@ -37,14 +36,13 @@ namespace braraVia.Analyse
     /// <summary>Notes gathered by the error view for the plan report.</summary>
     public static string QuickGVPlan { get; set; } = "";
     /// <summary>The marker kind for an object code; codes without an entry get GCV.</summary>
-    public static Dictionary<string, StatisticErrorType> TypusIndex { get; } = new TypusIndexTable();
+    public static TypusIndexTable TypusIndex { get; } = new TypusIndexTable();
 
-    class TypusIndexTable : Dictionary<string, StatisticErrorType>
+    public class TypusIndexTable : Dictionary<string, StatisticErrorType>
     {
       public new StatisticErrorType this[string strCode]
       {
         get { return ((strCode != null && TryGetValue(strCode, out StatisticErrorType n)) ? n : StatisticErrorType.GCV); }
-        set { base[strCode] = value; }
       }
     }
 

@@ -90,7 +90,7 @@ namespace braraVia.SelraTix
 
 
 		public ScObjData(ScCode oCode) : this(oCode.Prof, oCode.Code)
-		{ }
+		{ _ScData.Count = oCode.Count; }
 
 
 		/// <summary>
