@@ -20,10 +20,6 @@ namespace braraVia.AutoCAD
 			// _VLisp stays null, every call retries, and VLispExecute returns null.
 			if (_VLisp == null)
 			{
-				 // This returns null for an unregistered ProgID. CreateInstance then throws, and
-				 // the catch leaves _VLisp null.
-				 Type oType = Type.GetTypeFromProgID("VL.Application.16");
-
 				try
 				{
 					_VLisp = Marshal2.GetActiveObject("VL.Application.16");
@@ -34,7 +30,7 @@ namespace braraVia.AutoCAD
 				{
 					try
 					{
-						_VLisp = Activator.CreateInstance(oType, false);
+						_VLisp = Microsoft.VisualBasic.Interaction.CreateObject("VL.Application.16");
 					}
 					catch { }
 				}

@@ -1,0 +1,2 @@
+-- Summary of a drawing's planning objects: one row per code (Export.ReportSummaryDatabase).
+CREATE TABLE Summary (ID INTEGER PRIMARY KEY AUTOINCREMENT, PROF_ID TEXT, PROF_NAME TEXT, SC_ID TEXT, SC_NAME TEXT, CODE_SC7 TEXT, TOPOL INTEGER, LEG1 TEXT, LEG2 TEXT, NUMBOFENT INTEGER);
