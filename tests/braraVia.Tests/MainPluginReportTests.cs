@@ -63,14 +63,6 @@ public class MainPluginReportTests
         return lines.ToArray();
     }
 
-    // What the command line answered to the input line
-    static string Answer(string output, string input)
-    {
-        var lines = output.Split('\n').ToList();
-        int i = lines.FindIndex(l => l.EndsWith(": " + input));
-        Assert.True(i >= 0, "no input " + input + " in:\n" + output);
-        return lines[lines.FindIndex(i + 1, l => l.StartsWith("Command:")) - 1];
-    }
 
     [Fact]
     public void M22_ReportSubtractsTheIslandAndWritesSummaryAndDxf()
@@ -80,14 +72,14 @@ public class MainPluginReportTests
             "(selratix_scanalyse_islands (handent \"22\"))", "(selratix_scanalyse_report_analyse)", "(selratix_scanalyse_report_mapdata)",
             "(selratix_scanalyse_report_summary)", $"(sqlite_select \"{db}\" \"select SC_ID, SC_NAME, NUMBOFENT from Summary\")",
             "(selratix_scanalyse_report_writedxf)", "(selratix_scanalyse_report_islandsobjects)", "LIST" }).ToArray());
-        Assert.Equal("((\"AREAOBJ\" . 10000.0) (\"AREAISL\" . 9600.0) (\"ISLANDS\" <Entity name: 25>) (\"IGNORED\") (\"EXCLUDE\"))", Answer(o, "(selratix_scanalyse_islands (handent \"22\"))"));
-        Assert.Contains("((\"HANDLE\" . \"22\") (\"CODE\" . \"1100\") (\"PROF_ID\" . \"" + Prof + "\") (\"AREAOBJ\" . 10000.0) (\"AREA\" . 9600.0))", Answer(o, "(selratix_scanalyse_report_mapdata)"));
+        Assert.Equal("((\"AREAOBJ\" . 10000.0) (\"AREAISL\" . 9600.0) (\"ISLANDS\" <Entity name: 25>) (\"IGNORED\") (\"EXCLUDE\"))", HostRun.Answer(o, "(selratix_scanalyse_islands (handent \"22\"))"));
+        Assert.Contains("((\"HANDLE\" . \"22\") (\"CODE\" . \"1100\") (\"PROF_ID\" . \"" + Prof + "\") (\"AREAOBJ\" . 10000.0) (\"AREA\" . 9600.0))", HostRun.Answer(o, "(selratix_scanalyse_report_mapdata)"));
         Assert.Equal("(((\"SC_ID\" . \"1100\") (\"SC_NAME\" . \"Allgemeines Wohngebiet\") (\"NUMBOFENT\" . 1)) ((\"SC_ID\" . \"1200\") (\"SC_NAME\" . \"Mischgebiet\") (\"NUMBOFENT\" . 1)) " +
-            "((\"SC_ID\" . \"9999\") (\"SC_NAME\" . \"Unbekanntes Objekt: 9999\") (\"NUMBOFENT\" . 1)))", Answer(o, "(sqlite_select \"" + db + "\" \"select SC_ID, SC_NAME, NUMBOFENT from Summary\")"));
+            "((\"SC_ID\" . \"9999\") (\"SC_NAME\" . \"Unbekanntes Objekt: 9999\") (\"NUMBOFENT\" . 1)))", HostRun.Answer(o, "(sqlite_select \"" + db + "\" \"select SC_ID, SC_NAME, NUMBOFENT from Summary\")"));
         // The DXF holds the invalid object only; the island's copy carries the map data of its outer polygon.
-        Assert.Equal("\"" + Path.Combine(dir, "plan.dxf") + "\"", Answer(o, "(selratix_scanalyse_report_writedxf)"));
+        Assert.Equal("\"" + Path.Combine(dir, "plan.dxf") + "\"", HostRun.Answer(o, "(selratix_scanalyse_report_writedxf)"));
         Assert.Contains("VERTEX\n8\n0\n10\n200\n", File.ReadAllText(Path.Combine(dir, "plan.dxf")).Replace("\r", ""));
-        Assert.Equal("(<Entity name: 28>)", Answer(o, "(selratix_scanalyse_report_islandsobjects)"));
+        Assert.Equal("(<Entity name: 28>)", HostRun.Answer(o, "(selratix_scanalyse_report_islandsobjects)"));
         Assert.Contains("Handle = 28\n", o);
         Assert.Contains("(1001 . \"AcMap_E615D161-C9D7-11d3-839F-0060B0FB6B57\") (1071 . 2) (1071 . 1) (1071 . -1)", o);
     }
@@ -97,7 +89,7 @@ public class MainPluginReportTests
     {
         string o = Run(Area(0, 0, 100, "1100").Concat(Area(10, 10, 40, "1200")).Concat(Area(20, 20, 10, "1200")).Concat(Area(60, 60, 10, "1200")).Concat(Area(60, 60, 10, "1100"))
             .Concat(new[] { "(selratix_scanalyse_report_analyse)", "(selratix_scanalyse_report_validpolygons)" }).ToArray());
-        string polygons = Answer(o, "(selratix_scanalyse_report_validpolygons)");
+        string polygons = HostRun.Answer(o, "(selratix_scanalyse_report_validpolygons)");
         // 10000 less the 40x40 and one 10x10 square; the square inside the 40x40 one and the equal one are not subtracted again.
         Assert.Contains("(\"HANDLE\" . \"22\") (\"AREAOBJ\" . 10000.0) (\"AREA\" . 8300.0) (\"ISLANDS\" . 2) (\"IDENTIC\" . 0)", polygons);
         Assert.Contains("(\"HANDLE\" . \"25\") (\"AREAOBJ\" . 1600.0) (\"AREA\" . 1500.0) (\"ISLANDS\" . 1)", polygons);
@@ -112,9 +104,9 @@ public class MainPluginReportTests
         string o = Run(Area(0, 0, 100, "1300").Concat(Area(10, 10, 20, "1300", "1")).Concat(Area(50, 50, 20, "1200")).Concat(new[] { "(selratix_scanalyse_report_analyse)",
             "(selratix_scanalyse_report_validpolygons)", "(selratix_scanalyse_exportoverlaptable '(((\"OV\" . \"29\") (\"O1\" . \"22\") (\"O2\" . \"25\") (\"AREA\" . -400.0))))",
             $"(sqlite_select \"{ovl}\" \"select AREA, CODE_NR_P1, CODE_NR_P2, TYPUS_P2 from OVL\")" }).ToArray());
-        Assert.Contains("(\"HANDLE\" . \"22\") (\"AREAOBJ\" . 10000.0) (\"AREA\" . 9600.0) (\"ISLANDS\" . 1)", Answer(o, "(selratix_scanalyse_report_validpolygons)"));
+        Assert.Contains("(\"HANDLE\" . \"22\") (\"AREAOBJ\" . 10000.0) (\"AREA\" . 9600.0) (\"ISLANDS\" . 1)", HostRun.Answer(o, "(selratix_scanalyse_report_validpolygons)"));
         Assert.Equal("(((\"AREA\" . 400.0) (\"CODE_NR_P1\" . \"1300\") (\"CODE_NR_P2\" . \"1300\") (\"TYPUS_P2\" . \"Gewerbegebiet\")))",
-            Answer(o, $"(sqlite_select \"{ovl}\" \"select AREA, CODE_NR_P1, CODE_NR_P2, TYPUS_P2 from OVL\")"));
+            HostRun.Answer(o, $"(sqlite_select \"{ovl}\" \"select AREA, CODE_NR_P1, CODE_NR_P2, TYPUS_P2 from OVL\")"));
     }
 
     [Fact]
@@ -122,8 +114,8 @@ public class MainPluginReportTests
     {
         string o = Run(Area(0, 0, 10, "1100").Concat(new[] { "PLINE 20,0 30,0 30,10", "", "XDATA L SelraTix_NT 1100", "XDATA L SelraTix_OP " + Prof }).Concat(Area(40, 0, 10, "4711"))
             .Concat(new[] { "(selratix_scanalyse_report_analyse)", "(selratix_scanalyse_report_validobjects)", "(selratix_scanalyse_report_invalidobjects)" }).ToArray());
-        Assert.Equal("(<Entity name: 22>)", Answer(o, "(selratix_scanalyse_report_validobjects)"));
-        Assert.Equal("(<Entity name: 25> <Entity name: 26>)", Answer(o, "(selratix_scanalyse_report_invalidobjects)"));
+        Assert.Equal("(<Entity name: 22>)", HostRun.Answer(o, "(selratix_scanalyse_report_validobjects)"));
+        Assert.Equal("(<Entity name: 25> <Entity name: 26>)", HostRun.Answer(o, "(selratix_scanalyse_report_invalidobjects)"));
     }
 
     [Fact]
@@ -134,10 +126,10 @@ public class MainPluginReportTests
             $"(sqlite_append \"{db}\" \"T\" T '((\"NAME\" . \"Wald\") (\"AREA\" . 12.5)))", $"(sqlite_append \"{db}\" \"T\" '((\"NAME\" . \"Wiese\") (\"AREA\" . 3.0)))",
             $"(sqlite_update \"{db}\" \"T\" \"NAME\" \"Wiese\" '((\"AREA\" . 4.0)))", $"(sqlite_executescalar \"{db}\" \"select sum(AREA) from T\")",
             $"(sqlite_delete \"{db}\" \"T\" \"NAME\" \"Wald\")", $"(sqlite_select \"{db}\" \"select * from T\")", $"(sqlite_fields \"{db}\" \"T\")", $"(sqlite_count \"{db}\" \"T\")");
-        Assert.Equal("16.5", Answer(o, $"(sqlite_executescalar \"{db}\" \"select sum(AREA) from T\")"));
-        Assert.Equal("(((\"ID\" . 2) (\"NAME\" . \"Wiese\") (\"AREA\" . 4.0)))", Answer(o, $"(sqlite_select \"{db}\" \"select * from T\")"));
-        Assert.Equal("(\"ID\" \"NAME\" \"AREA\")", Answer(o, $"(sqlite_fields \"{db}\" \"T\")"));
-        Assert.Equal("1", Answer(o, $"(sqlite_count \"{db}\" \"T\")"));
+        Assert.Equal("16.5", HostRun.Answer(o, $"(sqlite_executescalar \"{db}\" \"select sum(AREA) from T\")"));
+        Assert.Equal("(((\"ID\" . 2) (\"NAME\" . \"Wiese\") (\"AREA\" . 4.0)))", HostRun.Answer(o, $"(sqlite_select \"{db}\" \"select * from T\")"));
+        Assert.Equal("(\"ID\" \"NAME\" \"AREA\")", HostRun.Answer(o, $"(sqlite_fields \"{db}\" \"T\")"));
+        Assert.Equal("1", HostRun.Answer(o, $"(sqlite_count \"{db}\" \"T\")"));
     }
 
     [Fact]
@@ -145,9 +137,9 @@ public class MainPluginReportTests
     {
         string db = Path.Combine(dir, "m23.db");
         string o = Run($"(sqlite_create \"{db}\")", $"(sqlite_execute \"{db}\" \"select * from NIX\")", "(sqlite_error)");
-        Assert.Equal("nil", Answer(o, $"(sqlite_execute \"{db}\" \"select * from NIX\")"));
+        Assert.Equal("nil", HostRun.Answer(o, $"(sqlite_execute \"{db}\" \"select * from NIX\")"));
         Assert.Contains("ist ein Fehler aufgetreten: SQL logic error", o);
-        Assert.Equal("\"SQL logic error\\nno such table: NIX\"", Answer(o, "(sqlite_error)"));
+        Assert.Equal("\"SQL logic error\\nno such table: NIX\"", HostRun.Answer(o, "(sqlite_error)"));
     }
 
     [Fact]
@@ -156,10 +148,10 @@ public class MainPluginReportTests
         string o = Run("(selratix_objmanager_addorupdate '((\"CODE_NR\" . \"1300\") (\"PARENT_ID\" . \"1000\") (\"TYPUS\" . \"Gewerbegebiet\") (\"FLAECHE\" . 1)))",
             "(selratix_objmanager_rename \"1300\" \"Gewerbe\")", "(selratix_objmanager_getfields \"1300\" '(\"TYPUS\" \"FLAECHE\"))", "(selratix_objmanager_rootitem \"1300\")",
             "(selratix_objmanager_select \"1300\")", "OK", "(selratix_objmanager_exists \"NIX\" \"1100\")", "ScDbVacuum", "ScObjExportToExcel", "Bauleitplanung", "OK");
-        Assert.Equal("((\"TYPUS\" . \"Gewerbe\") (\"FLAECHE\" . 1))", Answer(o, "(selratix_objmanager_getfields \"1300\" '(\"TYPUS\" \"FLAECHE\"))"));
-        Assert.Equal("\"1000\"", Answer(o, "(selratix_objmanager_rootitem \"1300\")"));
-        Assert.Equal("(\"" + Prof + "\" . \"1300\")", Answer(o, "(selratix_objmanager_select \"1300\")"));
-        Assert.Equal("nil", Answer(o, "(selratix_objmanager_exists \"NIX\" \"1100\")"));
+        Assert.Equal("((\"TYPUS\" . \"Gewerbe\") (\"FLAECHE\" . 1))", HostRun.Answer(o, "(selratix_objmanager_getfields \"1300\" '(\"TYPUS\" \"FLAECHE\"))"));
+        Assert.Equal("\"1000\"", HostRun.Answer(o, "(selratix_objmanager_rootitem \"1300\")"));
+        Assert.Equal("(\"" + Prof + "\" . \"1300\")", HostRun.Answer(o, "(selratix_objmanager_select \"1300\")"));
+        Assert.Equal("nil", HostRun.Answer(o, "(selratix_objmanager_exists \"NIX\" \"1100\")"));
         string csv = File.ReadAllText(Path.Combine(dir, "Excel", "Mappe1 - Tabelle1.csv"));
         Assert.StartsWith("ID;UNIQUEID;CODE_NR;PARENT_ID;TYPUS;FLAECHE;", csv);
         Assert.Contains(";1300;1000;Gewerbe;1;", csv);
@@ -170,9 +162,9 @@ public class MainPluginReportTests
     {
         string o = Run("(selratix_objprof_list)", "(selratix_objprof_props)", "(selratix_objprof_currentid \"NIX\")", "(selratix_objprof_password \"geheim\")",
             "(selratix_objprof_login)", "falsch", "OK", "(selratix_objprof_login)", "geheim", "OK", "(selratix_objprof_select)", "Bauleitplanung", "OK");
-        Assert.Equal("((\"" + Prof + "\" . \"Bauleitplanung\"))", Answer(o, "(selratix_objprof_list)"));
-        Assert.StartsWith("((\"NAME\" . \"Bauleitplanung\") (\"ID\" . \"" + Prof + "\") (\"DESC\" . \"Objekte der Bebauungs- und Flächennutzungspläne\") (\"NUMBER\" . 6)", Answer(o, "(selratix_objprof_props)"));
-        Assert.Equal("nil", Answer(o, "(selratix_objprof_currentid \"NIX\")"));
+        Assert.Equal("((\"" + Prof + "\" . \"Bauleitplanung\"))", HostRun.Answer(o, "(selratix_objprof_list)"));
+        Assert.StartsWith("((\"NAME\" . \"Bauleitplanung\") (\"ID\" . \"" + Prof + "\") (\"DESC\" . \"Objekte der Bebauungs- und Flächennutzungspläne\") (\"NUMBER\" . 6)", HostRun.Answer(o, "(selratix_objprof_props)"));
+        Assert.Equal("nil", HostRun.Answer(o, "(selratix_objprof_currentid \"NIX\")"));
         Assert.Contains("[Kennwort] falsch\n[Kennwort] OK\nnil\n", o);
         Assert.Contains("[Kennwort] geheim\n[Kennwort] OK\nT\n", o);
         Assert.Contains("[Objektprofil wählen] OK\n\"" + Prof + "\"\n", o);
@@ -186,12 +178,12 @@ public class MainPluginReportTests
         string dwg = Path.Combine(p, "Zeichnungen", "plan.dwg");
         string o = Run("(selratix_projects_list)", "(selratix_project_getactive \"" + dwg + "\")", "(selratix_project_folders \"Nord\")", "(selratix_product_db)",
             "(selratix_product_username \"Erika\")", "(selratix_product_username)", "(selratix_signothek_callatstart T)", "(selratix_signothek_callatstart)", "(selratix_signothek_callatstart nil)", "ScExplorerData");
-        Assert.Equal("(\"Musterstadt\" \"Nord\")", Answer(o, "(selratix_projects_list)"));
-        Assert.Equal("\"Nord\"", Answer(o, "(selratix_project_getactive \"" + dwg + "\")"));
-        Assert.StartsWith("((\"Z_PFAD\" . \"" + Path.Combine(p, "Zeichnungen") + "\") (\"R_PFAD\" . \"" + Path.Combine(p, "Grundlagen") + "\")", Answer(o, "(selratix_project_folders \"Nord\")"));
-        Assert.Equal("\"" + DBK + "\"", Answer(o, "(selratix_product_db)"));
-        Assert.Equal("\"Erika\"", Answer(o, "(selratix_product_username)"));
-        Assert.Equal("T", Answer(o, "(selratix_signothek_callatstart)"));
+        Assert.Equal("(\"Musterstadt\" \"Nord\")", HostRun.Answer(o, "(selratix_projects_list)"));
+        Assert.Equal("\"Nord\"", HostRun.Answer(o, "(selratix_project_getactive \"" + dwg + "\")"));
+        Assert.StartsWith("((\"Z_PFAD\" . \"" + Path.Combine(p, "Zeichnungen") + "\") (\"R_PFAD\" . \"" + Path.Combine(p, "Grundlagen") + "\")", HostRun.Answer(o, "(selratix_project_folders \"Nord\")"));
+        Assert.Equal("\"" + DBK + "\"", HostRun.Answer(o, "(selratix_product_db)"));
+        Assert.Equal("\"Erika\"", HostRun.Answer(o, "(selratix_product_username)"));
+        Assert.Equal("T", HostRun.Answer(o, "(selratix_signothek_callatstart)"));
         Assert.Contains("Explorer: " + Path.Combine(dir, "data") + "\n  [DBK]\n", o);
     }
 }

@@ -36,6 +36,15 @@ static class HostRun
     public static string Acad(string script, params string[] plugins) =>
         Run(Path.Combine(Bin, "acad.exe"), string.Join(" ", plugins.Select(p => "\"" + Path.Combine(Bin, p) + "\"")), script);
 
+    // What the command line printed last before its next prompt, after the given input line.
+    public static string Answer(string output, string input)
+    {
+        var lines = output.Split('\n').ToList();
+        int i = lines.FindIndex(l => l.EndsWith(": " + input));
+        Assert.True(i >= 0, "no input " + input + " in:\n" + output);
+        return lines[lines.FindIndex(i + 1, l => l.StartsWith("Command:")) - 1];
+    }
+
     public static string TempDir()
     {
         string dir = Path.Combine(Path.GetTempPath(), "braraVia.Tests." + Guid.NewGuid().ToString("N"));
