@@ -11,13 +11,14 @@ using System.Globalization;
 using System.Linq;
 using System.Xml.Linq;
 using System.Xml.XPath;
+using Point = Autodesk.AutoCAD.DatabaseServices.DBPoint;
 
 namespace braraVia.SelraTix.XPlanGML
 {
     /// <summary>
     /// Wandelt Geometrieobjekt in GML-Strukturen um
     /// </summary>
-    internal class GMLWriter
+    internal partial class GMLWriter
     {
         private static readonly CultureInfo culture = CultureInfo.InvariantCulture;
         private static readonly XNamespace gml32 = (XNamespace)"http://www.opengis.net/gml/3.2";
@@ -94,7 +95,7 @@ namespace braraVia.SelraTix.XPlanGML
                     else
                     {
                         Curve curve = (Curve)entity[0];
-                        if (curve is Arc && ((Arc)curve).IsCircle()) curve = Circle.From((Arc)curve);
+                        if (curve is Arc && ((Arc)curve).IsCircle()) curve = ((Arc)curve).ToCircle();
                         AddCurve(curve);
                     }
                 }

@@ -96,9 +96,9 @@ namespace braraVia.SelraTix.XPlanGML
 
             braraVia.AutoCAD.ExtDic.SetFirstValue(dic, _tr, "XPLAN_ID", (short)(AutoAssign? 1: 0));
             braraVia.AutoCAD.ExtDic.SetFirstValue(dic, _tr, "XPLAN_ART", (short)PlanType);
-            // The release is stored as a float. When it is read back, the converted double has to
+            // The release is stored as a double (ExtDic keeps no float). When it is read back, it has to
             // match an entry in AvailableVersions exactly.
-            braraVia.AutoCAD.ExtDic.SetFirstValue(dic, _tr, "XPLAN_VER", (float)Version.Release);
+            braraVia.AutoCAD.ExtDic.SetFirstValue(dic, _tr, "XPLAN_VER", Version.Release);
             isSuc = true;
             }
             );

@@ -157,7 +157,7 @@ namespace braraVia.SelraTix.XPlanGML
                                 // Each duplicate gets its own new id; arrData is reused, so only
                                 // slot 2 changes between writes.
                                 arrData[2] = new TypedValue((int)DxfCode.ExtendedDataAsciiString, XEntity.NewGuid()); // guid
-                                writeObj.XData = new ResultBuffer(arrData);
+                                writeObj.XData = new ResultBuffer(arrData.Skip(1).ToArray());
                             }
 
                         }

@@ -1,6 +1,5 @@
 using Autodesk.AutoCAD.EditorInput;
 using braraVia.AutoCAD;
-using braraVia.SelraTix.XPlanGML.Properties;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -215,7 +215,6 @@ namespace braraVia.SelraTix.XPlanGML
         coll.Add(this.XpObject.Value.FeatureClass.Name);
         coll.AddDottedPair();
         coll.AddListEnd();
-        coll.AddListEnd();
 
         coll.AddListBegin();
         coll.Add("BOUND");
@@ -287,7 +286,7 @@ namespace braraVia.SelraTix.XPlanGML
       {
         coll.AddDottedPair("REFOBJ_ID", attitem.Attribut.RefObjectId);
         coll.AddDottedPair("REFOBJ_NAME", attitem.Attribut.RefObjectName);
-        coll.AddDottedPair("ATT_VALUE");
+        coll.AddDottedPair("ATT_VALUE", null);
       }
       else
       {

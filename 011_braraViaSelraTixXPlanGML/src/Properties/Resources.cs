@@ -11,5 +11,9 @@ namespace braraVia.Properties
         {
             get { return resourceManager ?? (resourceManager = new System.Resources.ResourceManager("braraVia.Properties.Resources", typeof(Resources).Assembly)); }
         }
+
+        internal static System.Drawing.Icon icoText => (System.Drawing.Icon)ResourceManager.GetObject("icoText");
+
+        internal static System.Drawing.Icon icoXref => (System.Drawing.Icon)ResourceManager.GetObject("icoXref");
     }
 }

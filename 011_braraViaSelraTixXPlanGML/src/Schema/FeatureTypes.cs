@@ -1,6 +1,5 @@
 using braraVia.ADO;
 using static braraVia.ADO.SQLite;
-using braraVia.SelraTix.Database;
 using System;
 using System.Collections.Generic;
 using System.Data;

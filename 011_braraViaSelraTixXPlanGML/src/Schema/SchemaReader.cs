@@ -11,7 +11,6 @@ using braraVia.Common;
 using braraVia.ADO;
 using braraVia.XPlan.Schema;
 using braraVia.SelraTix.XPlanGML.SQL;
-using braraVia.SelraTix.Common;
 
 using ScReferenceData;
 

@@ -7,9 +7,9 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Xml;
 using System.Xml.Linq;
-using Db = Teigha.DatabaseServices;
-using Geo = Teigha.Geometry;
-using Runtime = Teigha.Runtime;
+using Db = Autodesk.AutoCAD.DatabaseServices;
+using Geo = Autodesk.AutoCAD.Geometry;
+using Runtime = Autodesk.AutoCAD.Runtime;
 
 namespace braraVia.SelraTix.XPlanGML
 {

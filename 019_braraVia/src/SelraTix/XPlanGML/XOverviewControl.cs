@@ -1,4 +1,4 @@
-using Bricscad.ApplicationServices;
+using Autodesk.AutoCAD.ApplicationServices;
 using braraVia.AutoCAD;
 using braraVia.Common;
 using braraVia.SelraTix;
@@ -8,7 +8,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using Teigha.DatabaseServices;
+using Autodesk.AutoCAD.DatabaseServices;
 using static braraVia.AutoCAD.Docs;
 
 namespace braraVia.SelraTix.XPlanGML
@@ -78,7 +78,7 @@ namespace braraVia.SelraTix.XPlanGML
             // the drawing they were opened for.
             if (!ForSelection)
             {
-                Bricscad.ApplicationServices.Application.DocumentManager.DocumentActivated += new DocumentCollectionEventHandler(OnDocumentActivated);
+                Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.DocumentActivated += new DocumentCollectionEventHandler(OnDocumentActivated);
             }
         }
         public void StopAutomaticRefresh()
@@ -88,7 +88,7 @@ namespace braraVia.SelraTix.XPlanGML
                 // Removing a freshly built delegate works because delegates bound to the same
                 // target and method compare equal, so this detaches the handler added in
                 // StartAutomaticRefresh.
-                Bricscad.ApplicationServices.Application.DocumentManager.DocumentActivated -= new DocumentCollectionEventHandler(OnDocumentActivated);
+                Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.DocumentActivated -= new DocumentCollectionEventHandler(OnDocumentActivated);
             }
         }
 
@@ -364,7 +364,7 @@ namespace braraVia.SelraTix.XPlanGML
                 // The zoom is posted with BeginInvoke so that it runs after the double-click
                 // handling has finished.
                 if (xpitem.IsGeometry && !IsDisposed)
-                    BeginInvoke(new Action(() => xpitem.Element.ZoomToObj(1.1, true)));
+                    BeginInvoke(new Action(() => braraVia.AutoCAD.View.ZoomToObj(xpitem.Element, 1.1, true)));
             }
         }
         /// <summary>
@@ -376,7 +376,7 @@ namespace braraVia.SelraTix.XPlanGML
             ObjectId id = (ObjectId)e.Argument;
             using (Docs.Lock(id.Database))
             {
-                id.ZoomToObj(1.1, true);
+                braraVia.AutoCAD.View.ZoomToObj(id, 1.1, true);
             }
         }
         private void OnClicked(object sender, EventArgs e)

@@ -12,6 +12,7 @@ using braraVia.Util;
 using braraVia.SelraTix;
 using braraVia.Drawing;
 using braraVia.Properties;
+using Convert = System.Convert;
 
 namespace braraVia.SelraTix.XPlanGML
 {
@@ -83,8 +84,8 @@ namespace braraVia.SelraTix.XPlanGML
             InitializeComponent();
 
             lvTexts.SmallImageList = new ImageList();
-            lvTexts.SmallImageList.Images.Add(Resources.icoText);
-            lvTexts.SmallImageList.Images.Add(Resources.icoXref);
+            lvTexts.SmallImageList.Images.Add(Properties.Resources.icoText);
+            lvTexts.SmallImageList.Images.Add(Properties.Resources.icoXref);
 
             pbUp.Enabled = false;
             pbDown.Enabled = false;
