@@ -2,6 +2,9 @@ using System;
 using System.IO;
 using SCStandard;
 
+// The test classes share the DataDir, the programs in bin/ and the first load of SQLite: they run one after another.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 // A DataDir of the tests' own: the databases made by the build from data/DBK/*.sql, copied to a
 // temporary folder, and a selratix.xml beside SCStandard.dll that names it.
 static class SCTestData
