@@ -47,6 +47,7 @@ static class HostRun
 
     public static string TempDir()
     {
+        SCTestData.RemoveEarlierRuns();
         string dir = Path.Combine(Path.GetTempPath(), "braraVia.Tests." + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
         return dir;

@@ -11,9 +11,10 @@ static class SCTestData
 {
     static readonly Lazy<string> dataDir = new Lazy<string>(() =>
     {
+        RemoveEarlierRuns();
         string dir = Path.Combine(Path.GetTempPath(), "braraVia.Tests." + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(Path.Combine(dir, "DBK"));
-        foreach (string db in new[] { "SCSys.db", "SCUsers.db" })
+        foreach (string db in new[] { "SCSys.db", "SCUsers.db", "SCObjects.db", "SCProjekte.db", "CRS.db" })
             File.Copy(Path.Combine(RepoDBK, db), Path.Combine(dir, "DBK", db));
         string bin = Path.GetDirectoryName(new Uri(typeof(SCStd).Assembly.CodeBase).LocalPath);
         File.WriteAllText(Path.Combine(bin, "selratix.xml"),
@@ -22,6 +23,18 @@ static class SCTestData
     });
 
     public static string DataDir => dataDir.Value;
+
+    // The folders that earlier runs left in the temp folder are removed once a run, so they don't pile up.
+    static readonly Lazy<bool> removed = new Lazy<bool>(() =>
+    {
+        DateTime start = System.Diagnostics.Process.GetCurrentProcess().StartTime;
+        foreach (string d in Directory.GetDirectories(Path.GetTempPath(), "braraVia.*"))
+            if (Directory.GetLastWriteTime(d) < start)
+                try { Directory.Delete(d, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
+        return true;
+    });
+
+    public static void RemoveEarlierRuns() => _ = removed.Value;
 
     public static string DBK => Path.Combine(DataDir, "DBK");
 

@@ -9,16 +9,7 @@ using Xunit;
 public class SelraTixCoreTests
 {
     const string Prof = "7DC071B071F1D32E000F";
-    static readonly object gate = new object();
-
-    public SelraTixCoreTests()
-    {
-        lock (gate)
-        {
-            string db = Path.Combine(SCTestData.DBK, "SCObjects.db");
-            if (!File.Exists(db)) File.Copy(Path.Combine(SCTestData.RepoDBK, "SCObjects.db"), db);
-        }
-    }
+    public SelraTixCoreTests() { _ = SCTestData.DataDir; }
 
     [Fact]
     public void QueryTreeListsEachCategoryBeforeItsEntriesWithTheirDepth()

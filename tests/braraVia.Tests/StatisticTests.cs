@@ -26,7 +26,7 @@ public class StatisticTests
 
     public StatisticTests()
     {
-        new SelraTixCoreTests(); // copies the object catalogue into the tests' DataDir
+        _ = SCTestData.DataDir;
         MSExcel.Application.Register();
         OpenOffice.ServiceManager.Register();
         doc = Application.DocumentManager.Add("");
