@@ -24,9 +24,11 @@ static class SCTestData
 
     public static string DataDir => dataDir.Value;
 
-    // The folders that earlier runs left in the temp folder are removed once a run, so they don't pile up.
+    // The folders that earlier runs left in the temp folder are removed once a run, so they don't pile up;
+    // so is Mono's memory of the file dialogs, whose last folder would be one of them.
     static readonly Lazy<bool> removed = new Lazy<bool>(() =>
     {
+        File.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), ".mono", "mwf_config"));
         DateTime start = System.Diagnostics.Process.GetCurrentProcess().StartTime;
         foreach (string d in Directory.GetDirectories(Path.GetTempPath(), "braraVia.*"))
             if (Directory.GetLastWriteTime(d) < start)

@@ -185,8 +185,6 @@ namespace Autodesk.AutoCAD.Windows
                 Filter = (exts.Length == 0 ? "" : (_dialogName ?? "") + "|" + string.Join(";", exts.Select(e => "*." + e)) + "|") + "*.*|*.*",
             })
             {
-                // The host's dialog opens in the current folder, not wherever the last one was left.
-                dlg.InitialDirectory = Environment.CurrentDirectory;
                 if (_flags.HasFlag(OpenFileDialogFlags.DefaultIsFolder) && System.IO.Directory.Exists(_defaultName)) dlg.InitialDirectory = _defaultName;
                 else if (!string.IsNullOrEmpty(_defaultName)) dlg.FileName = _defaultName;
                 var r = dlg.ShowDialog();
