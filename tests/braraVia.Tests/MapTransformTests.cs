@@ -36,6 +36,11 @@ static class HostRun
     public static string Acad(string script, params string[] plugins) =>
         Run(Path.Combine(Bin, "acad.exe"), string.Join(" ", plugins.Select(p => "\"" + Path.Combine(Bin, p) + "\"")), script);
 
+    // The main plug-in typing the lines in a new drawing, saved in the folder first; returns the output.
+    public static string MainPlugin(string work, params string[] lines) =>
+        Run(Path.Combine(Bin, "acad.exe"), "\"" + Path.Combine(Bin, "braraVia.dll") + "\"",
+            "SAVE " + Path.Combine(work, "test.dwg") + "\n" + string.Join("\n", lines) + "\n", work);
+
     // What the command line printed last before its next prompt, after the given input line.
     public static string Answer(string output, string input)
     {
