@@ -69,6 +69,10 @@ namespace braraVia.SCManager.CAD {
                     acadVer = acadVer.Substring(0, 2);
                     var strMapDLL = Path.Combine(SCStd.GetPRGDir().ToUpper().Replace("PRG", "BIN"),
                         "SCManager.Map." + acadVer + ".DLL");
+                    // A case-sensitive file system finds the BIN folder and the DLL only in their own case: looked up in the program folder.
+                    if (Path.DirectorySeparatorChar != '\\' && Directory.Exists(SCStd.GetProgramDir()))
+                        strMapDLL = Directory.GetDirectories(SCStd.GetProgramDir()).SelectMany(Directory.GetFiles)
+                            .FirstOrDefault(f => f.ToUpper() == strMapDLL.ToUpper()) ?? strMapDLL;
                     if (File.Exists(strMapDLL)) {
                         Assembly asm = Assembly.LoadFrom(strMapDLL);
                         if (asm.ToString().Length == 0) {
@@ -1543,8 +1547,8 @@ namespace braraVia.SCManager.CAD {
                         Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument = doc;
                         PromptSelectionResult lstSelect = doc.Editor.SelectAll();
                         SCStd.WriteSCLog("Zeichnung " + doc.Name.ToUpper() + "beinhaltet " +
-                                         lstSelect.Value.Count.ToString() + " Elemente");
-                        if (lstSelect.Value.Count < 2) {
+                                         (lstSelect.Value?.Count ?? 0).ToString() + " Elemente");
+                        if ((lstSelect.Value?.Count ?? 0) < 2) {
                             SCStd.WriteSCLog("Zeichnung " + doc.Name.ToUpper() + " -> CloseAndDiscard");
                             doc.CloseAndDiscard();
                         }

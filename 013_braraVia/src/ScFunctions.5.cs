@@ -89,7 +89,7 @@ namespace braraVia
                 Point3d ptStart, ptEnd;
                 ptStart = (Point3d)tvArr[1].Value;
                 ptEnd = (Point3d)tvArr[2].Value;
-                short nDir = (short)tvArr[3].Value;
+                int nDir = (short)tvArr[3].Value;
                 if (!Objects.Erased(nObj)) TransactionHelper.Run(delegate(Transaction tr)
                 {
                     Curve cCurve = tr.GetObject(nObj, OpenMode.ForRead) as Curve;

@@ -247,15 +247,15 @@ namespace braraVia
                 {
                     DisplayTheme theme = AcadApp.GetActiveTheme();
 
-                    rb = new ResultBuffer();
+                    TypedValueCollection tvc = new TypedValueCollection();
 
                     foreach (string name in names)
                     {
-                        if (theme.Has(names[0]))
-                            return theme[names[0]].ToArgb();
+                        if (theme.Has(name))
+                            tvc.AddDottedPair(name, theme[name].ToArgb());
                     }
 
-                    return rb;
+                    return tvc.ToResultBuffer();
                 }
                 else
                 {
@@ -316,7 +316,7 @@ namespace braraVia
                     oArg = listArgs[0];
                 }
 
-                if (listArgs.Length == 1)
+                if (listArgs.Length == 1 || listArgs.ContainsList())
                 {
                     if (oArg.TypeCode == (int)LispDataType.Point3d)
                     {
@@ -605,8 +605,8 @@ namespace braraVia
             WriteLog("selratix_scanalyse_filterfortopology", rb);
 
             int nArgLength = 0;
-            // Default mask 7 sets bits 1, 2 and 4, so lines, polylines and points all pass when no
-            // Int16 mask is given. A mask of 5 keeps lines and points and drops polylines.
+            // Default mask 7 sets bits 1, 2 and 4, so lines, areas and point objects all pass when no
+            // Int16 mask is given. A mask of 5 keeps lines and point objects and drops areas.
             int nTopology = 7;           
             TypedValue[] arrArgs = null;
             ObjectId[] arrObjects = null;
@@ -677,8 +677,8 @@ namespace braraVia
 
             if (arrObjects != null && arrObjects.Length > 0)
             {
-                // Bit 1 selects GeometryType.Line, bit 2 Polyline and bit 4 Point; other bits have
-                // no effect. For example, 6 keeps polylines and points.
+                // Bit 1 selects GeometryType.Line, bit 2 Area and bit 4 Symbol (point objects); other
+                // bits have no effect. For example, 6 keeps areas and point objects.
                 bool lyr = (nTopology & 1) == 1;
                 bool ply = (nTopology & 2) == 2;
                 bool pnt = (nTopology & 4) == 4;
@@ -694,7 +694,7 @@ namespace braraVia
                     foreach (ScObj scObj in scObjs)
                     {
                         var topo = scObj.Topology;
-                        if ((topo == GeometryType.Line && lyr) || (topo == GeometryType.Polyline && ply) || (topo == GeometryType.Point && pnt))
+                        if ((topo == GeometryType.Line && lyr) || (topo == GeometryType.Area && ply) || (topo == GeometryType.Symbol && pnt))
                             outCol.Add(scObj.ObjectId.ToTypedValue());
                     }
                     outCol.AddListEnd();

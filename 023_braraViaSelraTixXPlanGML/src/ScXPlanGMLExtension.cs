@@ -106,6 +106,8 @@ namespace braraVia.SelraTix.XPlanGML
 					{
 						var oVal = new SchemaValidation(dfi.FileName);
 						oVal.Validate();
+						if (oVal.ErrorMessage != null)
+							Docs.CurrentEd.WriteMessage("\n" + oVal.ErrorMessage);
 					}
 				}
 			}
@@ -727,7 +729,7 @@ namespace braraVia.SelraTix.XPlanGML
 					if (arg.Any(i => i.IsTypeOf(LispDataType.Text)))
 						oFeature = version.GetFeatureByName(((string)arg.FirstOrDefault(i => i.IsTypeOf(LispDataType.Text)).Value).ToString());
 					else if (arg.Any(i => i.IsTypeOf(LispDataType.Int16) || i.IsTypeOf(LispDataType.Int32)))
-						oFeature = version.GetFeatureById((int)arg.FirstOrDefault(i => i.IsTypeOf(LispDataType.Int16) || i.IsTypeOf(LispDataType.Int32)).Value);
+						oFeature = version.GetFeatureById(System.Convert.ToInt32(arg.FirstOrDefault(i => i.IsTypeOf(LispDataType.Int16) || i.IsTypeOf(LispDataType.Int32)).Value));
 
 					if (oFeature != null)
 						return (int)oFeature.GeometryType;
@@ -1141,8 +1143,7 @@ namespace braraVia.SelraTix.XPlanGML
 				var arg = rb.AsArray();
 				if (arg.Length == 1 && (arg[0].IsTypeOf(LispDataType.Double) || arg[0].IsTypeOf(LispDataType.Int16) || arg[0].IsTypeOf(LispDataType.Int32)))
 				{
-					// The TypedValue itself is passed here, not its Value.
-					version = SchemaVersion.Get(Common.Convert.ToDouble(arg[0]));
+					version = SchemaVersion.Get(Common.Convert.ToDouble(arg[0].Value));
 				}
 			}
 

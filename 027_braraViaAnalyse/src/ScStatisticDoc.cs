@@ -112,21 +112,18 @@ namespace braraVia.Analyse
     }
 
     /// <summary>
-    /// Marks the errors at the polyline: one text a line on the datums layer, starting at its first
-    /// vertex, and one line on the command line.
+    /// Marks the errors at the polyline: one error marker with its title a line, starting at its
+    /// first vertex, tagged as PlineErrorMarkerCollection's (RemoveAll takes them away), and one
+    /// line on the command line.
     /// </summary>
     public static void MarkErrors(this Polyline oPoly, Document oDoc, List<StatisticError> lstErrors)
     {
-      Transaction oTr = oDoc.Database.TransactionManager.TopTransaction;
-      BlockTableRecord oSpace = (BlockTableRecord)oTr.GetObject(oPoly.OwnerId, OpenMode.ForWrite);
       double dHeight = oDoc.Editor.GetScreenSize(0.0125);
       Point3d ptAt = oPoly.GetPoint3dAt(0);
       for (int i = 0; i < lstErrors.Count; i++) {
         StatisticError oErr = lstErrors[i];
         oDoc.Editor.WriteMessage("\n" + oPoly.Handle.Value.ToString("X") + ": " + oErr.Title);
-        DBText oText = new DBText() { Position = ptAt + new Vector3d(0, -(i + 1) * 1.5 * dHeight, 0), Height = dHeight * oErr.Weight, TextString = oErr.Title, Layer = ScAcAdDb.ScDatumsLayer };
-        oSpace.AppendEntity(oText);
-        oTr.AddNewlyCreatedDBObject(oText, true);
+        TransientMarkers.Add(ptAt + new Vector3d(0, -(i + 1) * 1.5 * dHeight, 0), oPoly.Database.GetOrCreateErrorCross(), oErr.Title, 2 * dHeight * oErr.Weight, 1, false, PlineErrorMarkerCollection.Tag);
       }
     }
 

@@ -113,9 +113,15 @@ public class MainPluginReportTests
     public void M22_OpenOrUnknownAreasAreInvalidInTheReport()
     {
         string o = Run(Area(0, 0, 10, "1100").Concat(new[] { "PLINE 20,0 30,0 30,10", "", "XDATA L SelraTix_NT 1100", "XDATA L SelraTix_OP " + Prof }).Concat(Area(40, 0, 10, "4711"))
-            .Concat(new[] { "(selratix_scanalyse_report_analyse)", "(selratix_scanalyse_report_validobjects)", "(selratix_scanalyse_report_invalidobjects)" }).ToArray());
-        Assert.Equal("(<Entity name: 22>)", HostRun.Answer(o, "(selratix_scanalyse_report_validobjects)"));
+            .Concat(new[] { "PLINE 60,0 70,0", "", "XDATA L SelraTix_NT 2100", "XDATA L SelraTix_OP " + Prof, "POINT 80,0", "XDATA L SelraTix_NT 3100", "XDATA L SelraTix_OP " + Prof })
+            .Concat(new[] { "(selratix_scanalyse_report_analyse)", "(selratix_scanalyse_report_validobjects)", "(selratix_scanalyse_report_invalidobjects)",
+                "(selratix_scanalyse_filterfortopology 7)", "(selratix_scanalyse_filterfortopology 2)", "(selratix_scanalyse_filterfortopology 4)" }).ToArray());
+        Assert.Equal("(<Entity name: 22> <Entity name: 27> <Entity name: 28>)", HostRun.Answer(o, "(selratix_scanalyse_report_validobjects)"));
         Assert.Equal("(<Entity name: 25> <Entity name: 26>)", HostRun.Answer(o, "(selratix_scanalyse_report_invalidobjects)"));
+        // Bit 1 lines, bit 2 areas, bit 4 point objects of those with a known code (the open area too, by its code).
+        Assert.Equal("(<Entity name: 22> <Entity name: 25> <Entity name: 27> <Entity name: 28>)", HostRun.Answer(o, "(selratix_scanalyse_filterfortopology 7)"));
+        Assert.Equal("(<Entity name: 22> <Entity name: 25>)", HostRun.Answer(o, "(selratix_scanalyse_filterfortopology 2)"));
+        Assert.Equal("(<Entity name: 28>)", HostRun.Answer(o, "(selratix_scanalyse_filterfortopology 4)"));
     }
 
     [Fact]

@@ -25,6 +25,8 @@ public class SCManagerCADTests
             Sql(db + ".db", File.ReadAllText(Path.Combine(SCTestData.RepoDBK, db + ".sql")));
         File.Copy(Path.Combine(SCTestData.RepoDBK, "PROFILE", "Landschaftsplanung.oedx"), Path.Combine(DBK, "PROFILE", "Landschaftsplanung.oedx"));
         File.WriteAllText(Path.Combine(dir, "bin", "selratix.xml"), "<SelraTix><Directories><DataDir>" + Path.Combine(dir, "data") + "</DataDir></Directories></SelraTix>");
+        Directory.CreateDirectory(Path.Combine(dir, "PRG"));
+        File.Copy(Path.Combine(SCTestData.RepoDBK, "..", "..", "PRG", "version.dat"), Path.Combine(dir, "PRG", "version.dat"));
     }
 
     string Run(params string[] lines) => Host("OK\n" + string.Join("\n", lines) + "\nQUIT\n");
@@ -127,23 +129,26 @@ public class SCManagerCADTests
         Assert.True(o.Contains("(SCManager_GetProjectInfo \"Nord\" \"GRUNDLAGEN\")\n\"" + Path.Combine(p, "Grundlagen") + "\"\n") && File.Exists(zip), o);
         Directory.Delete(p, true);
         Sql("SCProjekte.db", "delete from PROJEKTE where NAME='Nord'");
-        o = Run("SC_ProjectRestore", zip, "Open", "(SCManager_GetProjectInfo \"Nord\" \"PLANUNG\")");
+        o = Run("SC_ProjectRestore", zip, "Open", "(SCManager_GetProjectInfo \"Nord\" \"PLANUNG\")", "(SCManager_GetSystemInfo \"PRG-PFAD\")");
         Assert.True(o.Contains("Projektwiederherstellung abgeschlossen"), o);
         Assert.True(File.Exists(Path.Combine(p, "Zeichnungen", "Plan1.dwg")) && File.Exists(Path.Combine(p, "Grundlagen", "Kataster.dwg")), o);
         Assert.Contains("(SCManager_GetProjectInfo \"Nord\" \"PLANUNG\")\n\"" + Path.Combine(p, "Zeichnungen") + "\"\n", o);
+        Assert.Contains("(SCManager_GetSystemInfo \"PRG-PFAD\")\n\"" + Path.Combine(dir, "PRG") + Path.DirectorySeparatorChar + "\"\n", o);
     }
 
     [Fact]
     public void S6_LispHelpersKeepSettingsFilesAndSecrets()
     {
-        string file = Path.Combine(dir, "notiz.txt");
-        string o = Run("(SCManager_GetSetting \"ALLGEMEIN\" \"FEHLT\" \"Vorgabe\")", "(SCManager_FileWriteLine \"" + file + "\" \"eins\")",
+        string file = Path.Combine(dir, "notiz.txt"), dwg = Path.Combine(dir, "a.dwg");
+        Run("SAVE " + dwg);
+        string o = Run("OPEN " + dwg, "(SCManager_CloseBaseDrawing)", "(SCManager_GetSetting \"ALLGEMEIN\" \"FEHLT\" \"Vorgabe\")", "(SCManager_FileWriteLine \"" + file + "\" \"eins\")",
             "(SCManager_FileWriteLine \"" + file + "\" \"zwei\")", "(SCManager_ReadFile \"" + file + "\")",
             "(setq c (SCManager_EnCrypt \"Geheim\"))", "(SCManager_DeCrypt c)", "(SCManager_DeCrypt \"kein Base64\")");
         Assert.Contains("\"FEHLT\" \"Vorgabe\")\n\"Vorgabe\"\n", o);
         Assert.Contains("(SCManager_ReadFile \"" + file + "\")\n\"eins zwei \"\n", o);
         Assert.Contains("(SCManager_DeCrypt c)\n\"Geheim\"\n", o);
         Assert.Contains("(SCManager_DeCrypt \"kein Base64\")\n\"\"\n", o);
+        Assert.Contains("Zeichnung DRAWING1.DWG -> CloseAndDiscard", File.ReadAllText(Path.Combine(DBK, "SC.LOG")));
     }
 
     [Fact]
@@ -182,6 +187,6 @@ public class SCManagerCADTests
             Assert.True(File.Exists(Path.Combine(DBK, "request_2400-45678.lic")), o);
         }
         finally { server.Kill(); }
-        Assert.Contains("GET /licence_request?hostid=", server.StandardOutput.ReadToEnd());
+        Assert.Matches("GET /licence_request\\?hostid=.*&version=24\\.0", server.StandardOutput.ReadToEnd());
     }
 }

@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using braraVia.SCManager.CAD;
+using SCStandard;
 using Xunit;
 
 // The Map 3D part (SCManager.Map.24.dll) in the host stand-in with the Map 3D stand-in.
@@ -8,10 +9,15 @@ public class SCManagerMapTests
 {
     const string Map = "SCManager.Map.24.dll";
 
+    // On Map 3D the SC manager loads the Map part by itself.
     [Fact]
     public void ListBlocksCountsTheBlockReferencesOfModelSpace()
     {
-        string output = HostRun.Acad("LINE 0,0 10,0\n\nBLOCK B1 0,0 L\n\nINSERT B1 5,5\nINSERT B1 7,7\nCIRCLE 1,1 2\nListBlocks\n", Map);
+        _ = SCTestData.DataDir;
+        SCStd.SetUserSetting("CAD", "PLATFORMNAME", "AutoCAD Map 3D");
+        string output;
+        try { output = HostRun.Acad("LINE 0,0 10,0\n\nBLOCK B1 0,0 L\n\nINSERT B1 5,5\nINSERT B1 7,7\nCIRCLE 1,1 2\nListBlocks\n", "SCManager.CAD.dll"); }
+        finally { SCStd.SetUserSetting("CAD", "PLATFORMNAME", ""); }
 
         Assert.Equal(2, output.Split('\n').Count(l => l == "Name of BlockReference = B1"));
         Assert.Contains("Total number of Block(s) Count: 2", output);

@@ -96,7 +96,8 @@ public class StatisticTests
         Assert.Equal("1", rows["1200"]);
         Assert.Equal("1", rows["2100"]);
 
-        var details = Field<ListView>(Field<object>(typeof(StatisticPalette), "_Details"), "lstObjectList").Items.Cast<ListViewItem>()
+        object detailsTab = Field<object>(typeof(StatisticPalette), "_Details");
+        var details = Field<ListView>(detailsTab, "lstObjectList").Items.Cast<ListViewItem>()
             .ToDictionary(i => i.SubItems[1].Text, i => i.SubItems);
         Assert.Equal(4, details.Count);
         Assert.Equal(5000.0.ToString("0.000"), details[wa][7].Text);
@@ -108,6 +109,16 @@ public class StatisticTests
         Assert.Equal("1 Fehler", details[bowTie][10].Text);
         var errors = StatisticPalette.CurrentStatistic.Objects.GetAreaDefinitionErrors(StatisticPalette.CurrentStatistic.Objects.First(o => o.Geometry.Handle == bowTie).Geometry.ObjectId);
         Assert.Contains(errors, e => e.Title == "Ungültiges Polygon");
+
+        // Ansicht: "Geometrische Fehler markieren" on the bow tie, then "Fehlermarkierungen ausblenden".
+        Field<ListView>(detailsTab, "lstObjectList").Items.Cast<ListViewItem>().First(i => i.SubItems[1].Text == bowTie).Selected = true;
+        void Menu(string handler) => detailsTab.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(detailsTab, new object[] { null, EventArgs.Empty });
+        Menu("mnuViewError_Click");
+        Assert.True(braraVia.AutoCAD.TransientMarkers.HasMarkers(doc));
+        Menu("mnuViewNoError_Click");
+        Assert.False(braraVia.AutoCAD.TransientMarkers.HasMarkers(doc));
+        using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
+            Assert.DoesNotContain(((BlockTableRecord)tr.GetObject(doc.Database.CurrentSpaceId, OpenMode.ForRead)).Cast<ObjectId>(), id => tr.GetObject(id, OpenMode.ForRead) is DBText);
     }
 
     [Fact]

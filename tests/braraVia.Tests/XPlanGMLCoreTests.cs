@@ -96,6 +96,7 @@ public class XPlanGMLCoreTests
         SchemaValidation bad = new SchemaValidation(invalid);
         bad.Validate();
         Assert.Contains("4711", bad.ErrorMessage);
+        Assert.Contains(bad.ErrorMessage, XPlanGMLPluginTests.Run("ScXPlanValidate", invalid, "Open"));
     }
 
     [Fact]

@@ -39,7 +39,7 @@ public class XPlanGMLPluginTests
     static string InBin(string name) => Path.Combine(bin.Value, name);
 
     /// <summary>Output of the program's start with the plug-in on the script's lines.</summary>
-    static string Run(params string[] lines)
+    internal static string Run(params string[] lines)
     {
         var psi = new ProcessStartInfo("mono", "acad.exe braraVia.SelraTix.XPlanGML.dll")
         {
@@ -175,7 +175,9 @@ public class XPlanGMLPluginTests
     public void PolygonWithAHoleIsExportedAndReadBackToTheSameArea()
     {
         string open = AreaWithHole(out ObjectId area).Save("hole.dwg");
-        string gml = Answer(Run(open, "(xplangml_geom_asgml (handent \"" + area.Handle + "\") 1)"), "(xplangml_geom_asgml");
+        string output = Run(open, "(xplangml_geom_asgml (handent \"" + area.Handle + "\") 1)", "(xplangml_data_getgtype 5.4 15)");
+        Assert.Equal("1", Answer(output, "(xplangml_data_getgtype"));   // feature 15 is BP_BaugebietsTeilFlaeche, a polygon
+        string gml = Answer(output, "(xplangml_geom_asgml");
         XElement polygon = XElement.Parse(Regex.Unescape(gml.Trim('"')).Replace("gml:", ""));
         Assert.Equal("20.000 20.000 20.000 40.000 40.000 40.000 40.000 20.000 20.000 20.000", polygon.Element("interior").Value);
 
@@ -252,9 +254,11 @@ public class XPlanGMLPluginTests
     [Fact]
     public void EntryPointsOfTheSchemaTablesAndMunicipalitiesAnswer()
     {
-        string output = Run("(xplangml_schema_list)", "(xplangml_export_table)", "Schließen", "(xplangml_import_table 5.4 1)", "Schließen",
+        string output = Run("(xplangml_schema_list)", "(xplangml_export_table 5.4)", "Schließen", "(xplangml_import_table 5.4 1)", "pbCopy", "OK", "pbDelete", "Yes", "Schließen",
             "(xplangml_selectcity)", "Abbrechen", "(xplangml_rebuild_inheritance)");
         Assert.Contains("\"XPlanGML 5.40\" \"http://www.xplanung.de/xplangml/5/4\"", Answer(output, "(xplangml_schema_list)"));
+        Assert.Contains("[XPlanGML-Export - Konvertierungsschema für den Export] Schließen", output);
+        // the copy deleted, the first schema is selected and returned
         Assert.Equal("((\"ID\" . 1) (\"NAME\" . \"Standard\") (\"DESC\" . \"Standardschema für den Import\"))", Answer(output, "(xplangml_import_table"));
         Assert.Equal("nil", Answer(output, "(xplangml_selectcity)"));
         Assert.Equal("nil", Answer(output, "(xplangml_rebuild_inheritance)"));

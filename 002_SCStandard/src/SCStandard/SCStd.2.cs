@@ -596,10 +596,12 @@ namespace SCStandard
             PRGDIR = GetUserSettingAsString("VERZEICHNISSE", "PROGRAMDIR");
             if (PRGDIR.Length == 0)
             {
-                // With no setting, the folder of the assembly is used, upper-cased, with a
-                // trailing BIN removed. Replace also drops "BIN" anywhere else in the path.
-                PRGDIR = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).ToUpper();
-                if (PRGDIR.EndsWith("BIN")) PRGDIR = PRGDIR.Replace("BIN", "");
+                // With no setting, the folder of the assembly is used, upper-cased on Windows (a
+                // case-sensitive file system keeps its case), with a trailing BIN (in any letter
+                // case) removed. Replace also drops that BIN anywhere else in the path.
+                PRGDIR = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+                if (Path.DirectorySeparatorChar == '\\') PRGDIR = PRGDIR.ToUpper();
+                if (PRGDIR.ToUpper().EndsWith("BIN")) PRGDIR = PRGDIR.Replace(PRGDIR.Substring(PRGDIR.Length - 3), "");
             }
             PRGDIR = MakeCompletePath(PRGDIR);
             return PRGDIR;
@@ -612,7 +614,7 @@ namespace SCStandard
         public static string GetPRGDir()
         {
             string PRGDIR = string.Empty;
-            PRGDIR = Path.Combine(GetProgramDir(), "PRG\\");
+            PRGDIR = Path.Combine(GetProgramDir(), "PRG") + Path.DirectorySeparatorChar;
             return PRGDIR;
         }
 

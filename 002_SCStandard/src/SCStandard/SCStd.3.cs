@@ -248,11 +248,11 @@ namespace SCStandard
         public static string MakeCompletePath(string cPath)
         {
             string cOut = cPath;
-            // Ensures a trailing backslash so that the value can be directly followed by a
+            // Ensures a trailing directory separator so that the value can be directly followed by a
             // relative part; "C:\Data" becomes "C:\Data\".
-            if (!cOut.EndsWith("\\"))
+            if (!cOut.EndsWith(Path.DirectorySeparatorChar.ToString()))
             {
-                cOut += "\\";
+                cOut += Path.DirectorySeparatorChar;
             }
             return cOut;
         }

@@ -969,7 +969,10 @@ namespace braraVia.SelraTix.XPlanGML.Forms
         if (MsgBox.Ask("Wollen Sie wirklich das Importschema \"" + SelectedSchema.Name + "\" löschen, " + ScProduct.ScUserName + "?", "Importschema löschen", true))
         {
           SQLite.Delete(version.DatabaseFile, "CONV_SCHEMES", "ID", SelectedSchema.Id, ref sqliteErrorMessage);
+          // Mono's ComboBox reports the removal of the selected item as a change to no item; Windows does not.
+          cbbSchema.SelectedIndexChanged -= OnSchemaSelected;
           cbbSchema.Items.Remove(cbbSchema.SelectedItem);
+          cbbSchema.SelectedIndexChanged += OnSchemaSelected;
           // After a delete the first remaining schema is selected, which reloads its relations.
           if (cbbSchema.Items.Count > 0) cbbSchema.SelectedIndex = 0;
         }

@@ -163,12 +163,12 @@ namespace Autodesk.AutoCAD.ApplicationServices
         public IEnumerator GetEnumerator() => _docs.ToList().GetEnumerator();
         public Document GetDocument(Database db) => _docs.FirstOrDefault(d => d.Database == db);
 
-        /// <summary>A new, untitled drawing, made active.</summary>
+        /// <summary>A new, untitled drawing, made active; as in the host, its name has no folder.</summary>
         public Document Add(string templateFileName)
         {
             var db = new Database(true, false);
             if (!string.IsNullOrEmpty(templateFileName) && File.Exists(templateFileName)) db.ReadDwgFile(templateFileName, FileShare.Read, true, "");
-            return AddDocument(new Document(db, Path.Combine(Environment.CurrentDirectory, "Drawing" + (++_untitled) + ".dwg")));
+            return AddDocument(new Document(db, "Drawing" + (++_untitled) + ".dwg"));
         }
 
         /// <summary>Opens a drawing file written by the stand-in (Database.SaveAs) and makes it active.</summary>

@@ -134,7 +134,10 @@ namespace Autodesk.AutoCAD.Geometry
     {
         public LineSegment3d() { }
         public LineSegment3d(Point3d start, Point3d end) { Set(start, end); }
-        public LineSegment3d Set(Point3d start, Point3d end) { Origin = start; Direction = start.GetVectorTo(end); return this; }
+        public LineSegment3d Set(Point3d start, Point3d end) { Origin = start; Direction = start.GetVectorTo(end); _end = end; return this; }
+        private Point3d _end;
+        /// <summary>The end it was made from, exactly (start + direction may round off it).</summary>
+        public override Point3d EndPoint => _end;
         internal override double StartParam => 0;
         internal override double EndParam => 1;
         public double Length => Direction.Length;
@@ -176,7 +179,12 @@ namespace Autodesk.AutoCAD.Geometry
             StartAngle = AngleOf(start);
             EndAngle = AngleOf(end);
             if (EndAngle <= StartAngle) EndAngle += 2 * Math.PI;
+            _ends = (start, end);
         }
+        /// <summary>An arc through three points ends exactly at the points it was made from, not where its angles round to.</summary>
+        private readonly (Point3d Start, Point3d End)? _ends;
+        public override Point3d StartPoint => _ends?.Start ?? base.StartPoint;
+        public override Point3d EndPoint => _ends?.End ?? base.EndPoint;
         public Point3d Center { get; }
         public Vector3d Normal { get; }
         public Vector3d ReferenceVector { get; }

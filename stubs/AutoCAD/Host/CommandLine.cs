@@ -32,6 +32,7 @@ namespace Autodesk.AutoCAD.Host
             var clicker = new WinForms.Timer { Interval = 500 };
             clicker.Tick += (s, e) => ClickDialogButton();
             clicker.Start();
+            WinForms.Application.AddMessageFilter(new MenuWatch());
         }
 
         private static bool _reading;
@@ -67,6 +68,28 @@ namespace Autodesk.AutoCAD.Host
             return true;
         }
 
+        /// <summary>The context menus (drop-downs, not forms) that got window messages, as the user sees them come up.</summary>
+        private static readonly HashSet<WinForms.ToolStripDropDown> _menus = new HashSet<WinForms.ToolStripDropDown>();
+        private sealed class MenuWatch : WinForms.IMessageFilter
+        {
+            public bool PreFilterMessage(ref WinForms.Message m)
+            {
+                if (WinForms.Control.FromHandle(m.HWnd) is WinForms.ToolStripDropDown menu) _menus.Add(menu);
+                return false;
+            }
+        }
+
+        /// <summary>The user at an open context menu: a line naming one of its items picks it.</summary>
+        private static bool PickMenuItem(string text)
+        {
+            _menus.RemoveWhere(m => m.IsDisposed);
+            var item = _menus.Where(m => m.Visible).SelectMany(m => m.Items.OfType<WinForms.ToolStripMenuItem>())
+                .FirstOrDefault(i => i.Enabled && i.Text.Replace("&", "").Equals(text, StringComparison.OrdinalIgnoreCase));
+            if (item == null) return false;
+            item.PerformClick();
+            return true;
+        }
+
         private static IEnumerable<WinForms.Button> Buttons(WinForms.Control c) =>
             c.Controls.Cast<WinForms.Control>().SelectMany(x => x is WinForms.Button b ? new[] { b } : Buttons(x));
 
@@ -83,9 +106,11 @@ namespace Autodesk.AutoCAD.Host
 
         internal static void WriteLine(string text) { Write("\n" + text); Write("\n"); }
 
-        /// <summary>Text sent by a plug-in (SendStringToExecute): a space or new line ends each input, as typed.</summary>
+        /// <summary>Text sent by a plug-in (SendStringToExecute): a space or new line ends each input, as typed; a control
+        /// key other than Esc (such as Ctrl+T, the tablet toggle) types nothing.</summary>
         internal static void Queue(string text, bool echo)
         {
+            text = new string(text.Where(c => c >= ' ' || c == '\n' || c == '\r' || c == '\x1B').ToArray());
             foreach (string line in Split(text)) lock (_queued) _queued.Enqueue(line);
         }
 
@@ -137,14 +162,16 @@ namespace Autodesk.AutoCAD.Host
             ApplicationServices.Core.Application.OnIdle();
         }
 
+        /// <summary>The next input line; while waiting the host handles its window messages (shows a context menu), and a
+        /// line that picks a menu item gives way to what the item sends.</summary>
         private static string Next()
         {
-            lock (_queued) if (_queued.Count > 0) return _queued.Dequeue();
             while (true)
             {
-                if (WinForms.Application.OpenForms.Count > 0) WinForms.Application.DoEvents();
-                if (_stdin.TryTake(out string line, 30)) return line;
-                if (_stdin.IsCompleted) return null;
+                lock (_queued) if (_queued.Count > 0) return _queued.Dequeue();
+                WinForms.Application.DoEvents();
+                if (_stdin.TryTake(out string line, 30)) { if (!PickMenuItem(line)) return line; }
+                else if (_stdin.IsCompleted) return null;
             }
         }
     }
