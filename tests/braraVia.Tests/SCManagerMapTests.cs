@@ -9,14 +9,14 @@ public class SCManagerMapTests
 {
     const string Map = "SCManager.Map.24.dll";
 
-    // On Map 3D the SC manager loads the Map part by itself.
+    // On Map 3D the SC manager loads the Map part by itself (OK answers its first start's profile import).
     [Fact]
     public void ListBlocksCountsTheBlockReferencesOfModelSpace()
     {
         _ = SCTestData.DataDir;
         SCStd.SetUserSetting("CAD", "PLATFORMNAME", "AutoCAD Map 3D");
         string output;
-        try { output = HostRun.Acad("LINE 0,0 10,0\n\nBLOCK B1 0,0 L\n\nINSERT B1 5,5\nINSERT B1 7,7\nCIRCLE 1,1 2\nListBlocks\n", "SCManager.CAD.dll"); }
+        try { output = HostRun.Acad("OK\nLINE 0,0 10,0\n\nBLOCK B1 0,0 L\n\nINSERT B1 5,5\nINSERT B1 7,7\nCIRCLE 1,1 2\nListBlocks\n", "SCManager.CAD.dll"); }
         finally { SCStd.SetUserSetting("CAD", "PLATFORMNAME", ""); }
 
         Assert.Equal(2, output.Split('\n').Count(l => l == "Name of BlockReference = B1"));
