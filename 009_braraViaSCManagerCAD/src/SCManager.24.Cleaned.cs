@@ -1094,7 +1094,9 @@ namespace braraVia.SCManager.CAD {
                             ret = SCStd.GetPRGDir();
                         }
                         else {
-                            string dbkDir = SCStd.GetDBKDir().ToUpper();
+                            // Upper-cased on Windows only: a case-sensitive file system finds the data folder only in its own case.
+                            string dbkDir = SCStd.GetDBKDir();
+                            if (Path.DirectorySeparatorChar == '\\') dbkDir = dbkDir.ToUpper();
                             ret = dbkDir.Replace("DBK", strType);
                         }
                     }

@@ -129,11 +129,12 @@ public class SCManagerCADTests
         Assert.True(o.Contains("(SCManager_GetProjectInfo \"Nord\" \"GRUNDLAGEN\")\n\"" + Path.Combine(p, "Grundlagen") + "\"\n") && File.Exists(zip), o);
         Directory.Delete(p, true);
         Sql("SCProjekte.db", "delete from PROJEKTE where NAME='Nord'");
-        o = Run("SC_ProjectRestore", zip, "Open", "(SCManager_GetProjectInfo \"Nord\" \"PLANUNG\")", "(SCManager_GetSystemInfo \"PRG-PFAD\")");
+        o = Run("SC_ProjectRestore", zip, "Open", "(SCManager_GetProjectInfo \"Nord\" \"PLANUNG\")", "(SCManager_GetSystemInfo \"PRG-PFAD\")", "(SCManager_GetSystemInfo \"GFK-PFAD\")");
         Assert.True(o.Contains("Projektwiederherstellung abgeschlossen"), o);
         Assert.True(File.Exists(Path.Combine(p, "Zeichnungen", "Plan1.dwg")) && File.Exists(Path.Combine(p, "Grundlagen", "Kataster.dwg")), o);
         Assert.Contains("(SCManager_GetProjectInfo \"Nord\" \"PLANUNG\")\n\"" + Path.Combine(p, "Zeichnungen") + "\"\n", o);
         Assert.Contains("(SCManager_GetSystemInfo \"PRG-PFAD\")\n\"" + Path.Combine(dir, "PRG") + Path.DirectorySeparatorChar + "\"\n", o);
+        Assert.Contains("(SCManager_GetSystemInfo \"GFK-PFAD\")\n\"" + Path.Combine(dir, "data", "GFK") + Path.DirectorySeparatorChar + "\"\n", o);
     }
 
     [Fact]

@@ -5,7 +5,7 @@ using Microsoft.Win32;
 using Xunit;
 
 // The server move program on a network installation made here: its data folder \server\daten (a
-// UNC-like path, relative to the working folder on Linux), its program folder with BIN, and the new
+// UNC-like path, relative to the working folder on Linux), its program folder with bin (as shipped), and the new
 // data folder, that also holds the licence data. A driver types the new folder, clicks Start and
 // closes the windows.
 public class SCServerumzugTests
@@ -26,7 +26,7 @@ static class D {
     [Fact]
     public void ServerumzugWritesTheNewDataFolderEverywhere()
     {
-        string dir = HostRun.TempDir(), bin = Path.Combine(dir, "prog", "BIN"), old = Path.Combine(dir, @"\server\daten"), neu = Path.Combine(dir, "neu");
+        string dir = HostRun.TempDir(), bin = Path.Combine(dir, "prog", "bin"), old = Path.Combine(dir, @"\server\daten"), neu = Path.Combine(dir, "neu");
         string key = @"SOFTWARE\braraVia\Serverumzug" + Path.GetFileName(dir);
         foreach (string d in new[] { bin, Path.Combine(dir, "prog", "PRG"), Path.Combine(old, "DBK"), Path.Combine(old, "ClientSetup"), Path.Combine(neu, "DBK"), Path.Combine(neu, "ClientSetup") }) Directory.CreateDirectory(d);
         foreach (string f in Directory.GetFiles(HostRun.Bin))
