@@ -69,10 +69,7 @@ namespace braraVia.SCManager.CAD {
                     acadVer = acadVer.Substring(0, 2);
                     var strMapDLL = Path.Combine(SCStd.GetPRGDir().ToUpper().Replace("PRG", "BIN"),
                         "SCManager.Map." + acadVer + ".DLL");
-                    // A case-sensitive file system finds the BIN folder and the DLL only in their own case: looked up in the program folder.
-                    if (Path.DirectorySeparatorChar != '\\' && Directory.Exists(SCStd.GetProgramDir()))
-                        strMapDLL = Directory.GetDirectories(SCStd.GetProgramDir()).SelectMany(Directory.GetFiles)
-                            .FirstOrDefault(f => f.ToUpper() == strMapDLL.ToUpper()) ?? strMapDLL;
+                    strMapDLL = SCStd.FindInProgramDir(strMapDLL);
                     if (File.Exists(strMapDLL)) {
                         Assembly asm = Assembly.LoadFrom(strMapDLL);
                         if (asm.ToString().Length == 0) {

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using System.IO;
-using System.Linq;
 using SCStandard;
 using System.Management;
 using System.Xml;
@@ -236,11 +235,7 @@ namespace SCServerumzug
 
             // Setzen des Datenverzeichnisses im SelraTix.XML setzen...
             string SCProgramDir = SCStd.GetProgramDir();
-            string path = Path.Combine(SCProgramDir.TrimEnd('\\'), "BIN", "selratix.xml");
-            // A case-sensitive file system finds the BIN folder and the file only in their own case: looked up in the program folder.
-            if (Path.DirectorySeparatorChar != '\\' && Directory.Exists(SCProgramDir))
-                path = Directory.GetDirectories(SCProgramDir).SelectMany(Directory.GetFiles)
-                    .FirstOrDefault(f => f.ToUpper() == path.ToUpper()) ?? path;
+            string path = SCStd.FindInProgramDir(Path.Combine(SCProgramDir.TrimEnd('\\'), "BIN", "selratix.xml"));
             try
             {
                 XmlDocument xmlDocument = new XmlDocument();

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using System.Windows.Forms;
 using System.IO;
+using System.Linq;
 using System.Data;
 using System.ComponentModel;
 using System.Data.SQLite;
@@ -616,6 +617,19 @@ namespace SCStandard
             string PRGDIR = string.Empty;
             PRGDIR = Path.Combine(GetProgramDir(), "PRG") + Path.DirectorySeparatorChar;
             return PRGDIR;
+        }
+
+        /// <summary>
+        /// Path of a file in a subfolder of the program folder, which the program names in
+        /// upper case (e.g. BIN). A case-sensitive file system finds folder and file only in their
+        /// own case, so they are looked up in the program folder; on Windows the path stays.
+        /// </summary>
+        public static string FindInProgramDir(string path)
+        {
+            string programDir = GetProgramDir();
+            if (Path.DirectorySeparatorChar == '\\' || !Directory.Exists(programDir)) return path;
+            return Directory.GetDirectories(programDir).SelectMany(Directory.GetFiles)
+                .FirstOrDefault(f => f.ToUpper() == path.ToUpper()) ?? path;
         }
 
         /// <summary>GetUSRDir liefert den USR-Pfad</summary>
