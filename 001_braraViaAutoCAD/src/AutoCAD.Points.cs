@@ -332,11 +332,10 @@ namespace braraVia.AutoCAD
                     // Crossing-number test: the first clause is true only when the point's X lies
                     // in the half-open range (min X, max X] of the edge, so a vertex shared by two
                     // edges is counted once. The second clause decides whether the point lies
-                    // below the edge line, P1 being the left end. Both sides are truncated to long
-                    // before multiplying, so fractional coordinates lose their decimals; a point
-                    // at Y 0.4 and an edge at Y 0.9 compare as equal. Each crossing flips the
-                    // result, so an odd count means inside.
-                    if (((newPoint.X < ptPoint.X) == (ptPoint.X <= oldPoint.X)) && ((long)ptPoint.Y - (long)P1.Y) * (long)(P2.X - P1.X) < ((long)P2.Y - (long)P1.Y) * (long)(ptPoint.X - P1.X))
+                    // below the edge line, P1 being the left end. Both sides are computed in
+                    // double precision, so fractional coordinates keep their decimals. Each
+                    // crossing flips the result, so an odd count means inside.
+                    if (((newPoint.X < ptPoint.X) == (ptPoint.X <= oldPoint.X)) && (ptPoint.Y - P1.Y) * (P2.X - P1.X) < (P2.Y - P1.Y) * (ptPoint.X - P1.X))
                         result = !result;
                     oldPoint = newPoint;
                 }
@@ -377,7 +376,7 @@ namespace braraVia.AutoCAD
                         P1 = newPoint;
                         P2 = oldPoint;
                     }
-                    if (((newPoint.X < ptPoint.X) == (ptPoint.X <= oldPoint.X)) && ((long)ptPoint.Y - (long)P1.Y) * (long)(P2.X - P1.X) < ((long)P2.Y - (long)P1.Y) * (long)(ptPoint.X - P1.X))
+                    if (((newPoint.X < ptPoint.X) == (ptPoint.X <= oldPoint.X)) && (ptPoint.Y - P1.Y) * (P2.X - P1.X) < (P2.Y - P1.Y) * (ptPoint.X - P1.X))
                         result = !result;
                     oldPoint = newPoint;
                 }
@@ -1083,17 +1082,17 @@ namespace braraVia.AutoCAD
 
                     Dictionary<LineSegment3d, List<Point3d>> lstLines = new Dictionary<LineSegment3d, List<Point3d>>();
                     List<LineSegment3d> lstTmpLines = new List<LineSegment3d>();
-                    // Ray ends are placed at Z 0, while the centroid keeps its averaged height, so
-                    // the rays slope when the points are not at 0.
-                    lstTmpLines.Add(new LineSegment3d(cen, new Point3d(cenX, cenY, 0)));
-                    lstTmpLines.Add(new LineSegment3d(cen, new Point3d(cenX, cenY2, 0)));
-                    lstTmpLines.Add(new LineSegment3d(cen, new Point3d(cenX, cenYMax, 0)));
-                    lstTmpLines.Add(new LineSegment3d(cen, new Point3d(cenX2, cenYMax, 0)));
-                    lstTmpLines.Add(new LineSegment3d(cen, new Point3d(cenXMax, cenYMax, 0)));
-                    lstTmpLines.Add(new LineSegment3d(cen, new Point3d(cenXMax, cenYMax, 0)));
-                    lstTmpLines.Add(new LineSegment3d(cen, new Point3d(cenXMax, cenY2, 0)));
-                    lstTmpLines.Add(new LineSegment3d(cen, new Point3d(cenXMax, cenY, 0)));
-                    lstTmpLines.Add(new LineSegment3d(cen, new Point3d(cenX2, cenY, 0)));
+                    // Ray ends are placed at the centroid's averaged height, so the rays stay
+                    // level with it.
+                    lstTmpLines.Add(new LineSegment3d(cen, new Point3d(cenX, cenY, cen.Z)));
+                    lstTmpLines.Add(new LineSegment3d(cen, new Point3d(cenX, cenY2, cen.Z)));
+                    lstTmpLines.Add(new LineSegment3d(cen, new Point3d(cenX, cenYMax, cen.Z)));
+                    lstTmpLines.Add(new LineSegment3d(cen, new Point3d(cenX2, cenYMax, cen.Z)));
+                    lstTmpLines.Add(new LineSegment3d(cen, new Point3d(cenXMax, cenYMax, cen.Z)));
+                    lstTmpLines.Add(new LineSegment3d(cen, new Point3d(cenXMax, cenYMax, cen.Z)));
+                    lstTmpLines.Add(new LineSegment3d(cen, new Point3d(cenXMax, cenY2, cen.Z)));
+                    lstTmpLines.Add(new LineSegment3d(cen, new Point3d(cenXMax, cenY, cen.Z)));
+                    lstTmpLines.Add(new LineSegment3d(cen, new Point3d(cenX2, cenY, cen.Z)));
                     foreach (LineSegment3d ln in lstTmpLines)
                     {
                         lstLines.Add(ln, new List<Point3d>());
