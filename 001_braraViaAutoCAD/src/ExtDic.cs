@@ -99,7 +99,7 @@ namespace braraVia.AutoCAD
             if (extDic.Count > 0)
             {
                 if (!extDic.IsWriteEnabled) extDic.UpgradeOpen();
-                foreach (DBDictionaryEntry oEntry in extDic)
+                foreach (DBDictionaryEntry oEntry in extDic.Cast<DBDictionaryEntry>().ToList())
                 {
                     // An entry whose id is null has no object behind it to erase, so it is only
                     // unlinked.
@@ -319,6 +319,8 @@ namespace braraVia.AutoCAD
             object oVal = null;
             // GetOrCreateXrecord returns null when the key holds a non-Xrecord entry.
             Xrecord oRec = GetOrCreateXrecord(_tr, oDic, strKey);
+            if (oRec == null)
+                return oDefault;
             if (oRec.Data != null)
                 oVal = oRec.Data.AsArray()[0].Value;
             if (oDefault != null && oVal != null)
