@@ -169,7 +169,7 @@ namespace braraVia.AutoCAD
             var temp = p1 + TP3;      // Temporary point to calculate normal
 
             // Normal vectors
-            var n1 = p1.GetVectorTo(T) * (1 / p1.GetVectorTo(T).Length);
+            var n1 = AB * (1 / AB.Length);
             var n2 = p1.GetVectorTo(temp) * (1 / p1.GetVectorTo(temp).Length);
 
             // Cross product to find the normal of the triangle
