@@ -107,10 +107,10 @@ public class GCValues {
 	}
 
 	public bool Contains(GCValue value) {
-		// Value is compared with == on the boxed objects, so equal numbers or strings held in
-		// different boxes do not match.
+		// Value is compared with object.Equals, so equal numbers or strings held in different
+		// boxes match.
 		return items.Any <GCValue> (
-			(GCValue item) => item.Code == value.Code && item.Value == value.Value
+			(GCValue item) => item.Code == value.Code && object.Equals(item.Value, value.Value)
 		);
 	}
 
@@ -133,7 +133,7 @@ public class GCValues {
 		if(Contains(value)) {
 			i = items.IndexOf(
 				items.First<GCValue>(
-					(GCValue item) => item.Code == value.Code && item.Value == value.Value
+					(GCValue item) => item.Code == value.Code && object.Equals(item.Value, value.Value)
 				)
 			);
 		}
