@@ -61,7 +61,7 @@ namespace braraVia.AutoCAD
 			LayerFilterDefinitons oDefs = FromFile(Location);
 			// FromFile returns null when the file is missing or cannot be read, so in that case
 			// only the root filter is ensured.
-			if (oDefs != null && oDefs.Items.Count > 0) // Gibts schon und Benutzerdefinition existiert ?
+			if (oDefs != null && oDefs.Items != null && oDefs.Items.Count > 0) // Gibts schon und Benutzerdefinition existiert ?
 			{
 				List<string> oColFilterNames = new List<string>();
 				// Names are compared upper-cased, so a definition that differs only in case counts
