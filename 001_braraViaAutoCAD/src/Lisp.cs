@@ -39,6 +39,7 @@ namespace braraVia.AutoCAD
 		private static void Close()
 		{
 			Close(_VLisp);
+			_VLisp = null;
 		}
 		/// <summary>
 		/// Only the local parameter is cleared; the caller's reference, including _VLisp, keeps its
