@@ -54,6 +54,7 @@ namespace braraVia.AutoCAD
 		public MappingInfo(ObjectId nMat) : this(String.Empty, String.Empty, nMat)
 		{
 			String strSource = String.Empty;
+			String strName = String.Empty;
 			braraVia.AutoCAD.TransactionHelper.Run(delegate(Transaction oTrans)
 			{
 				DBDictionary oMats = oTrans.GetObject(nMat.Database.MaterialDictionaryId, OpenMode.ForRead) as DBDictionary;
@@ -63,9 +64,12 @@ namespace braraVia.AutoCAD
 					if (oM != null)
 					{
 						strSource = braraVia.AutoCAD.Materials.GetSourceFile(oM);
+						strName = oM.Name;
 					}
 				}
 			});
+			this.Name = strName;
+			this.SourceFile = strSource;
 		}
 
 		/// <summary>
@@ -73,7 +77,7 @@ namespace braraVia.AutoCAD
 		/// </summary>
 		public Int32 CompareTo(MappingInfo other)
 		{
-			return this.Name.CompareTo(other.Name);
+			return String.Compare(this.Name, other.Name);
 		}
 
 		/// <summary>
