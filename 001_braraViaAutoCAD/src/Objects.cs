@@ -65,7 +65,7 @@ namespace braraVia.AutoCAD
 			BlockTableRecord oBTR = _tr.GetObject(oEnt.OwnerId, OpenMode.ForRead) as BlockTableRecord;
 			if (oBTR != null)
 			{
-				Layout oLayout = _tr.GetObject(oBTR.LayoutId, OpenMode.ForRead) as Layout;
+				Layout oLayout = oBTR.LayoutId.IsNull ? null : _tr.GetObject(oBTR.LayoutId, OpenMode.ForRead) as Layout;
 				if (oLayout != null)
 				{
 					strLayout = oLayout.LayoutName;
@@ -194,7 +194,7 @@ namespace braraVia.AutoCAD
 			if (HandleArray != null && HandleArray.Length > 0)
 			{
 				foreach (var s in HandleArray)
-					if (s != "" && (oId = s.ToObjectId()) != null && !oId.Erased())
+					if (s != "" && !(oId = s.ToObjectId()).IsNull && !oId.Erased())
 						oIdCol.Add(oId);
 			}
 			return oIdCol;
@@ -245,10 +245,10 @@ namespace braraVia.AutoCAD
 		public static Point3d GetCenter(this Entity ent)
 		{
 			Curve curve = ent as Curve;
-			// An open curve's centre is taken as the point at its full length, which is its end
-			// point; closed curves and other entities use the middle of their extents.
+			// An open curve's centre is taken as the point at half its length, which is its
+			// midpoint; closed curves and other entities use the middle of their extents.
 			if (ent is Curve && !curve.Closed)
-				return curve.GetPointAtDist(curve.GetDistanceAtParameter(curve.EndParam));
+				return curve.GetPointAtDist(curve.GetDistanceAtParameter(curve.EndParam) / 2.0);
 			return Points.Center3d(ent.GeometricExtents);
 		}
 
@@ -627,10 +627,10 @@ namespace braraVia.AutoCAD
 					// change.
 					if (oEnt.Visible != isVis)
 					{
-						oEnt.UpgradeOpen();
 						// The layer is unlocked so that the visibility change can be written; it
 						// is not locked again afterwards.
 						Layer.UnLock(oEnt.LayerId);
+						oEnt.UpgradeOpen();
 						oEnt.Visible = isVis;
 						oEnt.Dispose();
 					}
