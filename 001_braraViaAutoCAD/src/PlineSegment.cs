@@ -49,6 +49,7 @@ namespace braraVia.AutoCAD
                             if (nCount == nIndex)
                             {
                                 _Start = oVertex.Position;
+                                _End = oPline2d.Closed ? oPline2d.StartPoint : _Start;
                                 Bulge = oVertex.Bulge;
                             }
                             else if (nCount > nIndex)
@@ -83,7 +84,7 @@ namespace braraVia.AutoCAD
                     _End = _Start;
                 }
                 // Only lightweight polylines carry a bulge here; other curves stay straight.
-                if (oPline is Polyline) Bulge = ((Polyline)oPline).GetBulgeAt(nIndex);
+                if (oPline is Polyline && nIndex < ((Polyline)oPline).NumberOfVertices) Bulge = ((Polyline)oPline).GetBulgeAt(nIndex);
             }
         }
         public PlineSegment (Curve3d oCurveSeg, int nIndex)
@@ -223,9 +224,10 @@ namespace braraVia.AutoCAD
                 if (IsArc && Length > 0)
                 {
                     CircularArc3d oArc = Arc3d;
+                    double nRef = Vector3d.XAxis.TransformBy(Matrix3d.PlaneToWorld(oArc.Normal)).GetAngleTo(oArc.ReferenceVector, oArc.Normal);
                     // A temporary Arc entity is used to get the extents, which may reach past the
                     // end points. It is disposed after use.
-                    using (Arc arc = new Arc(oArc.Center, oArc.Normal, oArc.Radius, oArc.StartAngle, oArc.EndAngle))
+                    using (Arc arc = new Arc(oArc.Center, oArc.Normal, oArc.Radius, oArc.StartAngle + nRef, oArc.EndAngle + nRef))
                     {
                         return arc.GeometricExtents;
                     }
@@ -350,7 +352,7 @@ namespace braraVia.AutoCAD
         }
         #endregion
 
-        public override int GetHashCode() {return base.GetHashCode();}
+        public override int GetHashCode() {return Start.GetHashCode() ^ End.GetHashCode() ^ Bulge.GetHashCode();}
 
         public List<PlineSegment> GetSegments(double nAngDif)
         {

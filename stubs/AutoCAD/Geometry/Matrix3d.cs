@@ -103,6 +103,7 @@ namespace Autodesk.AutoCAD.Geometry
             FromAxes(toOrigin, toXAxis, toYAxis, toZAxis) * FromAxes(fromOrigin, fromXAxis, fromYAxis, fromZAxis).Inverse();
 
         public static Matrix3d PlaneToWorld(Plane plane) => FromAxes(plane.PointOnPlane, plane.XAxis, plane.YAxis, plane.Normal);
+        public static Matrix3d PlaneToWorld(Vector3d normal) => PlaneToWorld(new Plane(Point3d.Origin, normal));
         public static Matrix3d WorldToPlane(Plane plane) => PlaneToWorld(plane).Inverse();
     }
 

@@ -106,6 +106,12 @@ namespace Autodesk.AutoCAD.Geometry
             double a = Math.Atan2(DotProduct(plane.YAxis), DotProduct(plane.XAxis));
             return a < 0 ? a + 2 * Math.PI : a;
         }
+        /// <summary>Angle 0 to 2 pi from this vector to the other, counter-clockwise about the reference vector.</summary>
+        public double GetAngleTo(Vector3d v, Vector3d reference)
+        {
+            double a = Math.Atan2(CrossProduct(v).DotProduct(reference.GetNormal()), DotProduct(v));
+            return a < 0 ? a + 2 * Math.PI : a;
+        }
         public Vector3d TransformBy(Matrix3d m) => m.Apply(this);
         /// <summary>A unit vector at right angles, by the arbitrary axis rule.</summary>
         public Vector3d GetPerpendicularVector()
