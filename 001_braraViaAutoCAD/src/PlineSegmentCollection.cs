@@ -235,9 +235,10 @@ namespace braraVia.AutoCAD {
             // The ellipse is sampled with 4 as the part count, so the initial step is a fortieth
             // of its length.
             Point3dCollection lstPoints = Divide(oEllipse, 4);
-            // Drops the final sample. The closing segment added below reconnects the last
-            // remaining point to the first.
-            lstPoints.RemoveAt(lstPoints.Count - 1);
+            // For a closed ellipse, drops the final sample. The closing segment added below
+            // reconnects the last remaining point to the first.
+            if (oEllipse.Closed)
+                lstPoints.RemoveAt(lstPoints.Count - 1);
             for (int i = 0; i < lstPoints.Count - 1; i++)
                 Add(new PlineSegment(lstPoints[i], lstPoints[i + 1], ArcBulge.GetBulge(lstPoints[i], lstPoints[i + 1], oEllipse), i));
             if (oEllipse.Closed)
@@ -755,7 +756,7 @@ namespace braraVia.AutoCAD {
                 if (Count > 1) {
                     // Compared in 2D with a tolerance of 0.001, so differences in Z never count as
                     // a gap.
-                    for (int i = 0; i <= Count - 3; i++)
+                    for (int i = 0; i <= Count - 2; i++)
                         if (this[i].End2d.GetDistanceTo(this[i + 1].Start2d) > 0.001)
                             return true;
                 }
