@@ -228,6 +228,8 @@ namespace braraVia.AutoCAD
             // make allPoints[0] throw here.
             if (oPSC.Closed && allPoints[0].DistanceTo(allPoints[allPoints.Count - 1]) > 0)
                 allPoints.Add(allPoints[0]);
+            else if (!oPSC.Closed && allPoints.Count > 0)
+                allPoints.Add(oCurve.EndPoint);
             return allPoints;
         }
 
@@ -468,12 +470,11 @@ namespace braraVia.AutoCAD
                         td.Vertex2dType nType;
                         td.Polyline2d o2D = oEnt as td.Polyline2d;
                         // Simple and fit-curve polylines count their simple vertices. Spline-fit
-                        // polylines count only their curve-fit vertices, so spline control
-                        // vertices are not counted.
+                        // polylines count only their spline control vertices.
                         if (o2D.PolyType == td.Poly2dType.SimplePoly || o2D.PolyType == td.Poly2dType.FitCurvePoly)
                             nType = td.Vertex2dType.SimpleVertex;
                         else
-                            nType = td.Vertex2dType.CurveFitVertex;
+                            nType = td.Vertex2dType.SplineControlVertex;
 
                         TransactionHelper.RunIn(oEnt.Database, (td.Transaction _tr) =>
                         {
@@ -597,16 +598,16 @@ namespace braraVia.AutoCAD
         public static PlineErrorData ShowErrors(td.Curve oCurve)
         {
             PlineErrorData errorData = PlineErrorMarkerCollection.Add(oCurve);
-            int nDP = errorData.ListOfDoubledPoints.Count;
-            int nSI = errorData.ListOfSelfIntersectionPoints.Count;
+            int nDP = errorData.DoubledPoints;
+            int nSI = errorData.IntersectionPoints;
 
             if (nDP + nSI == 0)
                 MsgBox.ShowInfo(
                     $"Die gewählte Polylinie hat keine geometrischen Fehler, {SelraTix.ScProduct.ScUserName}!", "");
-            else if (errorData.ListOfSelfIntersectionPoints.Count == 0)
+            else if (nSI == 0)
                 Docs.CurrentEd.WriteMessage("\nDiese Polylinie hat " +
                     (nDP == 1 ? "einen doppelten Stützpunkt" : nDP.ToString() + " doppelte Stützpunkte") + "\n");
-            else if (errorData.ListOfDoubledPoints.Count == 0)
+            else if (nDP == 0)
                 Docs.CurrentEd.WriteMessage("\nDiese Polylinie überschneidet sich an " +
                     (nSI == 1 ? "einer Stelle" : nSI.ToString() + " Stellen") + " mit sich selbst\n");
             else
@@ -664,8 +665,8 @@ namespace braraVia.AutoCAD
                                         errorData = PlineErrorMarkerCollection.Add(oCurve);
                                         if (errorData.HasErrors)
                                             oFile.WriteLine(sMsg + "Ungültige Geometrie: " +
-                                                errorData.ListOfSelfIntersectionPoints.Count.ToString() + " Kreuzung(en) " +
-                                                errorData.ListOfDoubledPoints.Count.ToString() + " doppelte(r) Punkt(e)");
+                                                errorData.IntersectionPoints.ToString() + " Kreuzung(en) " +
+                                                errorData.DoubledPoints.ToString() + " doppelte(r) Punkt(e)");
                                         else
                                             PlineErrorMarkerCollection.Remove(oCurve);
                                     }

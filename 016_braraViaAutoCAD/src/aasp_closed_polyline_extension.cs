@@ -222,6 +222,8 @@ namespace braraVia.AutoCAD
 			// there. An empty segment list would fail on the index access here.
 			if (lstSegments.Closed && lstResult[0].DistanceTo(lstResult[lstResult.Count - 1]) > 0)
 				lstResult.Add(lstResult[0]);
+			else if (!lstSegments.Closed && lstResult.Count > 0)
+				lstResult.Add(oCurve.EndPoint);
 
 			return lstResult;
 		}
@@ -603,14 +605,14 @@ namespace braraVia.AutoCAD
 		{
 			PlineErrorData oData = PlineErrorMarkerCollection.Add(oCurve);
 
-			var nDP = oData.ListOfDoubledPoints.Count;
-			var nSI = oData.ListOfSelfIntersectionPoints.Count;
+			var nDP = oData.DoubledPoints;
+			var nSI = oData.IntersectionPoints;
 
 			if (nDP + nSI == 0)
 				Common.MsgBox.ShowInfo("Die gewählte Polylinie hat keine geometrischen Fehler, " + ScProduct.ScUserName + "!", "");
-			else if (oData.ListOfSelfIntersectionPoints.Count == 0)
+			else if (nSI == 0)
 				Docs.CurrentEd.WriteMessage("\nDiese Polylinie hat " + (nDP == 1 ? "einen doppelten Stützpunkt" : nDP.ToString() + " doppelte Stützpunkte") + "\n");
-			else if (oData.ListOfDoubledPoints.Count == 0)
+			else if (nDP == 0)
 				Docs.CurrentEd.WriteMessage("\nDiese Polylinie überschneidet sich an " + (nSI == 1 ? "einer Stelle" : nSI.ToString() + " Stellen") + " mit sich selbst\n");
 			else
 				Docs.CurrentEd.WriteMessage("\nDiese Polylinie hat " + (nDP == 1 ? "einen doppelten Stützpunkt" : nDP.ToString() + " doppelte Stützpunkte") + "\n"
@@ -663,7 +665,7 @@ namespace braraVia.AutoCAD
 									{
 										PlineErrorData oErrors = PlineErrorMarkerCollection.Add(oCurve);
 
-										if (oErrors.HasErrors) oFile.WriteLine(sKey + "Ungültige Geometrie: " + oErrors.ListOfSelfIntersectionPoints.Count.ToString() + " Kreuzung(en) " + oErrors.ListOfDoubledPoints.Count.ToString() + " doppelte(r) Punkt(e)");
+										if (oErrors.HasErrors) oFile.WriteLine(sKey + "Ungültige Geometrie: " + oErrors.IntersectionPoints.ToString() + " Kreuzung(en) " + oErrors.DoubledPoints.ToString() + " doppelte(r) Punkt(e)");
 										else
 										{
 											// Markers are kept only on faulty outlines; a clean
