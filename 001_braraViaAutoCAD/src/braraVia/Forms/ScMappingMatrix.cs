@@ -645,9 +645,9 @@ namespace braraVia.Forms
 										mapper.AutoTransform, GetMatrix(this.grdMatMatrix)
 									);
 									map = new MaterialMap(map.Source, map.Texture, map.BlendFactor, mapper);
-									// Only the map is carried over. The diffuse color is set to a
-									// new MaterialColor.
-									material.Diffuse = new MaterialDiffuseComponent(new MaterialColor(), map);
+									// The map is carried over together with the existing
+									// diffuse color.
+									material.Diffuse = new MaterialDiffuseComponent(material.Diffuse.Color, map);
 								}
 							}
 						}
@@ -696,7 +696,7 @@ namespace braraVia.Forms
 										mapper.AutoTransform, mapper.Transform
 									);
 									map = new MaterialMap(map.Source, map.Texture, map.BlendFactor, mapper);
-									material.Diffuse = new MaterialDiffuseComponent(new MaterialColor(), map);
+									material.Diffuse = new MaterialDiffuseComponent(material.Diffuse.Color, map);
 								}
 							}
 						}
