@@ -175,7 +175,7 @@ namespace braraVia.Forms
 
             // Only one snap value is ever written here. Example: End (1), then None (0), leaves
             // OSMODE at 0 but _Osmode at 1, so a later Arbitrary click (-1) writes 1 again.
-            SysVar.Set("OSMODE", nOsnap > 0 ? nOsnap : _Osmode);
+            SysVar.Set("OSMODE", nOsnap >= 0 ? nOsnap : _Osmode);
             Move(true);
             AcadApp.SetFocusToAutoCAD();
         }
