@@ -98,8 +98,8 @@ namespace SCStandard
                                     // a stray comma that the cleanup below collapses, so the
                                     // column gets its table default. Example: "a,b,c" with b empty
                                     // becomes "a,,c" and then "a,c".
-                                    objectline = objectline.Replace(R[0] + ",", ",");
-                                    objectline = objectline.Replace(R[0] + ")", ")");
+                                    objectline = new Regex("(?<=[(,])" + Regex.Escape(R[0]) + ",").Replace(objectline, ",", 1);
+                                    objectline = new Regex("(?<=[(,])" + Regex.Escape(R[0]) + "\\)").Replace(objectline, ")", 1);
                                     continue;
                                 }
                                 // The new rows are written with the old profile's UNIQUEID so the
@@ -108,7 +108,7 @@ namespace SCStandard
                                 if (R[0].ToUpper() == "UNIQUEID") value = OldID;
                                 // Line breaks in text are turned into spaces so that each
                                 // statement stays on one line of the script.
-                                if (R[1].ToUpper() == "TEXT") value = "'" + value.Replace("\r\n", " ") + "'";
+                                if (R[1].ToUpper() == "TEXT") value = "'" + value.Replace("\r\n", " ").Replace("'", "''") + "'";
                                 // Decimal commas from the local number format become points, as
                                 // SQL expects.
                                 if (R[1].ToUpper() == "REAL") value = value.Replace(",", ".");
@@ -183,7 +183,7 @@ namespace SCStandard
                             // A NULL in the new profile never overwrites the old value, and a
                             // column that is equal in both profiles is left out of the update.
                             if (objReader["new_" + R[0]] == DBNull.Value || oldvalue == newvalue) continue;
-                            if (R[1].ToUpper() == "TEXT") newvalue = "'" + newvalue.Replace("\r\n", " ") + "'";
+                            if (R[1].ToUpper() == "TEXT") newvalue = "'" + newvalue.Replace("\r\n", " ").Replace("'", "''") + "'";
                             if (R[1].ToUpper() == "REAL")
                             {
                                 newvalue = newvalue.Replace(",", ".");
@@ -258,7 +258,7 @@ namespace SCStandard
                             string OBJ_PPOATTID = objCases["OBJ_PPOATTID"] == DBNull.Value ? "null" : objCases["OBJ_PPOATTID"].ToString();
                             string OBJ_PPOSTYLE = objCases["OBJ_PPOSTYLE"] == DBNull.Value ? "null" : objCases["OBJ_PPOSTYLE"].ToString();
                             string OBJ_TOPOL = objCases["OBJ_TOPOL"] == DBNull.Value ? "null" : objCases["OBJ_TOPOL"].ToString();
-                            string OBJ_DESC = objCases["OBJ_DESC"] == DBNull.Value ? "null" : objCases["OBJ_DESC"].ToString().Replace("\r\n", "");
+                            string OBJ_DESC = objCases["OBJ_DESC"] == DBNull.Value ? "null" : objCases["OBJ_DESC"].ToString().Replace("\r\n", "").Replace("'", "''");
                             string PARENT_ID = objCases["PARENT_ID"] == DBNull.Value ? "null" : objCases["PARENT_ID"].ToString();
                             // Each insert is guarded by NOT EXISTS, so running the script twice
                             // adds no duplicate case. The SELECT ... FROM conv_cases LIMIT 1 gives
@@ -282,9 +282,8 @@ namespace SCStandard
                                 objSQL2.ExecuteNonQuery();
                                 SQLCommand = "select * from neu.conv_attribs where case_id=@CaseID";
                                 SQLiteCommand objAttribsSQL = new SQLiteCommand(SQLCommand, DBSQLAttribs);
-                                // Attributes are found by the case id from the new database, the
-                                // raw OBJ_ID value before null handling.
-                                objAttribsSQL.Parameters.AddWithValue("@CaseID", OBJ_ID_org);
+                                // Attributes are found by the case id from the new database.
+                                objAttribsSQL.Parameters.AddWithValue("@CaseID", objCases["ID"].ToString());
                                 SQLiteDataReader objAttribs = objAttribsSQL.ExecuteReader();
                                 string parentid = string.Format(newparentid, OBJ_DESC, PARENT_ID, OBJ_TOPOL);
                                 string SQLInsertAttrib = "insert into conv_attribs (ATT_ID,ATT_VALID,ATT_VALUE,CASE_ID) select {0},{1},'{2}'," + 
@@ -293,7 +292,7 @@ namespace SCStandard
                                 {
                                     string ATT_ID = objAttribs["ATT_ID"] == DBNull.Value ? "null" : objAttribs["ATT_ID"].ToString();
                                     string ATT_VALID = objAttribs["ATT_VALID"] == DBNull.Value ? "null" : objAttribs["ATT_VALID"].ToString();
-                                    string ATT_VALUE = objAttribs["ATT_VALUE"] == DBNull.Value ? "null" : objAttribs["ATT_VALUE"].ToString();
+                                    string ATT_VALUE = objAttribs["ATT_VALUE"] == DBNull.Value ? "null" : objAttribs["ATT_VALUE"].ToString().Replace("'", "''");
                                     SR.WriteLine(string.Format(SQLInsertAttrib, ATT_ID, ATT_VALID, ATT_VALUE).Replace("=null", " is null "));
                                 }
                             }
@@ -349,8 +348,8 @@ namespace SCStandard
                             {
                                 string SQLStatement = SQLUpdateXPlanProfil;
                                 string codenr = (string)objObjects["CODE_NR"];
-                                string newxplan52desc = (string)objObjects["NEWXPL52DESC"];
-                                string newxplan52name = (string)objObjects["NEWXPL52NAME"];
+                                string newxplan52desc = objObjects["NEWXPL52DESC"].ToString().Replace("'", "''");
+                                string newxplan52name = objObjects["NEWXPL52NAME"].ToString().Replace("'", "''");
                                 SR.WriteLine(string.Format(SQLStatement, newxplan52desc, newxplan52name, XPlanIDNew, codenr));
                             }
                             // The same rule applies to the FP columns, checked on their own, so
@@ -359,8 +358,8 @@ namespace SCStandard
                             {
                                 string SQLStatement = SQLUpdateXPlanFP;
                                 string codenr = (string)objObjects["CODE_NR"];
-                                string newxplan52desc = (string)objObjects["NEWXPL52DESC_FP"];
-                                string newxplan52name = (string)objObjects["NEWXPL52NAME_FP"];
+                                string newxplan52desc = objObjects["NEWXPL52DESC_FP"].ToString().Replace("'", "''");
+                                string newxplan52name = objObjects["NEWXPL52NAME_FP"].ToString().Replace("'", "''");
                                 SR.WriteLine(string.Format(SQLStatement, newxplan52desc, newxplan52name, XFPIDNew, codenr));                            
                             }
                         }
@@ -436,6 +435,8 @@ namespace SCStandard
                                 {
                                     string va = objObjects[R[0]].ToString();
                                     if (R[1].ToUpper() != "TEXT") va = va.Replace(",", ".");
+                                    if (R[1].ToUpper() != "TEXT" && va.Length == 0) va = "null";
+                                    if (R[1].ToUpper() == "TEXT") va = va.Replace("'", "''");
                                     objValues.Add(va);
                                 }
                             }
