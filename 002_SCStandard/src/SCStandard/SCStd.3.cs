@@ -24,6 +24,9 @@ namespace SCStandard
         // The signature of SHGetFileInfo (located in Shell32.dll)
         [DllImport("Shell32.dll")]
         public static extern IntPtr SHGetFileInfo(string pszPath, uint dwFileAttributes, ref SHFILEINFO psfi, int cbFileInfo, uint uFlags);
+
+        [DllImport("User32.dll")]
+        private static extern bool DestroyIcon(IntPtr hIcon);
         //---------------------------------------------------------------------------
 
         //--------------------------------------------------------
@@ -97,10 +100,9 @@ namespace SCStandard
                 myDBConn.Open();
 
                     SQLiteCommand mySQLCmd = new SQLiteCommand(myDBConn);
-                    // This delete is not limited to the current user, so the setting is removed
-                    // for every user; UserName is read but not used here. Success means exactly
-                    // one row was deleted.
-                    mySQLCmd.CommandText = "delete from settings where categorie='" + SqlEscape(Categorie) + "' and name='" + SqlEscape(Name) + "'";
+                    // This delete is limited to the current user, matched in upper case as the
+                    // settings are stored. Success means exactly one row was deleted.
+                    mySQLCmd.CommandText = "delete from settings where categorie='" + SqlEscape(Categorie) + "' and name='" + SqlEscape(Name) + "' and username='" + SqlEscape(UserName.ToUpper()) + "'";
                     AffectedRows = mySQLCmd.ExecuteNonQuery();
 
                     myDBConn.Close();
@@ -165,7 +167,7 @@ namespace SCStandard
                         // The command builder created from the select generates the insert, update
                         // and delete statements that Update runs for the added, renamed and
                         // deleted rows.
-                        myDA.Update(myDS, "Settings");
+                        returnValue = myDA.Update(myDS, "Settings");
                         myNewDR = null;
                         myDS.Clear();
                         myDS = null;
@@ -175,8 +177,8 @@ namespace SCStandard
                     myDBConn.Close();
                 myDBConn = null;
             }
-            // returnValue is never assigned after initialisation, so this method always returns
-            // false regardless of whether the update succeeded.
+            // returnValue holds the number of rows written by the update, so this method returns
+            // true when the update changed at least one row.
             return returnValue > 0;
         }
 
@@ -191,6 +193,7 @@ namespace SCStandard
                 SQLiteConnection myDBConn = new SQLiteConnection("Data Source=" + SqlFilename);
                 myDBConn.Open();
 
+                    UserName = UserName.ToUpper();
                     SQLiteCommand mySQLCmd = new SQLiteCommand(myDBConn);
                     // The category names ALL and ALLUSERS (any casing) are reserved: ALL clears
                     // every setting of the current user, ALLUSERS clears the whole settings table.
@@ -994,13 +997,20 @@ namespace SCStandard
                     {
                         // SHGFI_ICON | SHGFI_SMALLICON
                         IntPtr hSuccess = SHGetFileInfo(cFileType, 0, ref myShFileInfo, Marshal.SizeOf(myShFileInfo), 0x101);
-                        Icon myFileInfoSmall = System.Drawing.Icon.FromHandle(myShFileInfo.hIcon);
+                        Icon myFileInfoSmall = (Icon)System.Drawing.Icon.FromHandle(myShFileInfo.hIcon).Clone();
+                        DestroyIcon(myShFileInfo.hIcon);
                         // SHGFI_ICON | SHGFI_LARGEICON
                         hSuccess = SHGetFileInfo(cFileType, 0, ref myShFileInfo, Marshal.SizeOf(myShFileInfo), 0x100);
-                        Icon myFileInfoLarge = System.Drawing.Icon.FromHandle(myShFileInfo.hIcon);
+                        Icon myFileInfoLarge = (Icon)System.Drawing.Icon.FromHandle(myShFileInfo.hIcon).Clone();
+                        DestroyIcon(myShFileInfo.hIcon);
                         // Both icons are always fetched, but only one is returned; the other icon
-                        // handle is not destroyed here.
-                        if (lSmall) return myFileInfoSmall;
+                        // is disposed here.
+                        if (lSmall)
+                        {
+                            myFileInfoLarge.Dispose();
+                            return myFileInfoSmall;
+                        }
+                        myFileInfoSmall.Dispose();
                         return myFileInfoLarge;
                     }
                     return null;
