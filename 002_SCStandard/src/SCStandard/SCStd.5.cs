@@ -40,6 +40,8 @@ namespace SCStandard
                                 {
                                     sqlcmd.CommandText = "attach database '" + m_oldDB + "' as 'OldProjects'";
                                     sqlcmd.ExecuteNonQuery();
+                                    sqlcmd.CommandText = "begin";
+                                    sqlcmd.ExecuteNonQuery();
 
                                     // Bezeichnungen der Projektgruppen ändern, um keine Duplikate zu bekommen
                                     sqlcmd.CommandText = "update oldprojects.gruppen set name=name || '{' || substr('0000000000' || ltrim(id), -10, 10)";
@@ -138,6 +140,8 @@ namespace SCStandard
                                             }
                                         }
                                         reader3.Close();
+                                        sqlcmd.CommandText = "update projekte set parent_id=0 where PARENT_ID=" + ((Int64)100000000000).ToString();
+                                        sqlcmd.ExecuteNonQuery();
                                         // all diese Projekte die noch im Stammverzeichnis sind in ein Zielverzeichnis verschieben
                                         if (InsertParentID > 0)
                                         {
@@ -219,7 +223,10 @@ namespace SCStandard
                                     }
                                     // Detach only after every statement that reads OldProjects has
                                     // run. An exception before this point goes straight to the
-                                    // catch, and the connection is disposed.
+                                    // catch, and the connection is disposed, which rolls back the
+                                    // open transaction.
+                                    sqlcmd.CommandText = "commit";
+                                    sqlcmd.ExecuteNonQuery();
                                     sqlcmd.CommandText = "detach database 'OldProjects'";
                                     sqlcmd.ExecuteNonQuery();
                                 }
@@ -290,7 +297,7 @@ namespace SCStandard
                                         string newGroupID = SCStd.GetProjectGroupID(groupname).ToString();
                                         // Maps old GROUP_NR to the new ID. If an old number
                                         // repeats, only its first entry is kept.
-                                        if (!groups.ContainsKey(newGroupID) && !groups.ContainsKey(oldid))
+                                        if (!groups.ContainsKey(oldid))
                                         {
                                             groups.Add(oldid, newGroupID);
                                         }
@@ -310,7 +317,7 @@ namespace SCStandard
                     }
                     catch (Exception e)
                     {
-                        SCStd.WriteSCErrorLog(e, "Datenmigration - Fehler bei der Initialisierung von " + oType.ToString());
+                        SCStd.WriteSCErrorLog(e, "Datenmigration - Fehler bei der Initialisierung von " + Convert.ToString(oType));
                     }
                 }
 
@@ -425,7 +432,7 @@ namespace SCStandard
                     }
                     catch (Exception e)
                     {
-                        SCStd.WriteSCErrorLog(e, "Datenmigration - Fehler bei der Initialisierung von " + oType2.ToString());
+                        SCStd.WriteSCErrorLog(e, "Datenmigration - Fehler bei der Initialisierung von " + Convert.ToString(oType2));
                     }
                 }
 
@@ -517,7 +524,7 @@ namespace SCStandard
                     }
                     catch (Exception e)
                     {
-                        SCStd.WriteSCErrorLog(e, "Datenmigration - Fehler bei der Initialisierung von " + oType3.ToString());
+                        SCStd.WriteSCErrorLog(e, "Datenmigration - Fehler bei der Initialisierung von " + Convert.ToString(oType3));
                     }
                 }
                 // Records that this version was migrated. The date is set even if a step above
