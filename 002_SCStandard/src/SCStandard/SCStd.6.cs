@@ -130,7 +130,7 @@ public partial class SCStd
                 {
                     MaskChar = @"'";
                 }
-                SQLStatement += FoundRow[0] + "=" + MaskChar + EscapeSQLText(Values[1].ToString()) + MaskChar + ",";
+                SQLStatement += FoundRow[0] + "=" + (MaskChar.Length == 0 && Values[1].Length == 0 ? "NULL" : MaskChar + EscapeSQLText(Values[1].ToString()) + MaskChar) + ",";
             }
         }
         // This removes the trailing comma. When nothing matched, it cuts the space after "set"
@@ -586,8 +586,20 @@ public partial class SCStd
         dlg.Show();
         // The update runs on a worker thread so the UI thread stays free and the progress dialog
         // keeps responding.
-        string UpdatedFiles = await Task.Run(() => IXVEVO.JALVOVO.UpdateSQLDb(GetDBKDir(), GetPreviousVersion()));
-        dlg.Close();
+        string UpdatedFiles;
+        try
+        {
+            UpdatedFiles = await Task.Run(() => IXVEVO.JALVOVO.UpdateSQLDb(GetDBKDir(), GetPreviousVersion()));
+        }
+        catch (Exception Exp)
+        {
+            WriteSCErrorLog(Exp, "Fehler beim Update der SQL-Datenbanken");
+            return false;
+        }
+        finally
+        {
+            dlg.Close();
+        }
         if (UpdatedFiles.Length > 0)
         {
             // The plural ending is used when splitting the list on ';' gives more than two parts.
