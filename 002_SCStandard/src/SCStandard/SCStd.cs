@@ -93,7 +93,7 @@ namespace SCStandard
                         string pName = (xDataReader["NAME"] == DBNull.Value ? "null" : xDataReader["NAME"].ToString());
                         string pParent = (xDataReader["PARENT_ID"] == DBNull.Value ? "null" : xDataReader["PARENT_ID"].ToString());
 
-                        xLogSW.WriteLine("insert into CONV_GROUPS (NAME,PARENT_ID) values ('" + pName + "'," + pParent + ");");
+                        xLogSW.WriteLine("insert into CONV_GROUPS (NAME,PARENT_ID) values ('" + pName.Replace("'", "''") + "'," + pParent + ");");
                     }
                     xDataReader.Close();
 
@@ -108,8 +108,8 @@ namespace SCStandard
                         string pParent = (xDataReader["PARENT_ID_1"] == DBNull.Value ? "null" : xDataReader["PARENT_ID_1"].ToString());
 
 
-                        string s = "update CONV_GROUPS set NAME='" + pName + "',PARENT_ID=" + pParent + " where id=" + pID + ";";
-                        xLogSW.WriteLine(s.Replace("=null", " is null"));
+                        string s = "update CONV_GROUPS set NAME='" + pName.Replace("'", "''") + "',PARENT_ID=" + pParent + " where id=" + pID + ";";
+                        xLogSW.WriteLine(s);
                     }
                     xDataReader.Close();
 
@@ -133,7 +133,7 @@ namespace SCStandard
                         // inserted, because the target database assigns a new ID that is not known
                         // here. Carriage returns and line feeds are stripped first so every
                         // statement stays on one script line.
-                        string objDesc = sTimeStamp + xDataReader["OBJ_DESC"].ToString().Replace("\r", "").Replace("\n", "").Replace(Environment.NewLine,"").Trim();
+                        string objDesc = sTimeStamp + xDataReader["OBJ_DESC"].ToString().Replace("\r", "").Replace("\n", "").Replace(Environment.NewLine,"").Trim().Replace("'", "''");
                         string parentID = (xDataReader["PARENT_ID"] == DBNull.Value ? "null" : xDataReader["PARENT_ID"].ToString());
         
                         xLogSW.WriteLine("insert into conv_cases (OBJ_ID,OBJ_PPOATTID,OBJ_PPOSTYLE,OBJ_TOPOL,OBJ_DESC,PARENT_ID) values (" + objID + "," + objPPOAttID + "," + objPPOstyle + "," + objTopol + ",'" + objDesc + "'," + parentID + ");");
@@ -171,19 +171,18 @@ namespace SCStandard
                                 string valid = (attXDataReader["ATT_VALID"] == DBNull.Value ? "null" : attXDataReader["ATT_VALID"].ToString());
                                 string value = (attXDataReader["ATT_VALUE"] == DBNull.Value ? "null" : attXDataReader["ATT_VALUE"].ToString());
 
-                                xLogSW.WriteLine("insert into conv_attribs (ATT_ID,ATT_VALID,ATT_VALUE,CASE_ID) values (" + idAtt + "," + valid + ",'" + value + "'," + whereClause + ");");
+                                xLogSW.WriteLine("insert into conv_attribs (ATT_ID,ATT_VALID,ATT_VALUE,CASE_ID) values (" + idAtt + "," + valid + ",'" + value.Replace("'", "''") + "'," + whereClause + ");");
                                 blnWithDescriptions = true;
                             }
                         }
                         objDBConn2.Close();
                     }
                     // Entfernen des Zeitstempels
-                    if (blnWithDescriptions)
+                    if (blnWithDescriptions || i > 0)
                     {
                         // This strips the timestamp prefix again after all attribute inserts have
-                        // found their cases through it. It runs only when at least one attribute
-                        // was written. When no attribute was written, the script leaves the prefix
-                        // in the inserted descriptions.
+                        // found their cases through it. It runs when at least one case or
+                        // attribute was written.
                         xLogSW.WriteLine("update conv_cases set obj_desc=replace(obj_desc,'" + sTimeStamp + "','');");
                     }
                     xLogSW.Write("commit;");
@@ -222,15 +221,15 @@ namespace SCStandard
                         // Only fields that differ are added to the SET list. A case with no
                         // differences produces no statement. Values are compared as their text
                         // form.
-                        if (objID != objID_1) { if (whereClause.Length > 0) { whereClause += ","; } whereClause += "OBJ_ID=" + objID_1; }
-                        if (objPPOAttID != objPPOAttID_1) { if (whereClause.Length > 0) { whereClause += ","; } whereClause += "OBJ_PPOATTID=" + objPPOAttID_1; }
-                        if (objPPOstyle != objPPOstyle_1) { if (whereClause.Length > 0) { whereClause += ","; } whereClause += "OBJ_PPOSTYLE=" + objPPOstyle_1; }
-                        if (objTopol != objTopol_1) { if (whereClause.Length > 0) { whereClause += ","; } whereClause += "OBJ_TOPOL=" + objTopol_1; }
-                        if (objDesc != objDesc_1) { if (whereClause.Length > 0) { whereClause += ","; } whereClause += "OBJ_DESC='" + objDesc_1 + "'"; }
-                        if (parentID != parentID_1) { if (whereClause.Length > 0) { whereClause += ","; } whereClause += "PARENT_ID=" + parentID_1; }
+                        if (objID != objID_1) { if (whereClause.Length > 0) { whereClause += ","; } whereClause += "OBJ_ID=" + (objID_1.Length > 0 ? objID_1 : "null"); }
+                        if (objPPOAttID != objPPOAttID_1) { if (whereClause.Length > 0) { whereClause += ","; } whereClause += "OBJ_PPOATTID=" + (objPPOAttID_1.Length > 0 ? objPPOAttID_1 : "null"); }
+                        if (objPPOstyle != objPPOstyle_1) { if (whereClause.Length > 0) { whereClause += ","; } whereClause += "OBJ_PPOSTYLE=" + (objPPOstyle_1.Length > 0 ? objPPOstyle_1 : "null"); }
+                        if (objTopol != objTopol_1) { if (whereClause.Length > 0) { whereClause += ","; } whereClause += "OBJ_TOPOL=" + (objTopol_1.Length > 0 ? objTopol_1 : "null"); }
+                        if (objDesc != objDesc_1) { if (whereClause.Length > 0) { whereClause += ","; } whereClause += "OBJ_DESC='" + objDesc_1.Replace("'", "''") + "'"; }
+                        if (parentID != parentID_1) { if (whereClause.Length > 0) { whereClause += ","; } whereClause += "PARENT_ID=" + (parentID_1.Length > 0 ? parentID_1 : "null"); }
                         if (whereClause.Length > 0)
                         {
-                            xLogSW.WriteLine(string.Format(whereTemplate, whereClause, id).Replace("=null", " is null)") + ";");
+                            xLogSW.WriteLine(string.Format(whereTemplate, whereClause, id) + ";");
                         }
                     }
                     xLogSW.WriteLine("commit;");
@@ -259,7 +258,7 @@ namespace SCStandard
                         if (valid != valid_1) { if (whereClause.Length > 0) { whereClause += ","; } whereClause += "ATT_VALID=" + valid_1; }
                         // ATT_VALUE is quoted as text. ATT_ID and ATT_VALID are written unquoted,
                         // as numbers.
-                        if (value != value_1) { if (whereClause.Length > 0) { whereClause += ","; } whereClause += "ATT_VALUE='" + value_1 + "'"; }
+                        if (value != value_1) { if (whereClause.Length > 0) { whereClause += ","; } whereClause += "ATT_VALUE='" + value_1.Replace("'", "''") + "'"; }
                         if (whereClause.Length > 0)
                         {
                             xLogSW.WriteLine(string.Format(whereTemplate, whereClause, id).Replace("=null", " is null") + ";");
@@ -342,7 +341,7 @@ namespace SCStandard
                         string whereClause = string.Empty;
                         // Every DEF_ATTNAME value is written quoted, including numeric columns.
                         // SQLite applies column affinity when storing them.
-                        if (pDesc != pDesc1) { if (whereClause.Length > 0) { whereClause += ","; } whereClause += "ATT_DESC='" + pDesc1 + "'"; }
+                        if (pDesc != pDesc1) { if (whereClause.Length > 0) { whereClause += ","; } whereClause += "ATT_DESC='" + pDesc1.Replace("'", "''") + "'"; }
                         if (pIsRel != pIsRel1) { if (whereClause.Length > 0) { whereClause += ","; } whereClause += "ATT_ISREL='" + pIsRel1 + "'"; }
                         if (pSbn != pSbn1) { if (whereClause.Length > 0) { whereClause += ","; } whereClause += "ATT_SBN='" + pSbn1 + "'"; }
                         if (pISIdent != pISIdent1) { if (whereClause.Length > 0) { whereClause += ","; } whereClause += "ATT_ISIDENT='" + pISIdent1 + "'"; }
@@ -423,7 +422,7 @@ namespace SCStandard
                         
                         if (whereClause.Length > 0)
                         {
-                            xLogSW.WriteLine(string.Format(whereTemplate, whereClause, id).Replace("=null", " is null") + ";");
+                            xLogSW.WriteLine(string.Format(whereTemplate, whereClause, id) + ";");
                         }
                     }
                     xLogSW.WriteLine("commit;");
