@@ -328,11 +328,10 @@ namespace SCStandard
                 // anything or waiting.
                 if (File.Exists(xpfn))
                 {
-                    Process.Start(xpfn);
+                    Process xpm = Process.Start(xpfn);
                     // This blocks the calling thread, polling every 2 seconds, until the product
-                    // and start program are set. It never returns if the manager is closed without
-                    // configuring them.
-                    while (xnoini)
+                    // and start program are set or the manager has been closed.
+                    while (xnoini && (xpm == null || !xpm.HasExited))
                     {
                         System.Threading.Thread.Sleep(2000);
                         xplt = GetUserSettingAsString("CAD", "PRODUCT");
@@ -375,6 +374,7 @@ namespace SCStandard
             }
             else
             {
+                xmn.Clear();
                 using (SQLiteConnection cni = new SQLiteConnection("Data Source=" + JALVOVO.ChkDBFileName(xdbi)))
                 {
                     cni.Open();
