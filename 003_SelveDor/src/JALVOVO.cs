@@ -366,13 +366,16 @@ namespace SelveDor
                                             if (Table.ToUpper() == "GRUPPEN")
                                             { OLDFields += ",ID"; NewFields += ",ID"; }
                                             string[] OldFieldnames = OLDFields.Split(',');
+                                            string[] NewFieldnames = NewFields.Split(',');
+                                            List<string> KeptFieldnames = new List<string>();
                                             foreach (string fieldname in OldFieldnames)
                                             {
-                                                if (!NewFields.Contains(fieldname))
+                                                if (NewFieldnames.Contains(fieldname))
                                                 {
-                                                    OLDFields = OLDFields.Replace(fieldname, "");
+                                                    KeptFieldnames.Add(fieldname);
                                                 }
                                             }
+                                            OLDFields = string.Join(",", KeptFieldnames);
                                             OLDFields = OLDFields.Replace(",,", ",");
                                             if (OLDFields.StartsWith(","))
                                             {
@@ -867,6 +870,7 @@ namespace SelveDor
         }
         public int Update()
         {
+            _oDataAdapter.SelectCommand.Connection = new SQLiteConnection("Data Source=" + ChkDBFileName(_cDataBaseFile));
             return (_oDataAdapter.Update(_oDataSet, _cTable));
         }
 
