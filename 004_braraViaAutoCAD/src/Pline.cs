@@ -159,6 +159,8 @@ namespace braraVia.AutoCAD {
             // Empty input would fail here, since oColl[0] is read without a count check.
             if (oSegs.Closed && oColl[0].DistanceTo(oColl[oColl.Count - 1]) > 0)
                 oColl.Add(oColl[0]);
+            else if (!oSegs.Closed && oColl.Count > 0)
+                oColl.Add(oCurve.EndPoint);
             return oColl;
         }
 
@@ -352,12 +354,12 @@ namespace braraVia.AutoCAD {
                         Vertex2dType nType;
                         Polyline2d poly = oEnt as Polyline2d;
                         // Simple and fit-curve 2D polylines count their simple vertices;
-                        // spline-fit ones count their curve-fit vertices, so vertices generated
-                        // for the curve are left out.
+                        // spline-fit ones count their spline control vertices, so vertices
+                        // generated for the curve are left out.
                         if (poly.PolyType == Poly2dType.SimplePoly || poly.PolyType == Poly2dType.FitCurvePoly)
                             nType = Vertex2dType.SimpleVertex;
                         else
-                            nType = Vertex2dType.CurveFitVertex;
+                            nType = Vertex2dType.SplineControlVertex;
                         TransactionHelper.RunIn(oEnt.Database, new TransactionHandler((_tr) => {
                             foreach (object obj in poly) {
                                 ObjectId idVertex;
@@ -467,16 +469,16 @@ namespace braraVia.AutoCAD {
         public static PlineErrorData ShowErrors(Curve oCurve) {
             PlineErrorData oRes = PlineErrorMarkerCollection.Add(oCurve);
 
-            int nDoubled = oRes.ListOfDoubledPoints.Count;
-            int nSelfInters = oRes.ListOfSelfIntersectionPoints.Count;
+            int nDoubled = oRes.DoubledPoints;
+            int nSelfInters = oRes.IntersectionPoints;
 
             // The message depends on which error kinds were found, with singular and plural worded
             // separately.
             if (nDoubled + nSelfInters == 0)
                 Common.MsgBox.ShowInfo("Die gewählte Polylinie hat keine geometrischen Fehler, " + SelraTix.ScProduct.ScUserName + "!", "");
-            else if (oRes.ListOfSelfIntersectionPoints.Count == 0)
+            else if (nSelfInters == 0)
                 Docs.CurrentEd.WriteMessage("\nDiese Polylinie hat " + (nDoubled == 1 ? "einen doppelten Stützpunkt" : nDoubled.ToString() + " doppelte Stützpunkte") + "\n");
-            else if (oRes.ListOfDoubledPoints.Count == 0)
+            else if (nDoubled == 0)
                 Docs.CurrentEd.WriteMessage("\nDiese Polylinie überschneidet sich an " + (nSelfInters == 1 ? "einer Stelle" : nSelfInters.ToString() + " Stellen") + " mit sich selbst\n");
             else
                 Docs.CurrentEd.WriteMessage("\nDiese Polylinie hat " + (nDoubled == 1 ? "einen doppelten Stützpunkt" : nDoubled.ToString() + " doppelte Stützpunkte") + "\nund überschneidet sich an " + (nSelfInters == 1 ? "einer Stelle" : nSelfInters.ToString() + " Stellen") + " mit sich selbst\n");
@@ -520,7 +522,7 @@ namespace braraVia.AutoCAD {
                                         // marked.
                                         oInvalid = oCheck = PlineErrorMarkerCollection.Add(oPline);
                                         if (oInvalid.HasErrors)
-                                            oFile.WriteLine(sStart + "Ungültige Geometrie: " + oCheck.ListOfSelfIntersectionPoints.Count.ToString() + " Kreuzung(en) " + oCheck.ListOfDoubledPoints.Count.ToString() + " doppelte(r) Punkt(e)");
+                                            oFile.WriteLine(sStart + "Ungültige Geometrie: " + oCheck.IntersectionPoints.ToString() + " Kreuzung(en) " + oCheck.DoubledPoints.ToString() + " doppelte(r) Punkt(e)");
                                         else
                                             PlineErrorMarkerCollection.Remove(oPline);
                                     }
@@ -582,15 +584,14 @@ namespace braraVia.AutoCAD {
                             string sErr = Err.Message;
                             lstRes.Add(new PlineSegmentCollection(lstOverlap[nCount].Key));
                         }
+                    }
 
-                        // This runs inside the loop, so the result of the first region is added
-                        // once per merged region. Once one union has worked, bRes stays true for
-                        // the rest of the loop.
-                        if (!bRes)
-                            lstRes.Add(new PlineSegmentCollection(oFirst.Key));
-                        else {
-                            lstRes.AddRange(PlineSegmentCollection.FromRegion(oFirst.Value));
-                        }
+                    // This runs after the loop, so the result of the first region is added
+                    // once. Once one union has worked, bRes stays true.
+                    if (!bRes)
+                        lstRes.Add(new PlineSegmentCollection(oFirst.Key));
+                    else {
+                        lstRes.AddRange(PlineSegmentCollection.FromRegion(oFirst.Value));
                     }
                 }
             }
