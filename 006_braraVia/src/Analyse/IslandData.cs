@@ -115,8 +115,8 @@ namespace braraVia.Analyse
 			_Islands = oIslands;
 			_Identic = oIdentic;
 			_Exclude = oExclude;
-			_ValidTopology = lValidData;
-			_ValidData = lValidTopology;
+			_ValidTopology = lValidTopology;
+			_ValidData = lValidData;
 		}
 
 		/// <summary>
@@ -170,7 +170,7 @@ namespace braraVia.Analyse
 						// The offset side follows the winding of the curve, so the selection
 						// boundary moves consistently relative to the outline whichever direction
 						// the curve was drawn in.
-						lstPoints = HPVersetz(points, braraVia.AutoCAD.Pline.IsClockwise(oCurve) ? factor : -factor, braraVia.AutoCAD.Pline.IsClockwise(oCurve));
+						lstPoints = HPVersetz(points, factor, braraVia.AutoCAD.Pline.IsClockwise(oCurve));
 					}
 					catch (Exception)
 					{
