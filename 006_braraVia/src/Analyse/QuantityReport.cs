@@ -267,9 +267,7 @@ namespace braraVia.Analyse {
       PromptSelectionResult oRes = Document.Editor.SelectAll(new SelectionFilter(arrFilter));
       if(oRes.Status == PromptStatus.OK && oRes.Value.Count > 0) {
         AutoCAD.TypedValueCollection lstTv  = new AutoCAD.TypedValueCollection();
-        lstTv.AddListBegin();
-        lstTv.Add(new TypedValue((int) DxfCode.XDataStart, _MapKey));
-        lstTv.AddListEnd();
+        lstTv.Add(new TypedValue((int) DxfCode.ExtendedDataRegAppName, _MapKey));
         foreach(ObjectId nObj in oRes.Value.GetObjectIds()) {
           using(DBObject oDbo = oTrans.GetObject(nObj, OpenMode.ForWrite)) {
             try { oDbo.XData = lstTv; } catch {}
@@ -506,6 +504,7 @@ namespace braraVia.Analyse {
       if(strFileName == null || strFileName == "") strFileName = GetFileName(".dxf");
       else strFileName = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(strFileName), System.IO.Path.GetFileNameWithoutExtension(strFileName) + ".dxf");
 
+      bool isWritten = false;
       if(HasResult) {
         ObjectIdCollection lstOut = new ObjectIdCollection();
         // Hatches are left out of the DXF export.
@@ -520,6 +519,7 @@ namespace braraVia.Analyse {
             Database  oTmpDb = Document.Database.Wblock(lstOut, Point3d.Origin);
             // Written with 8 decimal places in the R12 format.
             oTmpDb.DxfOut(strFileName, 8, DwgVersion.AC1009);
+            isWritten = true;
           } catch (System.Exception ex) {
             Document.Editor.WriteMessage("\nKann die Objekte nicht nach " + strFileName  + " schreiben: " + ex.Message + "\n");
             strFileName = null;
@@ -527,7 +527,7 @@ namespace braraVia.Analyse {
         }
       } 
       // Null when nothing was exported or writing failed.
-      return System.IO.File.Exists(strFileName) ? strFileName : null;
+      return isWritten && System.IO.File.Exists(strFileName) ? strFileName : null;
     }
     #endregion
   }
