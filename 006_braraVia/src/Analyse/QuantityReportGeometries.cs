@@ -52,8 +52,9 @@ namespace braraVia.Analyse {
     /// </summary>
     public void Replace(IEnumerable<QuantityReportGeometry> lstObj) {
       // Replaces the contents in place, so references to this list see the new items.
+      List<QuantityReportGeometry> lstNew = lstObj.ToList();
       Clear();
-      AddRange(lstObj);
+      AddRange(lstNew);
     }
 
     #endregion
