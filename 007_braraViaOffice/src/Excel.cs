@@ -324,7 +324,11 @@ namespace braraVia.Office
 					// remains. Whether Excel prompts before deleting depends on its DisplayAlerts
 					// setting.
 					for (int iSheet = 1; iSheet < iSheets; iSheet++)
-						Do (oSheets, "Delete", 1);
+					{
+						object oDel = Get (oSheets, "Item", 1);
+						Do (oDel, "Delete");
+						Release (oDel);
+					}
 				}
 				if (iSheets == 0)
 					oSheet = Do (oSheets, "Add");
@@ -443,16 +447,16 @@ namespace braraVia.Office
 					|| oValType == typeof(float)
 				)
 				{
-					// The format strings use comma as the decimal separator, so they are written
-					// for a German-style locale.
-					Set(cell, "NumberFormat", "0,00");
+					// NumberFormat expects en-US syntax whatever the locale, so the format strings
+					// use a point as the decimal separator.
+					Set(cell, "NumberFormat", "0.00");
 				}
 				else Set(cell, "NumberFormat", "@");
 			}
 			else
 			if ((nFlags & 4) == 4)
 			{
-				Set(cell, "NumberFormat", "#.##0,00 €");
+				Set(cell, "NumberFormat", "#,##0.00 €");
 			}
 
 			// A string that starts with "=" and has at least two characters is written through

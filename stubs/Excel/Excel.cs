@@ -86,12 +86,7 @@ namespace MSExcel
             _Sheets.Insert(0, sheet);
             return sheet;
         }
-        public void Delete(object index)
-        {
-            Worksheet sheet = this[index];
-            _Sheets.Remove(sheet);
-            File.Delete(sheet.FileName);
-        }
+        internal void Remove(Worksheet sheet) => _Sheets.Remove(sheet);
     }
 
     public class Worksheet
@@ -106,6 +101,11 @@ namespace MSExcel
             set { File.Delete(FileName); _Name = value; Save(); }
         }
         public Range Cells { get; }
+        public void Delete()
+        {
+            _Book.Worksheets.Remove(this);
+            File.Delete(FileName);
+        }
         internal string FileName => Path.Combine(Application.DefaultFilePath, _Book.Name + " - " + _Name + ".csv");
 
         /// <summary>Writes the used rows and columns, empty cells as empty fields.</summary>
