@@ -186,6 +186,8 @@ namespace braraVia.Office
 					{
 						// FrameSearchFlag = 0 , Modus = _blank für neues Dokument
 						oDoc = Do (oDesktop, "LoadComponentFromURL", strFile, "_blank", 0, lstArgs);
+						if (oDoc != null && oDoc.GetType() == typeof (bool))
+							oDoc = null;
 						Release (oDesktop);
 					}
 					// Releases every PropertyValue struct after loading. Null entries are skipped
@@ -364,7 +366,10 @@ namespace braraVia.Office
 			// in the document's locale. The returned key can be used as a cell NumberFormat.
 			object oStdFormat = Do(oFormats, "GetByKey", 0);
 			object oLocSet = Get(oStdFormat, "Locale");
-			int nFormat = braraVia.Common.Convert.ToInt (Do(oFormats, "AddNew", strFormat, oLocSet));
+			object oKey = Do(oFormats, "QueryKey", strFormat, oLocSet, false);
+			int nFormat = (oKey is bool) ? -1 : braraVia.Common.Convert.ToInt (oKey);
+			if (nFormat < 0)
+				nFormat = braraVia.Common.Convert.ToInt (Do(oFormats, "AddNew", strFormat, oLocSet));
 			Release(oLocSet);
 			Release(oStdFormat);
 			Release(oFormats);
