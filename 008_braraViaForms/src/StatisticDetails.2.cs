@@ -120,7 +120,7 @@ namespace braraVia.Forms
                   if (oEnt.ColorIndex != (int)ColorMethod.ByProfile) oEnt.ColorIndex = (short)ColorMethod.ByLayer;
                   if (oEnt.LinetypeId != AcadApp.CLinetypes[AcadApp.CLINETYPE_BYPROFILE]) oEnt.LinetypeId = AcadApp.CLinetypes[AcadApp.CLINETYPE_BYLAYER];
                   if (oEnt.LineWeight != LineWeight.ByProfile) oEnt.LineWeight = (LineWeight)AcadApp.CLINEWEIGHT_BYLAYER;
-                  if (oEnt.Transparency.IsByProfile == false) oEnt.Transparency = new Transparency(90);
+                  if (oEnt.Transparency.IsByProfile == false) oEnt.Transparency = new Transparency(TransparencyMethod.ByLayer);
                   if (oEnt.Thickness != 0.0) oEnt.Thickness = 0.0;
                   oEnt.Layer = strNewLayer;
                   if (ProfileContent.IsLayerSwitchable(strNewLayer, out var strSwitchLayer))
