@@ -238,6 +238,7 @@ public partial class StatisticDetails {
     /// reverses the order. Clicking another column keeps the current direction.
     /// </summary>
     private void OnColumnClick(object sender, ColumnClickEventArgs e) {
+        if (Current == null) return;
         if (e.Column + 1 == _LastColumn) _Ascending = !_Ascending;
         else _LastColumn = e.Column + 1;
         // Column and direction are stored under \ScAnalysis before sorting, so the stored choice
@@ -346,10 +347,9 @@ public partial class StatisticDetails {
     /// Wertet aus, welche Gruppen im Filter selektiert wurde und übermittelt die abgefragten Informationen an die Listendarstellung.
     /// </summary>
     private void OnTreeSelect(object sender, TreeViewEventArgs e) {
-        // Only selections made with the mouse change Current.SelectedNode. Selections set in code
-        // report a different TreeViewAction, so the list is rebuilt without changing the selected
-        // group.
-        if (Current != null && e.Action == TreeViewAction.ByMouse) {
+        // Every selection, whether made with the mouse, the keyboard or set in code, changes
+        // Current.SelectedNode before the list is rebuilt.
+        if (Current != null) {
             string sNode = "*";
             // "*" stands for all groups. A root node uses its own name, and a child node combines
             // its parent's name with its own.
