@@ -349,7 +349,7 @@ namespace braraVia.Forms
             {
                 if (msgWin.HWnd == lstObjectList.Handle)
                     RebuildList();
-                else
+                else if (Current != null)
                     RebuildTree(true);
                 return true;
             }
@@ -663,13 +663,13 @@ namespace braraVia.Forms
         }
 
         /// <summary>
-        /// Sets overlay key nKey on the selected items. This works on the live SelectedItems
-        /// collection, not on a copy. If GetObject removes an erased item during the loop, the
-        /// count no longer matches and a later index can go past the end.
+        /// Sets overlay key nKey on the selected items. This works on a copy of the SelectedItems
+        /// collection, so GetObject can remove an erased item during the loop without shifting
+        /// the remaining items.
         /// </summary>
         private void SetOvlKey(int nKey)
         {
-            var lstItems = lstObjectList.SelectedItems;
+            var lstItems = GetListItems(true);
 
             if (lstItems.Count > 0)
             {
