@@ -99,6 +99,8 @@ namespace braraVia.Forms
 		/// </summary>
 		public void Rebuild()
 		{
+			if (Current == null)
+				return;
 			// The suffix is dropped only for exactly one: 1 → "Objekt", 0 or 2 → "Objekte".
 			txtInfo.Text = Current.Objects.Count.ToString() + " " + Version.Name + "-Objekt" + (Current.Objects.Count == 1 ? "" : "e") + "; " + Current.UsedDefinitions.Count.ToString() + " Objektdefinition" + (Current.UsedDefinitions.Count == 1 ? "" : "en");
 			lstOverview.Items.Clear();
@@ -241,6 +243,8 @@ namespace braraVia.Forms
 		}
 		private void OnColumnClick(object sender, ColumnClickEventArgs e)
 		{
+			if (Current == null)
+				return;
 			// Sort takes a one-based column number, so a click on the first header (index 0) sorts
 			// by column 1. Rebuild then refills the list in the new order of UsedDefinitions.
 			int mColumn = e.Column + 1;
@@ -322,7 +326,7 @@ namespace braraVia.Forms
 						if (oDef.IsValid)
 							mStr = SelraTix.GeometryTypeReader.DisplayName(oDef.GeomDef);
 
-						mStream.WriteLine(oDef.ProfileName.ToString() + "\t" + oDef.Code.ToString() + "\t" + mStr + "\t" + oDef.Count.ToString() + "\t" + oDef.Typus.ToString());
+						mStream.WriteLine(oDef.ProfileName.ToString() + "\t" + (oDef.Code ?? "") + "\t" + mStr + "\t" + oDef.Count.ToString() + "\t" + oDef.Typus.ToString());
 					}
 					mStream.Close();
 					mStream.Dispose();
@@ -403,7 +407,7 @@ namespace braraVia.Forms
 					mStr = SelraTix.GeometryTypeReader.DisplayName(oDef.GeomDef);
 
 				Excel.SetCellContent(xlCells, mRow, 1, oDef.ProfileName.ToString(), 3, mFormat);
-				Excel.SetCellContent(xlCells, mRow, 2, oDef.Code.ToString(), 3, mFormat);
+				Excel.SetCellContent(xlCells, mRow, 2, oDef.Code ?? "", 3, mFormat);
 				Excel.SetCellContent(xlCells, mRow, 3, mStr, 1, mFormat);
 				Excel.SetCellContent(xlCells, mRow, 4, oDef.Count, 3, mFormat);
 				Excel.SetCellContent(xlCells, mRow, 5, oDef.Typus.ToString(), 3, mFormat);
@@ -489,7 +493,7 @@ namespace braraVia.Forms
 					mStr = SelraTix.GeometryTypeReader.DisplayName(oDef.GeomDef);
 
 				OOCalc.SetCellContent(oSheet, Row, 0, oDef.ProfileName.ToString(), true, mFormat);
-				OOCalc.SetCellContent(oSheet, Row, 1, oDef.Code.ToString(), true, mFormat);
+				OOCalc.SetCellContent(oSheet, Row, 1, oDef.Code ?? "", true, mFormat);
 				OOCalc.SetCellContent(oSheet, Row, 2, mStr, true, mFormat);
 				OOCalc.SetCellContent(oSheet, Row, 3, oDef.Count, true, mFormat);
 				OOCalc.SetCellContent(oSheet, Row, 4, oDef.Typus.ToString(), true, mFormat);
@@ -510,6 +514,8 @@ namespace braraVia.Forms
 		}
 		private void pbdBase_Click(object sender, EventArgs e)
 		{
+			if (Current == null)
+				return;
 			// A null result means no table was written. In that case no prompt is shown and focus
 			// stays where it is.
 			string mTable = Export.ReportSummaryDatabase(null);
