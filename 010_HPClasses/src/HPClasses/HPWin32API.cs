@@ -7,7 +7,12 @@ namespace HPClasses
     public class HPWin32API
     {
         [DllImport("shell32.dll", EntryPoint = "FindExecutable")]
-        public static extern long FindExecutableA(string lpFile, string lpDirectory, StringBuilder lpResult);
+        private static extern IntPtr FindExecutableNative(string lpFile, string lpDirectory, StringBuilder lpResult);
+
+        public static long FindExecutableA(string lpFile, string lpDirectory, StringBuilder lpResult)
+        {
+            return FindExecutableNative(lpFile, lpDirectory, lpResult).ToInt64();
+        }
 
         // Need this for deleting files and folders
         [DllImport("shell32.dll", CharSet = CharSet.Auto)]
