@@ -31,6 +31,7 @@ namespace HPClasses
         private String _cRemoteFile;
 
         private Boolean _lSuccess; // war der download erfolgreich
+        private long _lFileSize; // Größe der Datei laut SIZE
 
         public String CErrorMessage
         {
@@ -120,15 +121,16 @@ namespace HPClasses
                     sbFiles.Append("\n");
                     cLine = responseStreamReader.ReadLine();
                 }
-                // This drops the final newline so that Split produces no empty last entry. On an
-                // empty listing LastIndexOf returns -1, Remove throws, and the catch returns null.
-                sbFiles.Remove(sbFiles.ToString().LastIndexOf('\n'), 1);
+                // This drops the final newline so that Split produces no empty last entry. An
+                // empty listing gives an empty array.
+                if (sbFiles.Length > 0)
+                    sbFiles.Remove(sbFiles.ToString().LastIndexOf('\n'), 1);
                 responseStreamReader.Close();
                 Response.Close();
 
                 // Callers get null on failure and must check for it. The message is in
                 // CErrorMessage.
-                cFileArr = sbFiles.ToString().Split("\n".ToCharArray());
+                cFileArr = sbFiles.Length == 0 ? new String[0] : sbFiles.ToString().Split("\n".ToCharArray());
 
                 return cFileArr;
             }
@@ -150,9 +152,10 @@ namespace HPClasses
         {
             try
             {
-                // The file size is taken before the dialog opens and becomes the progress bar
-                // maximum. The cast to int overflows for files over 2 GB.
+                // The file size is taken before the dialog opens. The progress bar shows a
+                // percentage of it, so its maximum is 100.
                 long lFileSize = FileSize(cDownloadFileName);
+                _lFileSize = lFileSize;
 
                 _cLocalFile = cLocalFileName;
                 _cRemoteFile = cDownloadFileName;
@@ -165,7 +168,7 @@ namespace HPClasses
                 };
 
                 odlgProgress.progbar.Minimum = 0;
-                odlgProgress.progbar.Maximum = (int)lFileSize;
+                odlgProgress.progbar.Maximum = 100;
                 // The dialog holds the worker, presumably so that its cancel button can reach it.
                 odlgProgress.oWorker = backgroundWorker;
                 odlgProgress.EnablePBCancel(true);
@@ -295,15 +298,20 @@ namespace HPClasses
         //*********************************************/
         private void backgroundWorker_ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
-            // ReportProgress passes a running byte count, not a percentage, which matches a bar
-            // whose maximum is the file size. A count above the maximum makes setting Value throw.
-            odlgProgress.progbar.Value = e.ProgressPercentage;
+            // ReportProgress passes a percentage of the file size, which matches a bar whose
+            // maximum is 100. The value is capped at the maximum.
+            odlgProgress.progbar.Value = Math.Min(e.ProgressPercentage, odlgProgress.progbar.Maximum);
         }
 
         private void backgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             // Closing the dialog ends ShowDialog in Download. This handler runs even when DoWork
-            // threw, and that error is never read.
+            // threw, and that error is recorded here.
+            if (e.Error != null)
+            {
+                _lSuccess = false;
+                _cErrorMessage = e.Error.Message;
+            }
             odlgProgress.Close();
         }
 
@@ -314,41 +322,54 @@ namespace HPClasses
             // The local file is created, or emptied if it exists, before the server is contacted.
             // A failed request leaves an empty file behind.
             FileStream LocalFileStream = new FileStream(_cLocalFile, FileMode.Create);
+            FtpWebResponse Response = null;
+            Stream FtpStream = null;
 
-            Request = (FtpWebRequest)WebRequest.Create(new Uri("ftp://" + _cUrl + _cRemoteFile));
-            Request.Method = "RETR";
-            Request.UseBinary = true;
-            Request.Credentials = new NetworkCredential(_cUserID, _cPassword);
-
-            FtpWebResponse Response = (FtpWebResponse)Request.GetResponse();
-            Stream FtpStream = Response.GetResponseStream();
-
-            long cl = Response.ContentLength;
-
-            // The buffer size is set to 2kb
-            int bufferSize = 2048;
-            int readCount;
-            byte[] buffer = new byte[bufferSize];
-
-            readCount = FtpStream.Read(buffer, 0, bufferSize); // read
-            int ausgabe = readCount;
-            while (readCount > 0) // there is sth to read 
+            try
             {
-                LocalFileStream.Write(buffer, 0, readCount); // write what has been read
+                Request = (FtpWebRequest)WebRequest.Create(new Uri("ftp://" + _cUrl + _cRemoteFile));
+                Request.Method = "RETR";
+                Request.UseBinary = true;
+                Request.Credentials = new NetworkCredential(_cUserID, _cPassword);
 
-                // Looping until all the file is downloaded
+                Response = (FtpWebResponse)Request.GetResponse();
+                FtpStream = Response.GetResponseStream();
+
+                long cl = Response.ContentLength;
+
+                // The buffer size is set to 2kb
+                int bufferSize = 2048;
+                int readCount;
+                byte[] buffer = new byte[bufferSize];
+
                 readCount = FtpStream.Read(buffer, 0, bufferSize); // read
-                ausgabe += readCount;
-                backgroundWorker.ReportProgress(ausgabe);
-            }
-            // Success means the bytes received equal the size found earlier through SIZE. When
-            // that size lookup failed, any non-empty download counts as failed.
-            _lSuccess = (ausgabe == odlgProgress.progbar.Maximum);
+                long ausgabe = readCount;
+                while (readCount > 0) // there is sth to read 
+                {
+                    if (backgroundWorker.CancellationPending)
+                    {
+                        e.Cancel = true;
+                        break;
+                    }
 
-            // It's important to close the streams so that the file doesn't stay in use forever
-            FtpStream.Close();
-            LocalFileStream.Close();
-            Response.Close();
+                    LocalFileStream.Write(buffer, 0, readCount); // write what has been read
+
+                    // Looping until all the file is downloaded
+                    readCount = FtpStream.Read(buffer, 0, bufferSize); // read
+                    ausgabe += readCount;
+                    backgroundWorker.ReportProgress(_lFileSize > 0 ? (int)(ausgabe * 100 / _lFileSize) : 0);
+                }
+                // Success means the bytes received equal the size found earlier through SIZE. When
+                // that size lookup failed, any non-empty download counts as failed.
+                _lSuccess = !e.Cancel && (ausgabe == _lFileSize);
+            }
+            finally
+            {
+                // It's important to close the streams so that the file doesn't stay in use forever
+                if (FtpStream != null) FtpStream.Close();
+                LocalFileStream.Close();
+                if (Response != null) Response.Close();
+            }
         }
         #endregion BackgroundWorker
     }
