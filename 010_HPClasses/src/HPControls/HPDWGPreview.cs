@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using System;
 using System.Runtime.InteropServices;
+using System.Linq;
 
 namespace HPControls
 {
@@ -221,7 +222,7 @@ namespace HPControls
                 byte[] bArrayRead = new byte[16];
 
                 bArrayRead = br.ReadBytes(16);
-                if (bArraySentinel.ToString() == bArrayRead.ToString())
+                if (bArraySentinel.SequenceEqual(bArrayRead))
                 {
                     //Read the 4 bytes that hold the overall size of the image data
                     int RawHeaderSize = br.ReadInt32();
@@ -322,8 +323,10 @@ namespace HPControls
                         br.BaseStream.Seek(EnhMetaStart, SeekOrigin.Begin);
                         using (MemoryStream memoryStream = new MemoryStream())
                         {
-                            br.BaseStream.CopyTo(memoryStream, EnhMetaStart);
-                            Bitmap oDIBbmp = (Bitmap)Image.FromStream(memoryStream);
+                            byte[] emf = br.ReadBytes(EnhMetaSize);
+                            memoryStream.Write(emf, 0, emf.Length);
+                            memoryStream.Position = 0;
+                            Bitmap oDIBbmp = new Bitmap(Image.FromStream(memoryStream));
 
                             fs.Close();
                             return oDIBbmp;
