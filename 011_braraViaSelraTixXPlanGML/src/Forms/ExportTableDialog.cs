@@ -820,11 +820,11 @@ namespace braraVia.SelraTix.XPlanGML.Forms
             XPlan plan = (XPlan)lstPlans.Items[e.Index];
             // The icon takes a square the size of the row height at the left edge, and the text
             // starts 4 pixels after it. For example, a 16-pixel row puts the text at x = 20.
-            e.Graphics.DrawString(plan.Name, e.Font, new SolidBrush(e.ForeColor),
-                new Rectangle(e.Bounds.Height + 4, e.Bounds.Top, e.Bounds.Width, e.Bounds.Height), StringFormat.GenericDefault);
-            Bitmap bit = (Bitmap)GetNet10Icon("icoPlan_bytes");
-            IntPtr icon = bit.GetHicon();
-            e.Graphics.DrawIcon(Icon.FromHandle(icon), new Rectangle(lstPlans.Margin.Left, e.Bounds.Top, e.Bounds.Height, e.Bounds.Height));
+            using (SolidBrush brush = new SolidBrush(e.ForeColor))
+                e.Graphics.DrawString(plan.Name, e.Font, brush,
+                    new Rectangle(e.Bounds.Height + 4, e.Bounds.Top, e.Bounds.Width, e.Bounds.Height), StringFormat.GenericDefault);
+            using (Bitmap bit = (Bitmap)GetNet10Icon("icoPlan_bytes"))
+                e.Graphics.DrawImage(bit, new Rectangle(lstPlans.Margin.Left, e.Bounds.Top, e.Bounds.Height, e.Bounds.Height));
             e.DrawFocusRectangle();
         }
 
@@ -888,8 +888,9 @@ namespace braraVia.SelraTix.XPlanGML.Forms
 
             e.DrawBackground();
             XFeature obj = (XFeature)lstObjects.Items[e.Index];
-            e.Graphics.DrawString(obj.Name, e.Font, new SolidBrush(e.ForeColor),
-                new Rectangle(e.Bounds.Height + 4, e.Bounds.Top, e.Bounds.Width, e.Bounds.Height), StringFormat.GenericDefault);
+            using (SolidBrush brush = new SolidBrush(e.ForeColor))
+                e.Graphics.DrawString(obj.Name, e.Font, brush,
+                    new Rectangle(e.Bounds.Height + 4, e.Bounds.Top, e.Bounds.Width, e.Bounds.Height), StringFormat.GenericDefault);
             e.Graphics.DrawIcon(obj.GeometryType.GetIcon(), new Rectangle(lstObjects.Margin.Left, e.Bounds.Top, e.Bounds.Height, e.Bounds.Height));
             e.DrawFocusRectangle();
         }
