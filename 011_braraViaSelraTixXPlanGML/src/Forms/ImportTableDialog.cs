@@ -683,7 +683,7 @@ namespace braraVia.SelraTix.XPlanGML.Forms
     {
       XCase klasse = (XCase)item.Tag;
       // A symbol whose geometry type does not match the case is ignored without any message.
-      if (klasse.GeometryType.IsMatching(obj.Type))
+      if (schema != null && klasse.GeometryType.IsMatching(obj.Type))
       {
         Dictionary<string, object> items = new Dictionary<string, object>
         {
@@ -1054,13 +1054,14 @@ namespace braraVia.SelraTix.XPlanGML.Forms
     private void OnDrawPlan(object sender, DrawItemEventArgs e)
     {
       e.DrawBackground();
+      if (e.Index < 0) return;
       XPlan lstPlan = (XPlan)lstPlans.Items[e.Index];
       // The text starts one item height plus 4 pixels from the left, leaving room for the square
       // icon. At a height of 16 the text starts at x = 20.
-      e.Graphics.DrawString(lstPlan.Name, e.Font, new SolidBrush(e.ForeColor), new Rectangle(e.Bounds.Height + 4, e.Bounds.Top, e.Bounds.Width, e.Bounds.Height), StringFormat.GenericDefault);
-      Bitmap bitmap = (Bitmap)GetNet10Icon("icoPlan_bytes");
-      var handle = bitmap.GetHicon();
-      e.Graphics.DrawIcon(System.Drawing.Icon.FromHandle(handle), new Rectangle(lstPlans.Margin.Left, e.Bounds.Top, e.Bounds.Height, e.Bounds.Height));
+      using (SolidBrush brush = new SolidBrush(e.ForeColor))
+        e.Graphics.DrawString(lstPlan.Name, e.Font, brush, new Rectangle(e.Bounds.Height + 4, e.Bounds.Top, e.Bounds.Width, e.Bounds.Height), StringFormat.GenericDefault);
+      using (Bitmap bitmap = (Bitmap)GetNet10Icon("icoPlan_bytes"))
+        e.Graphics.DrawImage(bitmap, new Rectangle(lstPlans.Margin.Left, e.Bounds.Top, e.Bounds.Height, e.Bounds.Height));
       e.DrawFocusRectangle();
     }
 
@@ -1119,10 +1120,12 @@ namespace braraVia.SelraTix.XPlanGML.Forms
     private void OnDrawObject(object sender, DrawItemEventArgs e)
     {
       e.DrawBackground();
+      if (e.Index < 0) return;
       XFeature lstObject = (XFeature)lstObjects.Items[e.Index];
       // Same layout as the plan list: the square icon on the left, the text after it at item
       // height plus 4.
-      e.Graphics.DrawString(lstObject.Name, e.Font, new SolidBrush(e.ForeColor), new Rectangle(e.Bounds.Height + 4, e.Bounds.Top, e.Bounds.Width, e.Bounds.Height), StringFormat.GenericDefault);
+      using (SolidBrush brush = new SolidBrush(e.ForeColor))
+        e.Graphics.DrawString(lstObject.Name, e.Font, brush, new Rectangle(e.Bounds.Height + 4, e.Bounds.Top, e.Bounds.Width, e.Bounds.Height), StringFormat.GenericDefault);
       e.Graphics.DrawIcon(lstObject.GeometryType.GetIcon(), new Rectangle(lstObjects.Margin.Left, e.Bounds.Top, e.Bounds.Height, e.Bounds.Height));
       e.DrawFocusRectangle();
     }
