@@ -9,6 +9,7 @@ using braraVia.Common;
 using braraVia.ADO;
 using braraVia.Properties;
 using System.IO;
+using System.Runtime.InteropServices;
 using Convert = System.Convert;
 
 namespace braraVia.SelraTix.XPlanGML
@@ -32,6 +33,22 @@ namespace braraVia.SelraTix.XPlanGML
     }
     public static class GeometryTypeExtension
     {
+        [DllImport("user32.dll")]
+        private static extern bool DestroyIcon(IntPtr handle);
+
+        private static Icon ToIcon(Bitmap bitmap)
+        {
+            IntPtr hIcon = bitmap.GetHicon();
+            using (Icon temp = Icon.FromHandle(hIcon))
+            {
+                Icon icon = (Icon)temp.Clone();
+                // Mono's GetHicon makes no user32 icon, and there is no user32 to free it.
+                if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                    DestroyIcon(hIcon);
+                return icon;
+            }
+        }
+
         public static Icon GetIcon(this GeometryType type)
         {
             Icon mixed = null;
@@ -42,36 +59,36 @@ namespace braraVia.SelraTix.XPlanGML
 
             // All five icons are rebuilt from the resource bytes on every call, whichever type is
             // asked for. A missing or empty resource leaves that icon null, so null can be
-            // returned. Icons made with FromHandle do not free the handle from GetHicon.
+            // returned. The handle from GetHicon is freed once the icon has been copied.
             byte[] iconBytes = (byte[])braraVia.Properties.Resources.ResourceManager.GetObject("icoMultiClass_bytes");
             if (iconBytes != null && iconBytes.Length > 0)
                 using (MemoryStream iconStream = new MemoryStream(iconBytes))
                 using (Bitmap bitmap = new Bitmap(iconStream))
-                    mixed = Icon.FromHandle(bitmap.GetHicon());
+                    mixed = ToIcon(bitmap);
 
             iconBytes = (byte[])braraVia.Properties.Resources.ResourceManager.GetObject("icoLine_bytes");
             if (iconBytes != null && iconBytes.Length > 0)
                 using (MemoryStream iconStream = new MemoryStream(iconBytes))
                 using (Bitmap bitmap = new Bitmap(iconStream))
-                    line = Icon.FromHandle(bitmap.GetHicon());
+                    line = ToIcon(bitmap);
 
             iconBytes = (byte[])braraVia.Properties.Resources.ResourceManager.GetObject("icoPolygon_bytes");
             if (iconBytes != null && iconBytes.Length > 0)
                 using (MemoryStream iconStream = new MemoryStream(iconBytes))
                 using (Bitmap bitmap = new Bitmap(iconStream))
-                    polygon = Icon.FromHandle(bitmap.GetHicon());
+                    polygon = ToIcon(bitmap);
 
             iconBytes = (byte[])braraVia.Properties.Resources.ResourceManager.GetObject("icoPoint_bytes");
             if (iconBytes != null && iconBytes.Length > 0)
                 using (MemoryStream iconStream = new MemoryStream(iconBytes))
                 using (Bitmap bitmap = new Bitmap(iconStream))
-                    point = Icon.FromHandle(bitmap.GetHicon());
+                    point = ToIcon(bitmap);
 
             iconBytes = (byte[])braraVia.Properties.Resources.ResourceManager.GetObject("icoFolderClosed_bytes");
             if (iconBytes != null && iconBytes.Length > 0)
                 using (MemoryStream iconStream = new MemoryStream(iconBytes))
                 using (Bitmap bitmap = new Bitmap(iconStream))
-                    defaultIcon = Icon.FromHandle(bitmap.GetHicon());
+                    defaultIcon = ToIcon(bitmap);
 
             switch (type)
             {
