@@ -215,8 +215,8 @@ namespace braraVia.SelraTix.XPlanGML.Schema
                 string key = item.Element(ns + "identifier")?.Value.Split(':').Last();
                 string value = item.Elements(ns + "name").FirstOrDefault(i => !i.HasAttributes)?.Value;
                 string desc = item.Element(ns + "description")?.Value;
-                string readable = item.Elements(ns + "name").FirstOrDefault(i => i.Attribute(ns + "codeSpace")?.Value == "lesbarerName")?.Value;
-                string shortvalue = item.Elements(ns + "name").FirstOrDefault(i => i.Attribute(ns + "codeSpace")?.Value == "kuerzel")?.Value;
+                string readable = item.Elements(ns + "name").FirstOrDefault(i => i.Attribute("codeSpace")?.Value == "lesbarerName")?.Value;
+                string shortvalue = item.Elements(ns + "name").FirstOrDefault(i => i.Attribute("codeSpace")?.Value == "kuerzel")?.Value;
                 Add(key, value, desc, shortvalue, readable);
             }
             else
@@ -346,7 +346,7 @@ namespace braraVia.SelraTix.XPlanGML.Schema
                     row["ATT_VALUE"] = item.Key;
                     // Turns these numeric character references into umlauts, the section sign and
                     // ß; any other reference stays as it is.
-                    row["ATT_DESC"] = item.Value.Replace("&#228;", "ä").Replace("&#246;", "ö").Replace("&#252;", "ü").Replace("&#167;", "§").Replace("&#223;", "ß").Replace("&#214;", "Ö").Replace("&#220;", "Ü").Replace("&#196;", "Ä");
+                    row["ATT_DESC"] = (object)item.Value?.Replace("&#228;", "ä").Replace("&#246;", "ö").Replace("&#252;", "ü").Replace("&#167;", "§").Replace("&#223;", "ß").Replace("&#214;", "Ö").Replace("&#220;", "Ü").Replace("&#196;", "Ä") ?? DBNull.Value;
                     werte.Rows.Add(row);
                 }
             }
