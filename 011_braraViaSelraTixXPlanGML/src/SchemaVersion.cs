@@ -328,8 +328,8 @@ namespace braraVia.SelraTix.XPlanGML
 		}
 
 		/// <summary>
-		/// This also resets the styles cache to an empty dictionary, which keeps the Styles getter
-		/// from loading until it is null again. A duplicate ID in the query result throws when the
+		/// This also clears the styles cache, so the Styles getter loads it again on its next
+		/// access. A duplicate ID in the query result throws when the
 		/// entry is added.
 		/// </summary>
 		public IDictionary<int, string> ObjectsForCases
@@ -340,7 +340,7 @@ namespace braraVia.SelraTix.XPlanGML
 				if (flag)
 				{
 					this._ObjectsForCases = new Dictionary<int, string>();
-					this._Styles = new Dictionary<int, string>();
+					this._Styles = null;
 					string errorInfo;
 					DataRecords features = ADO.SQLite.SelectWithUpperKeys(this.DatabaseFile, ResourceHelper.GetSQL("GetObjectsForCases", new object[0]), out errorInfo);
 
@@ -658,8 +658,8 @@ namespace braraVia.SelraTix.XPlanGML
 
 		/// <summary>
 		/// Only a root element XCases with a version attribute is processed. Any other root gives
-		/// an empty list and no error. A version that matches no installed schema makes Get return
-		/// null, and the Equals call on it then throws.
+		/// an empty list and no error. A version that matches no installed schema is reported as a
+		/// mismatch with the current schema.
 		/// </summary>
 		public XExchanges ImportFromXml(string strFile, XImportSchema schema = null)
 		{
@@ -683,7 +683,7 @@ namespace braraVia.SelraTix.XPlanGML
 					XAttribute vAttrib = xdoc.Root.Attribute("version");
 					string vers = vAttrib.Value;
 					SchemaVersion schemaFile = SchemaVersion.Get(braraVia.Common.Convert.ToDouble(vers));
-					bool flag4 = schemaFile.Equals(this);
+					bool flag4 = schemaFile != null && schemaFile.Equals(this);
 					if (flag4)
 					{
 						XCases cases = this.GetCases();
@@ -758,7 +758,7 @@ namespace braraVia.SelraTix.XPlanGML
 						throw new Exception(string.Concat(new string[]
 						{
 							"Die XPlan-Objekte der gewählten Datei passen nicht zum aktuellen Schema: ",
-							schemaFile.ReleaseString,
+							(schemaFile != null) ? schemaFile.ReleaseString : vers,
 							" (Datei) <> ",
 							this.ReleaseString,
 							" (aktuell)"
