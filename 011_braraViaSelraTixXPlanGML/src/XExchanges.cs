@@ -10,7 +10,7 @@ namespace braraVia.SelraTix.XPlanGML
     {
         public void RemoveDoublesForExportTable()
         {
-            var doubles = this.GroupBy(info => info.Case.Id +"|"+ info.Code.Comb +"|"+ (string.IsNullOrEmpty(info.Text) ? "":info.Text))
+            var doubles = this.GroupBy(info => info.Case.Id +"_"+ info.Code.Prof +"_"+ info.Code.Code +"_"+ (string.IsNullOrEmpty(info.Text) ? "":info.Text))
                               .Where(group => group.Count() > 1)
                               .Select(group => group.Key.Split('_')).ToList();
 
