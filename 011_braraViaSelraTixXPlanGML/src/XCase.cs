@@ -40,7 +40,7 @@ namespace braraVia.SelraTix.XPlanGML
             NameId = fatt.Id;
             if (fatt.DomainId.HasValue)
             {
-                object res = ADO.SQLite.ExecuteScalar(version.DatabaseFile, SQL.ResourceHelper.GetSQL("GetAttValueIdForListAndValue", fatt.DomainId.Value, value), out string err);
+                object res = ADO.SQLite.ExecuteScalar(version.DatabaseFile, SQL.ResourceHelper.GetSQL("GetAttValueIdForListAndValue", fatt.DomainId.Value, value?.Replace("'", "''")), out string err);
                 if (res != null)
                     ValueId = Convert.ToInt32(res);
             }

@@ -127,7 +127,7 @@ namespace braraVia.SelraTix.XPlanGML
             if (!string.IsNullOrEmpty(attribvalue) &&
                 ((Type == XFeatureAttributeType.Domain && DomainId.HasValue) || Type == XFeatureAttributeType.Boolean))
             {
-                object res = ADO.SQLite.ExecuteScalar(schema.DatabaseFile, SQL.ResourceHelper.GetSQL("GetAttDescForListAndValue", Type == XFeatureAttributeType.Boolean ? 1 : DomainId.Value, attribvalue), out string err);
+                object res = ADO.SQLite.ExecuteScalar(schema.DatabaseFile, SQL.ResourceHelper.GetSQL("GetAttDescForListAndValue", Type == XFeatureAttributeType.Boolean ? 1 : DomainId.Value, attribvalue.Replace("'", "''")), out string err);
                 if (res != null)
                     value = res.ToString();
             }
