@@ -90,12 +90,14 @@ namespace braraVia.SelraTix.XPlanGML
             if (obj == null)
                 return false;
 
-            // Only exact XPlanarea instances compare, and equality is decided by matching hash
-            // codes.
+            // Only exact XPlanarea instances compare, and equality is decided by matching Id and
+            // Name.
             if (obj.GetType() != typeof(XPlanarea))
                 return false;
 
-            return GetHashCode() == ((XPlanarea)obj).GetHashCode();
+            XPlanarea other = (XPlanarea)obj;
+            return Id == other.Id
+                && (string.IsNullOrEmpty(Name) ? "" : Name) == (string.IsNullOrEmpty(other.Name) ? "" : other.Name);
         }
 
         /// <summary>
