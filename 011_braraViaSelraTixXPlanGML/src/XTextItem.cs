@@ -103,7 +103,7 @@ namespace braraVia.SelraTix.XPlanGML
                 // The item needs either a valid reference with empty text, or text with no
                 // reference.
                 return (string.IsNullOrEmpty(Text) && (Reference != null) && Reference.IsValid || ((Reference == null) && !string.IsNullOrEmpty(Text)))
-                    && (string.IsNullOrEmpty(LegalCharacter) || (PlanType == braraVia.SelraTix.XPlanGML.PlanType.None));
+                    && (!string.IsNullOrEmpty(LegalCharacter) || (PlanType == braraVia.SelraTix.XPlanGML.PlanType.None));
             }
         }
 
