@@ -134,7 +134,7 @@ namespace braraVia.Controls
 			get { return _Profile; } 
 			// Assignments take effect only after the constructor has set _IsInit. A null value
 			// loads the active profile.
-			set { if (!_IsInit) LoadObjectProfile(value); }
+			set { if (_IsInit) LoadObjectProfile(value); }
 		}
 
     /// <summary>
@@ -642,7 +642,7 @@ namespace braraVia.Controls
 			// Return starts a search only when there is search text.
 			if (e.KeyCode == System.Windows.Forms.Keys.Return && !String.IsNullOrEmpty(edtFind.Text)) 
 				this.OnFindClicked(this, e);
-			e.Handled = true;
+			e.Handled = e.KeyCode == System.Windows.Forms.Keys.Return;
 		}
 
 		/// <summary>
