@@ -185,8 +185,8 @@ namespace braraVia.SelraTix
 				string strLevel   = GetCategory(strPartOfCode);
 				string strUseCode = strPartOfCode.TrimEnd(new char[] { '0' });
 
-				// GetCategory returns null on an empty list, so this line needs at least one item.
-				int p = strLevel.Length - strUseCode.Length;
+				// GetCategory returns null on an empty list; the given part then sets the length.
+				int p = (strLevel ?? strPartOfCode).Length - strUseCode.Length;
 				int i = 1;
 
 				do
