@@ -152,7 +152,7 @@ namespace braraVia
             }
             else if(rb.Count() == 1)
             {
-                op = ObjectProfiles.Installed[rb.GetItemValue(0, LispDataType.Text).ToString()];
+                op = rb.GetItemValue(0, LispDataType.Text) == null ? null : ObjectProfiles.Installed[rb.GetItemValue(0, LispDataType.Text).ToString()];
                 // An id that is not installed yields null from the indexer and NIL here.
                 return op != null ? op.Desc : null;
             }
@@ -263,7 +263,7 @@ namespace braraVia
             }
             else if(rb.Count() == 1)
             {
-                op = ObjectProfiles.Installed[rb.GetItemValue(0, LispDataType.Text).ToString()];
+                op = rb.GetItemValue(0, LispDataType.Text) == null ? null : ObjectProfiles.Installed[rb.GetItemValue(0, LispDataType.Text).ToString()];
                 return op != null ? op.Name : null;
             }
             return null;
@@ -312,7 +312,7 @@ namespace braraVia
             }
             else if(rb.Count() == 1 && ObjectProfiles.Installed.Count > 0)
             {
-                ObjectProfile op = ObjectProfiles.Installed[rb.GetItemValue(0, LispDataType.Text).ToString()];
+                ObjectProfile op = rb.GetItemValue(0, LispDataType.Text) == null ? null : ObjectProfiles.Installed[rb.GetItemValue(0, LispDataType.Text).ToString()];
                 return op != null ? op.PreviewFolder : null;
             }
             return null;
@@ -331,7 +331,7 @@ namespace braraVia
             if(rb == null)
                 op = ObjectProfiles.ActiveProfile;
             else if(rb.Count() == 1)
-                op = ObjectProfiles.Installed[rb.GetItemValue(0, LispDataType.Text).ToString()];
+                op = rb.GetItemValue(0, LispDataType.Text) == null ? null : ObjectProfiles.Installed[rb.GetItemValue(0, LispDataType.Text).ToString()];
             // An unknown id, no active profile or more than one argument all lead to NIL here.
             if(op != null)
             {

@@ -107,7 +107,7 @@ namespace braraVia
             }
             else if (rb.Count() == 1)
             {
-                ObjectProfile op = ObjectProfiles.Installed[rb.GetItemValue(0, LispDataType.Text).ToString()];
+                ObjectProfile op = rb.GetItemValue(0, LispDataType.Text) == null ? null : ObjectProfiles.Installed[rb.GetItemValue(0, LispDataType.Text).ToString()];
                 if (op != null) return op.Desc;
             }
             return null;
@@ -208,7 +208,7 @@ namespace braraVia
             }
             else if (rb.Count() == 1)
             {
-                ObjectProfile op = braraVia.SelraTix.ObjectProfiles.Installed[rb.GetItemValue(0, LispDataType.Text).ToString()];
+                ObjectProfile op = rb.GetItemValue(0, LispDataType.Text) == null ? null : braraVia.SelraTix.ObjectProfiles.Installed[rb.GetItemValue(0, LispDataType.Text).ToString()];
                 if (op != null) return op.Name;
             }
             return null;
@@ -252,7 +252,7 @@ namespace braraVia
             }
             else if (rb.Count() == 1 && ObjectProfiles.Installed.Count > 0)
             {
-                ObjectProfile op = braraVia.SelraTix.ObjectProfiles.Installed[rb.GetItemValue(0, LispDataType.Text).ToString()];
+                ObjectProfile op = rb.GetItemValue(0, LispDataType.Text) == null ? null : braraVia.SelraTix.ObjectProfiles.Installed[rb.GetItemValue(0, LispDataType.Text).ToString()];
                 if (op != null)
                     return op.PreviewFolder;
             }
@@ -272,7 +272,7 @@ namespace braraVia
             if (rb == null)
                 op = ObjectProfiles.ActiveProfile;
             else if (rb.Count() == 1)
-                op = braraVia.SelraTix.ObjectProfiles.Installed[rb.GetItemValue(0, LispDataType.Text).ToString()];
+                op = rb.GetItemValue(0, LispDataType.Text) == null ? null : braraVia.SelraTix.ObjectProfiles.Installed[rb.GetItemValue(0, LispDataType.Text).ToString()];
 
             if (op != null)
             {
