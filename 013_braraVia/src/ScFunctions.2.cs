@@ -98,7 +98,7 @@ namespace braraVia
         /// 
         /// Argumenti:
         /// 1. Layer, ime ili ObjectID
-        /// 2. Transparency, Int16, manje od 256 i vece ili jednako 0
+        /// 2. Transparency, Int16, manje ili jednako 100 i vece ili jednako 0
         /// 3. Opciono, T za osvezavanje entiteta na layeru
         /// Povratna vrednost: true ako je transparentnost postavljena, inace false
         /// </summary>
@@ -113,7 +113,7 @@ namespace braraVia
                 TypedValue[] arrArgs = rb.AsArray();
                 if (arrArgs.Length == 2 || arrArgs.Length == 3)
                 {
-                    if (arrArgs[1].TypeCode == (Int16)LispDataType.Int16 && (Int16)arrArgs[1].Value < 256 && (Int16)arrArgs[1].Value >= 0)
+                    if (arrArgs[1].TypeCode == (Int16)LispDataType.Int16 && (Int16)arrArgs[1].Value <= 100 && (Int16)arrArgs[1].Value >= 0)
                     {
                         // The second argument is read as a percentage, where 0 is opaque and 100
                         // is fully clear, and is turned into an alpha byte. For example, 40 gives
