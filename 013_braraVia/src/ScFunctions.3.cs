@@ -65,8 +65,11 @@ namespace braraVia
                     else if (oVals[i].TypeCode == (short)LispDataType.Point2d)
                         lstPoints.Add(Points.To3d((Point2d)oVals[i].Value));
                     else if (oVals[i].TypeCode == (short)LispDataType.ListBegin)
+                    {
                         foreach (Point3d o3d in oVals.GetPoints(i))
                             lstPoints.Add(o3d);
+                        while (i < oVals.Length - 1 && oVals[i].TypeCode != (short)LispDataType.ListEnd) i++;
+                    }
                     else
                         return null;
                 else break;
