@@ -256,10 +256,10 @@ namespace braraVia
                             {
                                 try
                                 {
-                                    // The entity is opened for write although it is only read; a
-                                    // locked layer or other open failure ends in the empty catch
-                                    // and the function returns nil.
-                                    var oEnt = oTrans.GetObject(nObj, OpenMode.ForWrite) as Autodesk.AutoCAD.DatabaseServices.Entity;
+                                    // The entity is only read, so it is opened for read; an open
+                                    // failure ends in the empty catch and the function returns
+                                    // nil.
+                                    var oEnt = oTrans.GetObject(nObj, OpenMode.ForRead) as Autodesk.AutoCAD.DatabaseServices.Entity;
                                     if (oEnt != null)
                                     {
                                         uTrans = oEnt.Transparency;
