@@ -487,7 +487,7 @@ namespace braraVia
                     }
                     return null;
                 }
-                else if (arrVals.Length == 1 && IsNumberOrText(arrVals[0]) && arrVals[0].TypeCode == (int)LispDataType.SelectionSet)
+                else if (arrVals.Length == 1 && arrVals[0].TypeCode == (int)LispDataType.SelectionSet)
                 {
                     SelectionSet selSet = (SelectionSet)arrVals[0].Value;
                     QuantityReport report = QuantityReports.GetOrCreate(Docs.CurrentDoc);
@@ -724,6 +724,12 @@ namespace braraVia
                     // are ignored and no file name is used.
                     if (QuantityReports.Has(GetInt(arrVals[0]))) return QuantityReports.Get(GetInt(arrVals[0])).CreateReportSummaryDatabase();
                     else return null;
+                }
+
+                if (nPos >= arrVals.Length)
+                {
+                    ObjectId[] ids = null;
+                    return Export.ReportSummaryDatabase(filename, ids);
                 }
 
                 // After an optional file name, an Int16 or Int32 picks the report, and the file

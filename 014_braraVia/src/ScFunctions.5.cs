@@ -631,6 +631,8 @@ namespace braraVia
             return Analyse.QuantityReports.Get(GetInt(arr[0])).CreateReportSummaryDatabase();
           return null;
         }
+        if (nPos >= arr.Length)
+          return Analyse.Export.ReportSummaryDatabase(name, (AcDb.ObjectId[])null);
         // After a name, a number picks an existing report by id, and the summary gets that name.
         if (arr[nPos].TypeCode == (int)AcRx.LispDataType.Int16 || arr[nPos].TypeCode == (int)AcRx.LispDataType.Int32)
         {
