@@ -723,6 +723,9 @@ namespace braraVia
                 dr = args.GetRecord(offset);
             }
 
+            if (dr == null)
+                return false;
+
             // A record without UNIQUEID gets the profile ID as its UNIQUEID before it is stored.
             if (!dr.ContainsKey("UNIQUEID"))
                 dr.Add("UNIQUEID", strProfileID);
@@ -785,6 +788,8 @@ namespace braraVia
                 args = args.Where(sItem => !string.IsNullOrEmpty(sItem)).ToArray();
                 string strProfile;
                 string strCategory;
+                if (args.Length == 0)
+                    return false;
                 if (args.Length == 1)
                 {
                     strProfile = ObjectProfiles.ActiveProfileID;

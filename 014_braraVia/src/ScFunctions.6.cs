@@ -719,6 +719,8 @@ namespace braraVia
                         strProfile = ObjectProfiles.ActiveProfileID;
                     pRecord = tvArray.GetRecord(iStartIndex);
                 }
+                if (pRecord == null)
+                    return false;
                 // A record that has no UNIQUEID gets the profile name as its UNIQUEID.
                 if(pRecord.ContainsKey("UNIQUEID") == false)
                     pRecord.Add("UNIQUEID", strProfile);
@@ -785,6 +787,8 @@ namespace braraVia
             {
                 pStrings = pStrings.Where(sItem => !string.IsNullOrEmpty(sItem)).ToArray();
                 string strProfile, strCategory;
+                if (pStrings.Length == 0)
+                    return false;
                 // With one string, it is the category in the active profile. With two strings,
                 // they are the profile and then the category.
                 if (pStrings.Length == 1)
