@@ -235,7 +235,7 @@ namespace braraVia
                     strCode = sIDs[0];
                     strKey = sIDs[1];
                 }
-                else
+                else if (sIDs.Length == 3)
                 {
                     strProf = sIDs[0];
                     strCode = sIDs[1];
@@ -806,10 +806,10 @@ namespace braraVia
                 sIDs = sIDs.Where(sItem => !String.IsNullOrEmpty(sItem)).ToArray();
                 #endregion
 
-                bool b;
+                bool b = false;
                 if (sIDs.Length == 2)
                     b = ObjectManager.FieldPut(null, sIDs[0], "TYPUS", sIDs[1]);
-                else
+                else if (sIDs.Length == 3)
                     b = ObjectManager.FieldPut(sIDs[0], sIDs[1], "TYPUS", sIDs[2]);
                 ProtocolPrint(rb);
                 return b;
@@ -835,6 +835,8 @@ namespace braraVia
                 #endregion
 
                 string strProf, strCode;
+                if (sIDs.Length == 0)
+                    return null;
                 if (sIDs.Length == 1)
                 {
                     strProf = ObjectProfiles.ActiveProfileID;
