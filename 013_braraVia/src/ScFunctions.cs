@@ -343,9 +343,9 @@ namespace braraVia
 
             // The filter list or nil sits right after the keys or after the flag, so its index is
             // 1 or 2 for a record key alone and 2 or 3 with a table key.
-            if (!bKeyIsName && iLen > 1 && (result[1].TypeCode == iTypeList || result[1].TypeCode == iTypeNil)) argFilterIndex = 1;
+            if (!bKeyIsName && iLen > 1 && (result[1].TypeCode == iTypeList || (result[1].TypeCode == iTypeNil && !(iLen > 2 && result[2].TypeCode == iTypeList)))) argFilterIndex = 1;
             else if (!bKeyIsName && iLen > 2 && (result[2].TypeCode == iTypeList || result[2].TypeCode == iTypeNil)) argFilterIndex = 2;
-            else if (bKeyIsName && iLen > 2 && (result[2].TypeCode == iTypeList || result[2].TypeCode == iTypeNil)) argFilterIndex = 2;
+            else if (bKeyIsName && iLen > 2 && (result[2].TypeCode == iTypeList || (result[2].TypeCode == iTypeNil && !(iLen > 3 && result[3].TypeCode == iTypeList)))) argFilterIndex = 2;
             else if (bKeyIsName && iLen > 3 && (result[3].TypeCode == iTypeList || result[3].TypeCode == iTypeNil)) argFilterIndex = 3;
             else return null;
             // Nil as filter leaves dvalues null, so Blocks.GetReferences gets no filter values.
@@ -419,10 +419,10 @@ namespace braraVia
                     var inspt = Point3d.Origin;
                     IEnumerable<ObjectId> ids = null;
                     var errase = false;
-                    // Only slots 1 and 2 are scanned for the point, selection set and erase flag,
+                    // All slots after the filename are scanned for the point, selection set and erase flag,
                     // in any order; a list in one of them is read as the object ids and ends the
                     // scan.
-                    for (var i = 1; i < 3; i++)
+                    for (var i = 1; i < results.Length; i++)
                     {
                         if (results[i].TypeCode == (int)LispDataType.SelectionSet)
                         {
