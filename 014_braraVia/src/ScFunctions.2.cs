@@ -33,9 +33,9 @@ namespace braraVia
                 {
                     if (oArgs[1].TypeCode == (int)LispDataType.Int16)
                     {
-                        // Only Int16 values from 0 to 255 pass this check. Values above 100 make
+                        // Only Int16 values from 0 to 100 pass this check. Values above 100 would make
                         // the expression below negative, so the byte conversion cannot take them.
-                        if ((short)oArgs[1].Value < 256 && (short)oArgs[1].Value >= 0)
+                        if ((short)oArgs[1].Value <= 100 && (short)oArgs[1].Value >= 0)
                         {
                             // Prozentwert in Transparenz; 100% = null
                             byte nTrans = Convert.ToByte(System.Math.Floor(255 * (((100 - (short)oArgs[1].Value)) / 100.0)));
@@ -624,6 +624,7 @@ namespace braraVia
                         {
                             foreach (Point3d p in oArgs.GetPoints(i))
                                 lstPoints.Add(p);
+                            while (i < oArgs.Length - 1 && oArgs[i].TypeCode != (int)LispDataType.ListEnd) i++;
                         }
                         else
                         {
