@@ -904,7 +904,7 @@ namespace braraVia
                                 {
                                     // Failures while opening the object are swallowed, and the
                                     // function then returns nil.
-                                    if (oTrans.GetObject(nObj, Teigha.DatabaseServices.OpenMode.ForWrite) is
+                                    if (oTrans.GetObject(nObj, Teigha.DatabaseServices.OpenMode.ForRead) is
                                         Teigha.DatabaseServices.Entity oEnt)
                                     {
                                         uTrans = oEnt.Transparency;
