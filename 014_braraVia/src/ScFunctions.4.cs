@@ -66,10 +66,9 @@ public partial class ScFunctions
                 for (int i = 1; i < oValues.Length - 1; i++)
                 {
                     TypedValue oVal;
-                    // This test admits any class name except "AcDb2dPolyline", so the first
-                    // comparison never changes the result.
+                    // This test admits only lightweight and 2D polylines.
                     if ((oVal = oValues[i]).TypeCode == (int)LispDataType.ObjectId &&
-                        ((_AcDbEntity = (ObjectId)oVal.Value).ObjectClass.Name == "AcDbPolyline" || _AcDbEntity.ObjectClass.Name != "AcDb2dPolyline") &&
+                        ((_AcDbEntity = (ObjectId)oVal.Value).ObjectClass.Name == "AcDbPolyline" || _AcDbEntity.ObjectClass.Name == "AcDb2dPolyline") &&
                         !Objects.Erased(_AcDbEntity))
                         lstObj.Add(_AcDbEntity);
                     else
@@ -116,7 +115,7 @@ public partial class ScFunctions
                 {
                     TypedValue oVal;
                     if ((oVal = oValues[i]).TypeCode == (int)LispDataType.ObjectId &&
-                        ((_AcDbEntity = (ObjectId)oVal.Value).ObjectClass.Name == "AcDbPolyline" || _AcDbEntity.ObjectClass.Name != "AcDb2dPolyline") &&
+                        ((_AcDbEntity = (ObjectId)oVal.Value).ObjectClass.Name == "AcDbPolyline" || _AcDbEntity.ObjectClass.Name == "AcDb2dPolyline") &&
                         !Objects.Erased(_AcDbEntity))
                         lstObj.Add(_AcDbEntity);
                     else
@@ -455,7 +454,7 @@ public partial class ScFunctions
         {
             TypedValue[] values = rb.AsArray();
             TypedValue value;
-            if (values.Length == 1)
+            if (values.Length == 1 || values.ContainsList())
             {
                 value = values[0];
                 if (value.TypeCode == (int)LispDataType.Point3d)
