@@ -225,9 +225,9 @@ namespace braraVia {
 
 					if (rec != null && rec.Count > 0) {
 						// The record is cast to SortedList, so its pairs come out in key order. A
-						// null value would fail at ToString.
+						// null value is emitted as an empty string.
 						foreach (KeyValuePair<string, object> kvp in (SortedList<string, object>)rec) {
-							tvc.AddDottedPair(kvp.Key, kvp.Value.ToString());
+							tvc.AddDottedPair(kvp.Key, kvp.Value == null ? "" : kvp.Value.ToString());
 						}
 					} else {
 						// When no record is found, the code alone is returned so the caller still
@@ -262,7 +262,7 @@ namespace braraVia {
 					strProf = ObjectProfiles.ActiveProfileID;
 					strCode = asParams[0];
 					strField = asParams[1];
-				} else {
+				} else if (asParams.Length == 3) {
 					strProf = asParams[0];
 					strCode = asParams[1];
 					strField = asParams[2];
@@ -927,10 +927,10 @@ namespace braraVia {
 				// Null/Leerstrings entfernen
 				strs = strs.Where(sItem => !string.IsNullOrEmpty(sItem)).ToArray();
 
-				bool b;
+				bool b = false;
 				if (strs.Length == 2) {
 					b = ObjectManager.FieldPut(null, strs[0], "TYPUS", strs[1]);
-				} else {
+				} else if (strs.Length == 3) {
 					b = ObjectManager.FieldPut(strs[0], strs[1], "TYPUS", strs[2]);
 				}
 
@@ -959,6 +959,10 @@ namespace braraVia {
 
 				string strProfile;
 				string strCode;
+
+				if (strs.Length == 0) {
+					return null;
+				}
 
 				if (strs.Length == 1) {
 					strProfile = ObjectProfiles.ActiveProfileID;
