@@ -397,9 +397,9 @@ namespace braraVia
             // counts as the filter position. In that case oFilters stays null and no filter is
             // passed to GetReferences. Without a block-name prefix the filter sits at position 1
             // or 2; with a prefix it sits at 2 or 3.
-            if (!bHasBlockName && argct > 1 && (oParams[1].TypeCode == sFilter || oParams[1].TypeCode == sIdLoop)) nPosFilterName = 1;
+            if (!bHasBlockName && argct > 1 && (oParams[1].TypeCode == sFilter || (oParams[1].TypeCode == sIdLoop && !(argct > 2 && oParams[2].TypeCode == sFilter)))) nPosFilterName = 1;
             else if (!bHasBlockName && argct > 2 && (oParams[2].TypeCode == sFilter || oParams[2].TypeCode == sIdLoop)) nPosFilterName = 2;
-            else if (bHasBlockName && argct > 2 && (oParams[2].TypeCode == sFilter || oParams[2].TypeCode == sIdLoop)) nPosFilterName = 2;
+            else if (bHasBlockName && argct > 2 && (oParams[2].TypeCode == sFilter || (oParams[2].TypeCode == sIdLoop && !(argct > 3 && oParams[3].TypeCode == sFilter)))) nPosFilterName = 2;
             else if (bHasBlockName && argct > 3 && (oParams[3].TypeCode == sFilter || oParams[3].TypeCode == sIdLoop)) nPosFilterName = 3;
             else return null; // Der obligatorische Name es Filters ist nicht vorhanden!
 
@@ -492,10 +492,10 @@ namespace braraVia
 
                     bool idl = false;
 
-                    // Only positions 1 and 2 are inspected, so a selection set, a point and a
-                    // T/nil flag can come in either order there. A list at one of these positions
+                    // All positions after the file name are inspected, so a selection set, a point and a
+                    // T/nil flag can come in any order there. A list at one of these positions
                     // supplies the object ids from that point on, and the scan stops.
-                    for (int args = 1; args < 3; args++)
+                    for (int args = 1; args < oParams.Length; args++)
                     {
                         if (oParams[args].TypeCode == (short)LispDataType.SelectionSet)
                         {
