@@ -260,39 +260,39 @@ namespace braraVia
 
                             if (inner is dbx.Curve oCurve && Pline.Contains(oOuter, oCurve))
                             {
-                                coll.RemoveAt(j);
+                                coll.RemoveAt(j--);
                                 continue;
                             }
                             
                             if(inner is dbx.DBText oText && Pline.Contains(oOuter, oText.Position))
                             {
-                                coll.RemoveAt(j);
+                                coll.RemoveAt(j--);
                                 continue;
                             }
                             
 
                             if(inner is dbx.MText oMText && Pline.Contains(oOuter, oMText.Location))
                             {
-                                coll.RemoveAt(j);
+                                coll.RemoveAt(j--);
                                 continue;
                             }
                             
 
                             if(inner is dbx.DBPoint oPoint && Pline.Contains(oOuter, oPoint.Position))
                             {
-                                coll.RemoveAt(j);
+                                coll.RemoveAt(j--);
                                 continue;
                             }
 
                             if(inner is dbx.BlockReference oBlkRef && Pline.Contains(oOuter, oBlkRef.Position))
                             {
-                                coll.RemoveAt(j);
+                                coll.RemoveAt(j--);
                                 continue;
                             }
 
                             if(inner is dbx.Dimension oDim && Pline.Contains(oOuter, oDim.TextPosition))
                             {
-                                coll.RemoveAt(j);
+                                coll.RemoveAt(j--);
                                 continue;
                             }
                             
@@ -301,6 +301,8 @@ namespace braraVia
                         }
                     }
                 });
+
+                rb = new dbx.ResultBuffer(coll.Cast<ObjectId>().Select(id => new TypedValue((int)LispDataType.ObjectId, id)).ToArray());
             }
 
             return rb;
