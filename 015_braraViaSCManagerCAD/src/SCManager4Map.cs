@@ -126,6 +126,7 @@ namespace braraVia.SCManager.CAD
                             if (myDriveAlias.Name.ToUpper() == ALIASNAME.ToUpper())
                             {
                                 CreateAlias = false;
+                                myDriveAlias.Value = DWGPath;
                                 break;
                             }
                         }
@@ -138,7 +139,7 @@ namespace braraVia.SCManager.CAD
                         AttachedDrawing mapAttachedDrawing;
                         // The path is alias name plus ":\\\\" plus the file name only, so the
                         // drawing must sit in the folder the alias points to; an existing alias is
-                        // reused without checking its folder.
+                        // reused and pointed to the folder of the given drawing.
                         mapAttachedDrawing = CADDrawingSet.AttachDrawing(ALIASNAME + ":\\\\" + DWGFile);
                     }
                     catch (MapException ex)

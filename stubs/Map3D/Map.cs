@@ -69,7 +69,7 @@ namespace Autodesk.Gis.Map.Project
     {
         internal DriveAlias(string name, string value) { Name = name; Value = value; }
         public string Name { get; }
-        public string Value { get; }
+        public string Value { get; set; }
     }
 
     public class Aliases
