@@ -28,7 +28,7 @@ namespace braraVia.AutoCAD
 		/// The x86 and x64 forms differ only in the pointer qualifier (PB versus PEB) of the
 		/// mangled signature.
 		/// </summary>
-		public const string acedPromptx86 = "?acedPostCommand@@YA_NPPB_W@Z";
+		public const string acedPromptx86 = "?acedPostCommand@@YA_NPB_W@Z";
 		public const string acedPromptx64 = "?acedPostCommand@@YA_NPEB_W@Z";
 
 		public const string acdbGetAdsNamex86 = "?acdbGetAdsName@@YA?AW4ErrorStatus@Acad@@AEAY01_JVAcDbObjectId@@@Z";
@@ -37,9 +37,9 @@ namespace braraVia.AutoCAD
 		public const string acedGetSysvarListx86 = "?acedGetSysvarList@@YAHPEB_WAEAV?$AcArray@VAcString@@V?$AcArrayObjectCopyReallocator@VAcString@@@@@@@Z";
 		public const string acedGetSysvarListx64 = "?acedGetSysvarList@@YAHPEB_WAEAV?$AcArray@VAcString@@V?$AcArrayObjectCopyReallocator@VAcString@@@@@@@Z";
 
-		public const string acedRegisterFilterWinMsgx86 = "?acedRegisterFilterWinMsg@@YA_NQ6A_NPEAUtagMSG@@@Z@Z";
+		public const string acedRegisterFilterWinMsgx86 = "?acedRegisterFilterWinMsg@@YA_NQ6A_NPAUtagMSG@@@Z@Z";
 		public const string acedRegisterFilterWinMsgx64 = "?acedRegisterFilterWinMsg@@YA_NQ6A_NPEAUtagMSG@@@Z@Z";
-		public const string acedRemoveFilterWinMsgx86 = "?acedRemoveFilterWinMsg@@YA_NQ6A_NPEAUtagMSG@@@Z@Z";
+		public const string acedRemoveFilterWinMsgx86 = "?acedRemoveFilterWinMsg@@YA_NQ6A_NPAUtagMSG@@@Z@Z";
 		public const string acedRemoveFilterWinMsgx64 = "?acedRemoveFilterWinMsg@@YA_NQ6A_NPEAUtagMSG@@@Z@Z";
 		#endregion
 		/// <summary>
