@@ -42,7 +42,7 @@ namespace braraVia.AutoCAD
 			// e.g. start 300° and end 60° give a sweep of 120°.
 			if (dStart > dEnd) dStart -= Angle.Ang360;
 			// The bulge is tan(sweep/4); a half circle with a sweep of 180° gives tan(45°) = 1.
-			double tand = Math.Tan((dEnd - dStart) / 4);
+			double tand = Math.Tan((isClockwise && dEnd > dStart ? Angle.Ang360 - (dEnd - dStart) : dEnd - dStart) / 4);
 			// A negative bulge marks a clockwise arc.
 			return tand * (isClockwise ? -1.0D : 1.0D);
 		}
