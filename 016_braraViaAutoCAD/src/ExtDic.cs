@@ -80,9 +80,9 @@ namespace braraVia.AutoCAD {
       // Empty dictionaries are skipped so that they are never upgraded to write mode.
       if (extDic.Count > 0) {
         if (extDic.IsWriteEnabled == false) extDic.UpgradeOpen();
-        // Entries are removed while the dictionary is being enumerated, so changing this loop's
-        // order or its collection can affect which entries get visited.
-        foreach (DBDictionaryEntry oEntry in extDic) {
+        // Entries are enumerated from a snapshot, so removing them from the dictionary does not
+        // affect which entries get visited.
+        foreach (DBDictionaryEntry oEntry in extDic.Cast<DBDictionaryEntry>().ToList()) {
           // A null id cannot be opened, so only its key entry is dropped.
           if (oEntry.Value == ObjectId.Null) {
             extDic.Remove(oEntry.Value);
@@ -238,6 +238,7 @@ namespace braraVia.AutoCAD {
       object oVal = null;
       // Reading a missing key creates the record as a side effect.
       Xrecord oRec = GetOrCreateXrecord(_tr, oDic, strKey);
+      if (oRec == null) return oDefault;
       if (oRec.Data != null)
         oVal = oRec.Data.AsArray()[0].Value;
       // A stored value whose type differs from the default's, for example an int stored where a
