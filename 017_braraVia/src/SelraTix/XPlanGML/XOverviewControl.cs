@@ -172,7 +172,7 @@ namespace braraVia.SelraTix.XPlanGML
             Schema = Settings.FromDrawing().Version;
             xpobjects = XEntities.Create(Schema);
             scobjects = ScObjs.FromDrawing().GetValidOnly();
-            overviewitems.Clear();
+            var items = new List<XOverviewItem>();
             plans = Schema.Plans.Select(p => p.FClassName).ToArray();
             planareas = Schema.Planareas.Select(p => p.Name).ToArray();
             // This working copy shrinks as matches are found. Whatever is left after the loop is
@@ -185,12 +185,13 @@ namespace braraVia.SelraTix.XPlanGML
                 {
                     var xpitem = lstxpobjects.First(u => u.ObjectId == itemid);
                     lstxpobjects.Remove(xpitem);
-                    overviewitems.Add(new XOverviewItem(xpitem, item, ForSelection));
+                    items.Add(new XOverviewItem(xpitem, item, ForSelection));
                 }
-                else overviewitems.Add(new XOverviewItem(null, item, ForSelection));
+                else items.Add(new XOverviewItem(null, item, ForSelection));
             }
             foreach (var xpitem in lstxpobjects)
-                overviewitems.Add(new XOverviewItem(xpitem, null, ForSelection));
+                items.Add(new XOverviewItem(xpitem, null, ForSelection));
+            overviewitems = items;
         }
 
         /// <summary>
