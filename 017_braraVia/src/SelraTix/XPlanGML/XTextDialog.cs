@@ -104,11 +104,16 @@ namespace braraVia.SelraTix.XPlanGML
                     {
                         // Numbers with a decimal part step by 0.1 at invariant culture, so "§
                         // 3.1a" becomes "§ 3.2a". The result is split at the dot again; a whole
-                        // result such as 3.9 + 0.1 = "4" has no dot, so this split relies on the
-                        // sum keeping a fractional part.
+                        // result such as 3.9 + 0.1 = "4" has no dot and is given a ".0" part
+                        // before the split.
                         double newDec = double.Parse(value_num + value_dec, NumberStyles.Number, CultureInfo.InvariantCulture);
                         string newVal = (newDec + 0.1).ToString(CultureInfo.InvariantCulture);
                         int pos = newVal.IndexOf('.');
+                        if (pos < 0)
+                        {
+                            newVal += ".0";
+                            pos = newVal.Length - 2;
+                        }
                         value_num = newVal.Substring(0, pos);
                         value_dec = newVal.Substring(pos);
                     }
