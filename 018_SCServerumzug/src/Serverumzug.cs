@@ -62,6 +62,7 @@ namespace SCServerumzug
                 MessageBox.Show("Ich habe eine Einzelplatzinstallation von SelraTix gefunden." + Environment.NewLine +
                      "Dieses Programm kann nur in einer Netzwerkumgebung genutzt werden.", "Serverumzug", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 this.Close();
+                return;
             }
 
             // The major version has to be known before GetOldIniValues runs, because the setup INI
@@ -86,7 +87,7 @@ namespace SCServerumzug
             // A single folder for both data and licence data is assumed when install.ini lists the
             // same path for each, compared case-insensitively. The licence group is then hidden,
             // and the licence folder follows the data folder in the TextChanged handler.
-            m_NoSCLicDir = m_OldDataDirFromInstallIni.ToUpper() == m_OldSCLicDirFromInstallIni.ToUpper();
+            m_NoSCLicDir = string.Equals(m_OldDataDirFromInstallIni, m_OldSCLicDirFromInstallIni, StringComparison.OrdinalIgnoreCase);
             this.groupBoxSCLicDir.Visible = !m_NoSCLicDir;
             if (m_NoSCLicDir)
             {
@@ -102,14 +103,13 @@ namespace SCServerumzug
             // If install.ini already points somewhere other than the XML data folder, and that
             // folder exists, the move was probably prepared already, so it is offered as the new
             // folder.
-            if (m_OldDataDirFromXML.ToUpper() != m_OldDataDirFromInstallIni.ToUpper() && Directory.Exists(m_OldDataDirFromInstallIni))
+            if (!string.Equals(m_OldDataDirFromXML, m_OldDataDirFromInstallIni, StringComparison.OrdinalIgnoreCase) && Directory.Exists(m_OldDataDirFromInstallIni))
             {
                 this.labelNewDataDirValue.Text = m_OldDataDirFromInstallIni;
                 // Setting Text raises TextChanged, which checks the folder again and recalculates
-                // buttonStart. The Enabled value set on the next line is then overwritten by that
-                // later call.
+                // buttonStart. ChkButtonStart on the next line decides the final state.
                 this.hpTextboxNewDataDirValue.Text = m_OldDataDirFromInstallIni;
-                buttonStart.Enabled = true;
+                ChkButtonStart();
             }
         }
 
@@ -317,8 +317,8 @@ namespace SCServerumzug
             // updated. Clients still reading the old share are then redirected as well. Files that
             // do not exist are skipped.
             string[] installFiles = new string[] {
-                Path.Combine(m_NewDataDir, "ClientSetup", "install.ini"), Path.Combine(m_OldDataDirFromInstallIni, "ClientSetup", "install.ini"),
-                Path.Combine(m_NewDataDir, "ClientSetup", "sc"+m_Version+"_setup.ini"), Path.Combine(m_OldDataDirFromInstallIni, "ClientSetup", "sc" + m_Version + "_setup.ini") };
+                Path.Combine(m_NewDataDir, "ClientSetup", "install.ini"), Path.Combine(m_OldDataDirFromInstallIni ?? m_OldDataDirFromXML, "ClientSetup", "install.ini"),
+                Path.Combine(m_NewDataDir, "ClientSetup", "sc"+m_Version+"_setup.ini"), Path.Combine(m_OldDataDirFromInstallIni ?? m_OldDataDirFromXML, "ClientSetup", "sc" + m_Version + "_setup.ini") };
 
             foreach (var iniPath in installFiles)
             {
