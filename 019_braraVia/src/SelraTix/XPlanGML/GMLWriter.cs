@@ -169,6 +169,7 @@ namespace braraVia.SelraTix.XPlanGML
 
 		private void AddMultiPolygon(IEnumerable<Curve> curves)
 		{
+			collType = a.GeometryType.Polygon;
 			Document.Root.Add(
 				new XElement(gml + "MultiSurface",
 					Coordsys, GmlId, 						
@@ -398,7 +399,7 @@ namespace braraVia.SelraTix.XPlanGML
 			// Every ring gets a fresh id, which also changes the id seen by later elements.
 			NewGmlId();
 			return new XElement(gml + (isOuterLoop ? "exterior" : "interior"),
-				coll.HasBulges ? new XElement(gml + "Ring", new XElement(gml + "curveMember", GetCurve(coll))) : GetLine(coll));
+				coll.HasBulges && !asOldGml ? new XElement(gml + "Ring", new XElement(gml + "curveMember", GetCurve(coll))) : GetLine(coll));
 		}
 
 		#endregion methods
