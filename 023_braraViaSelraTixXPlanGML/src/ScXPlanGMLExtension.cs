@@ -1320,13 +1320,12 @@ namespace braraVia.SelraTix.XPlanGML
 							if (attval == null)
 							{
 								// At nesting level 4 the first text opens a composite value as "("
-								// + text + ","; every later text at that level replaces the whole
-								// accumulated value.
+								// + text + ","; every later text at that level is appended to it.
 								attval = "(" + (string)arg.Value + ",";
 							}
 							else
 							{
-								attval = (string)arg.Value;
+								attval += (string)arg.Value + ",";
 							}
 						}
 					}
@@ -1458,13 +1457,13 @@ namespace braraVia.SelraTix.XPlanGML
 
 						foreach (var d in data)
 						{
-							var entity = oTransaction.GetObject(d.ObjectId, OpenMode.ForRead) as Entity;
+							var entity = oTransaction.GetObject(d.ObjectId, OpenMode.ForWrite, false, true) as Entity;
 							if (entity != null)
 							{
 								// Entities are opened for write only to change their look for the
 								// transients; the transaction is aborted at the end, so these
 								// changes are never stored.
-								entity.UpgradeOpen();
+								if (!entity.IsWriteEnabled) entity.UpgradeOpen();
 
 								entity.LineWeight = LineWeight.LineWeight000;
 								entity.ColorIndex = 256;

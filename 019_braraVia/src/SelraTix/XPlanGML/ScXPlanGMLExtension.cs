@@ -1347,12 +1347,12 @@ namespace braraVia.SelraTix.XPlanGML
                         if (attval == null)
                         {
                             // At depth 4 the first text opens the value as "(text,". Each further
-                            // text replaces the value entirely instead of appending to it.
+                            // text is appended to the value.
                             attval = "(" + v.Value.ToString() + ",";
                         }
                         else
                         {
-                            attval = v.Value.ToString();
+                            attval += v.Value.ToString() + ",";
                         }
                     }
                 }
@@ -1478,14 +1478,14 @@ namespace braraVia.SelraTix.XPlanGML
                         List<Entity> graphics = new List<Entity>();
                         foreach (XEntity xent in results)
                         {
-                            Entity ent = trans.GetObject(xent.ObjectId, OpenMode.ForRead) as Entity;
+                            Entity ent = trans.GetObject(xent.ObjectId, OpenMode.ForWrite, false, true) as Entity;
                             if (ent != null)
                             {
                                 // The entities are opened for write only inside a transaction that
                                 // is aborted at the end. The changed line weight and colour are
                                 // therefore shown only through the transient graphics and are
                                 // never stored in the drawing.
-                                ent.UpgradeOpen();
+                                if (!ent.IsWriteEnabled) ent.UpgradeOpen();
                                 ent.LineWeight = LineWeight.LineWeight000;
                                 ent.ColorIndex = 256;
                                 graphics.Add(ent);
