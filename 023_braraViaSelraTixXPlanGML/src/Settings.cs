@@ -74,7 +74,7 @@ namespace braraVia.SelraTix.XPlanGML
                 // version stays in place.
                 if (SchemaVersion.AvailableVersions.Contains(vXP)) _Version = SchemaVersion.Get(vXP);
             }
-            else Write(); //aktuelle Schemaversion persistent setzen.
+            else Write(_db); //aktuelle Schemaversion persistent setzen.
             }
             );
         }

@@ -63,7 +63,7 @@ namespace braraVia.SelraTix.XPlanGML
 					if (SchemaVersion.AvailableVersions.Contains(newVersion))
 						_Version = SchemaVersion.Get(newVersion);
 				}
-				else Write();
+				else Write(_db);
 
 				globs.Dispose();
 				scdict.Dispose();
