@@ -83,7 +83,7 @@ namespace braraVia.SelraTix.XPlanGML
                 using (ao.DBDictionary atts = oTrans.GetObject(Attributes, ao.OpenMode.ForWrite) as ao.DBDictionary)
                 {
                     // Attributwerte löschen
-                    foreach (ao.DBDictionaryEntry entry in atts)
+                    foreach (ao.DBDictionaryEntry entry in atts.Cast<ao.DBDictionaryEntry>().ToList())
                     {
                         // Each value object is opened for write before its entry is removed from
                         // the dictionary, so the object can still be erased after it has been
@@ -404,9 +404,9 @@ namespace braraVia.SelraTix.XPlanGML
                                         id = rb.AsArray().Where(i => i.TypeCode == xdataString).First().Value.ToString();
                                     // Unlike the other Read overloads, no GUID is created here, so
                                     // records without extended data get a null Id and HasId is
-                                    // false. ObjectId is the release dictionary, not the record
-                                    // itself.
-                                    ret.Add(new XEntity(id, rnDic.ObjectId, fEntry.Value, schema, fname));
+                                    // false. ObjectId is the record's own dictionary, so Delete
+                                    // removes this record only.
+                                    ret.Add(new XEntity(id, fEntry.Value, fEntry.Value, schema, fname));
                                 }
                             }
                         }

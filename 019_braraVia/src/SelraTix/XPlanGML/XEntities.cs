@@ -49,7 +49,7 @@ namespace braraVia.SelraTix.XPlanGML
         public static XEntities Create(Database db, SchemaVersion schema)
         {
             var entities = new XEntities(schema);
-            TransactionHelper.Run(trans => entities.ReadFromDatabase(trans, db));
+            TransactionHelper.RunIn(db, trans => entities.ReadFromDatabase(trans, db));
             return entities;
         }
 
@@ -59,16 +59,19 @@ namespace braraVia.SelraTix.XPlanGML
             Clear();
 
             PromptSelectionResult oSelRes = null;
+            ObjectId[] oIds = null;
             var regAppTable = trans.GetObject(db.RegAppTableId, OpenMode.ForRead) as RegAppTable;
 
             // Without the registered application name no entity can carry this XData, so the
             // selection is skipped and only non-graphical objects are read.
-            if (regAppTable.Has(Schema.XDataName))
+            if (regAppTable.Has(Schema.XDataName) && db != Docs.CurrentDb)
+                oIds = GetTaggedIds(trans, db);
+            else if (regAppTable.Has(Schema.XDataName))
             {
                 try
                 {
-                    // SelectAll works on the current editor's document, not on db, so graphical
-                    // objects are only found when db is the active drawing.
+                    // SelectAll works on the current editor's document, so it is only used when
+                    // db is the active drawing.
                     oSelRes = Docs.CurrentEd.SelectAll(new SelectionFilter(GetFilter(Schema)));
                 }
                 catch (Exception ex)
@@ -80,8 +83,10 @@ namespace braraVia.SelraTix.XPlanGML
                 }
             }
             if (oSelRes != null && oSelRes.Status == Bricscad.EditorInput.PromptStatus.OK)
+                oIds = oSelRes.Value.GetObjectIds();
+            if (oIds != null)
             {
-                foreach (ObjectId oId in oSelRes.Value.GetObjectIds())
+                foreach (ObjectId oId in oIds)
                 {
                     try
                     {
@@ -113,6 +118,25 @@ namespace braraVia.SelraTix.XPlanGML
             {
                 Docs.CurrentEd.WriteMessage("\r\nIch kann die nichtgraphischen XPlan-Objekte nicht auslesen: " + ex.Message);
             }
+        }
+
+        private ObjectId[] GetTaggedIds(Transaction trans, Database db)
+        {
+            var ids = new List<ObjectId>();
+            var bt = (BlockTable)trans.GetObject(db.BlockTableId, OpenMode.ForRead);
+            foreach (ObjectId btrId in bt)
+            {
+                var btr = (BlockTableRecord)trans.GetObject(btrId, OpenMode.ForRead);
+                if (!btr.IsLayout) continue;
+                foreach (ObjectId id in btr)
+                {
+                    using (var rb = trans.GetObject(id, OpenMode.ForRead).GetXDataForApplication(Schema.XDataName))
+                    {
+                        if (rb != null) ids.Add(id);
+                    }
+                }
+            }
+            return ids.ToArray();
         }
 
         /// <summary>
@@ -272,9 +296,9 @@ namespace braraVia.SelraTix.XPlanGML
             {
                 using (var oAttDic = oTrans.GetObject(Attributes, OpenMode.ForWrite) as DBDictionary)
                 {
-                    // Entries are removed from the dictionary while it is being enumerated; each
+                    // Entries are removed while a copy of the entry list is enumerated; each
                     // attribute object is detached from its owner first and then erased.
-                    foreach (DBDictionaryEntry de in oAttDic)
+                    foreach (DBDictionaryEntry de in oAttDic.Cast<DBDictionaryEntry>().ToList())
                     {
                         var oAtt = oTrans.GetObject(de.Value, OpenMode.ForWrite);
                         oAttDic.Remove(de.Value);
@@ -593,10 +617,10 @@ namespace braraVia.SelraTix.XPlanGML
                                     string guid = null;
                                     if (dx != null)
                                         guid = dx.AsArray().Where(i => i.TypeCode == 1000).First().Value.ToString();
-                                    // The object id is the release dictionary, not the feature
-                                    // dictionary, and the guid may stay null here, so HasId is
+                                    // The object id is the object's own attribute dictionary,
+                                    // and the guid may stay null here, so HasId is
                                     // false for objects without XData.
-                                    exi.Add(new XEntity(guid, schemaDic.ObjectId, de1.Value, schema, fclsKey));
+                                    exi.Add(new XEntity(guid, de1.Value, de1.Value, schema, fclsKey));
                                 }
                             }
                         }
