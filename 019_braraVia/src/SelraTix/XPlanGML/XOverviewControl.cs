@@ -162,8 +162,8 @@ namespace braraVia.SelraTix.XPlanGML
             this.Schema = SelraTix.XPlanGML.Settings.FromDrawing().Version;
             this.xpobjects = XEntities.Create(this.Schema);
             this.scobjects = ScObjs.FromDrawing().GetValidOnly();
-            // Assumes InitializeContent has already created overviewitems; otherwise this throws.
-            this.overviewitems.Clear();
+            // The items are collected in a new list that replaces overviewitems once it is complete.
+            List<XOverviewItem> items = new List<XOverviewItem>();
             this.plans = this.Schema.Plans.Select(p => p.FClassName).ToArray();
             this.planareas = this.Schema.Planareas.Select(p => p.Name).ToArray();
             List<XEntity> xentlist = new List<XEntity>(this.xpobjects);
@@ -177,15 +177,16 @@ namespace braraVia.SelraTix.XPlanGML
                 {
                     XEntity xent = xentlist.First(u => u.ObjectId == id);
                     xentlist.Remove(xent);
-                    this.overviewitems.Add(new XOverviewItem(xent, scobj, this.ForSelection));
+                    items.Add(new XOverviewItem(xent, scobj, this.ForSelection));
                 }
                 else
-                    this.overviewitems.Add(new XOverviewItem(null, scobj, this.ForSelection));
+                    items.Add(new XOverviewItem(null, scobj, this.ForSelection));
             }
             // Entities left here have plan data but no entry in the first list, so they are added
             // with a null ScObject.
             foreach (XEntity xent in xentlist)
-                this.overviewitems.Add(new XOverviewItem(xent, null, this.ForSelection));
+                items.Add(new XOverviewItem(xent, null, this.ForSelection));
+            this.overviewitems = items;
         }
         /// <summary>
         /// Refreshes a single object in place: an existing item with the same element is replaced
