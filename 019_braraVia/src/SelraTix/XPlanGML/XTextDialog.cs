@@ -142,13 +142,12 @@ namespace braraVia.SelraTix.XPlanGML
 
                     if (!String.IsNullOrEmpty(num) && !String.IsNullOrEmpty(dec))
                     {
-                        // Keys with a decimal part step by 0.1 through a double, so "4.2" becomes
-                        // "4.3". "4.9" turns into "5", which has no '.', so IndexOf returns -1 and
-                        // Substring throws.
-                        double fnum = Double.Parse(num + dec, NumberStyles.Number, CultureInfo.InvariantCulture);
+                        // Keys with a decimal part step by 0.1 through a decimal, so "4.2" becomes
+                        // "4.3" and "4.9" becomes "5.0", since the sum keeps its decimal places.
+                        decimal fnum = Decimal.Parse(num + dec, NumberStyles.Number, CultureInfo.InvariantCulture);
                         // The step is 0.1 whatever the number of decimals, so "4.25" becomes
                         // "4.35" rather than "4.26".
-                        fnum = fnum + 0.1;
+                        fnum = fnum + 0.1m;
                         string sum = fnum.ToString(CultureInfo.InvariantCulture);
                         int dec_i = sum.IndexOf('.');
                         num = sum.Substring(0, dec_i);
