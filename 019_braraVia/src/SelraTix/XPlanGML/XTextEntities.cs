@@ -133,17 +133,20 @@ namespace braraVia.SelraTix.XPlanGML
                 }
 
                 // Alle Dictionaries, die keine entsprechenden Einträge in der Liste haben, löschen
+                var staleids = new List<ObjectId>();
                 foreach (DBDictionaryEntry dicEntry in featurenamedic)
                 {
-                    // Removing while enumerating the same dictionary; any entry not produced in
-                    // this pass, including non-dictionary entries, is erased.
+                    // Any entry not produced in this pass, including non-dictionary entries, is
+                    // collected here and erased after the enumeration.
                     if (!transids.Contains(dicEntry.Value))
+                        staleids.Add(dicEntry.Value);
+                }
+                foreach (var staleid in staleids)
+                {
+                    featurenamedic.Remove(staleid);
+                    using (var textdic = trans.GetObject(staleid, OpenMode.ForWrite))
                     {
-                        featurenamedic.Remove(dicEntry.Value);
-                        using (var textdic = trans.GetObject(dicEntry.Value, OpenMode.ForWrite))
-                        {
-                            textdic.Erase();
-                        }
+                        textdic.Erase();
                     }
                 }
             }
