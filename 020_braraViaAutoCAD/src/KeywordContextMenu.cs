@@ -20,12 +20,12 @@ namespace braraVia.AutoCAD
       [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
       delegate int WindowHookProc(ref Message msgWinForm);
 
-      [DllImport("AcCore.dll", EntryPoint = "?acedRegisterFilterWinMsg@@YA_NQ6A_NPEAUtagMSG@@@Z@Z", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
+      [DllImport("AcCore.dll", EntryPoint = "?acedRegisterFilterWinMsg@@YA_NQ6A_NPAUtagMSG@@@Z@Z", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
       private static extern int acedRegisterFilterWinMsgx86(WindowHookProc evtCallBackFunc);
       [DllImport("AcCore.dll", EntryPoint = "?acedRegisterFilterWinMsg@@YA_NQ6A_NPEAUtagMSG@@@Z@Z", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
       private static extern int acedRegisterFilterWinMsgx64(WindowHookProc evtCallBackFunc);
 
-      [DllImport("AcCore.dll", EntryPoint = "?acedRemoveFilterWinMsg@@YA_NQ6A_NPEAUtagMSG@@@Z@Z", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
+      [DllImport("AcCore.dll", EntryPoint = "?acedRemoveFilterWinMsg@@YA_NQ6A_NPAUtagMSG@@@Z@Z", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
       private static extern int acedRemoveFilterWinMsgx86(WindowHookProc evtCallBackFunc);
       [DllImport("AcCore.dll", EntryPoint = "?acedRemoveFilterWinMsg@@YA_NQ6A_NPEAUtagMSG@@@Z@Z", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
       private static extern int acedRemoveFilterWinMsgx64(WindowHookProc evtCallBackFunc);
@@ -93,8 +93,7 @@ namespace braraVia.AutoCAD
 
          evtCallBackFunc = new WindowHookProc(WindowsHook);
 
-         // Both branches bind the same native export; the check only chooses between two identical
-         // imports.
+         // Each branch binds the native export under the name mangling of its platform.
          if (OS.Is64Bit) acedRegisterFilterWinMsgx64(evtCallBackFunc);
          else            acedRegisterFilterWinMsgx86(evtCallBackFunc);
       }
