@@ -8,7 +8,7 @@ namespace braraVia.AutoCADMap.Transform
 public partial class ScAffinTransDialog : braraVia.Forms.StdModal
   {
   /// <summary>
-  /// Counts file reads started from the file dialogs; each completed read decrements it, and Accept
+  /// Counts file reads started by this dialog; each completed read decrements it, and Accept
   /// is enabled again once it reaches zero.
   /// </summary>
   private int pointsreading = 0;
@@ -35,6 +35,7 @@ public partial class ScAffinTransDialog : braraVia.Forms.StdModal
     TargetPoints.ReadingCompleted += OnReadingFinished;
     Reader.ReadingProgress += OnReadingProgress;
     Reader.ReadingCompleted += OnGeneratingVectorsCompleted;
+    Disposed += OnDisposed;
     }
 
   /// <summary>
@@ -52,6 +53,7 @@ public partial class ScAffinTransDialog : braraVia.Forms.StdModal
     TargetPoints.ReadingCompleted += OnReadingFinished;
     Reader.ReadingProgress += OnReadingProgress;
     Reader.ReadingCompleted += OnGeneratingVectorsCompleted;
+    Disposed += OnDisposed;
     }
 
   /// <summary>
@@ -64,7 +66,10 @@ public partial class ScAffinTransDialog : braraVia.Forms.StdModal
       {
       object result = braraVia.SelraTix.ScProduct.ScSubKeyValueGet("Transformation",key);
       if((result != null) && (System.IO.File.Exists(result.ToString())))
+        {
         points.ReadAsync(result.ToString());
+        ++pointsreading;
+        }
       }
     }
 
@@ -162,6 +167,18 @@ public partial class ScAffinTransDialog : braraVia.Forms.StdModal
       }
     }
 
+  /// <summary>
+  /// A closed dialog may be shown again, so the handlers are only let go once it is disposed; a
+  /// reader that outlives it then no longer calls into its disposed controls.
+  /// </summary>
+  private void OnDisposed(object sender, System.EventArgs e)
+    {
+    SourcePoints.ReadingCompleted -= OnReadingFinished;
+    TargetPoints.ReadingCompleted -= OnReadingFinished;
+    Reader.ReadingProgress -= OnReadingProgress;
+    Reader.ReadingCompleted -= OnGeneratingVectorsCompleted;
+    }
+
   private void OnSelectSource(object sender, System.EventArgs e)
     {
     SelectFile(edtSource,"Quellkoordinatensystem",SourcePoints);
@@ -216,7 +233,7 @@ public partial class ScAffinTransDialog : braraVia.Forms.StdModal
   private void OnGeneratingVectorsCompleted(object sender, UnhandledExceptionEventArgs e)
     {
     readvectorsrunning = false;
-    if(!pbAccept.Enabled) pbAccept.Enabled = true;
+    if(!pbAccept.Enabled && pointsreading == 0) pbAccept.Enabled = true;
     progress.Value = 0;
     if (e.ExceptionObject != null)
       MessageBox.Show("Ich konnte keine Transformationsvektoren ermitteln: " + ((Exception)e.ExceptionObject).Message,
