@@ -92,6 +92,8 @@ namespace braraVia.SelraTix.XPlanGML
                         Point p = (Point)entity[0];
                         AddPoint(p.Position, p.ObjectId);
                     }
+                    else if (entity[0] is AlignedDimension) AddDimension((AlignedDimension)entity[0]);
+                    else if (entity[0] is RotatedDimension) AddDimension((RotatedDimension)entity[0]);
                     else
                     {
                         Curve curve = (Curve)entity[0];
@@ -133,6 +135,8 @@ namespace braraVia.SelraTix.XPlanGML
                                 }
                                 if(Islands.Count > 0) 
                                     AddPolygon(new PlineSegmentCollection(geom), Islands.Select(s => GetIsland(s)).ToArray());
+                                else
+                                    AddPolygon(new PlineSegmentCollection(geom), new XElement[0]);
                             }
                             catch (Exception ex) {
                                 string emsg = ex.Message;
@@ -141,6 +145,8 @@ namespace braraVia.SelraTix.XPlanGML
                         }
                         else if (inselzeichnungen.Count == 1)
                             AddPolygon(new PlineSegmentCollection(geom), inselzeichnungen.Cast<ObjectId>().Select(o => GetIsland(o)).ToArray());
+                        else
+                            AddPolygon(new PlineSegmentCollection(geom), new XElement[0]);
                     }
                     else //MultiPolyline
                     {
@@ -420,7 +426,7 @@ namespace braraVia.SelraTix.XPlanGML
             //Änderung der Fl.-Umgrenzung hat offensichtlich zu doppelten GUID geführt
             NewGmlId();
             return new XElement(gml + (isOuterLoop ? "exterior" : "interior"),
-                !coll.HasBulges ? GetLine(coll) :
+                !coll.HasBulges || asOldGml ? new XElement(gml + "LinearRing", GetLine(coll).Elements()) :
                 new XElement(gml + "Ring",
                 new XElement(gml + "curveMember", GetCurve(coll))
                 )
