@@ -60,7 +60,7 @@ namespace braraVia.SelraTix.XPlanGML
         public static XEntities Create (Database db, SchemaVersion schema)
         {
             XEntities entities = new XEntities(schema);
-            TransactionHelper.Run(trans =>
+            TransactionHelper.RunIn(db, trans =>
             {
                 entities.ReadFromDatabase(trans, db);
             });
@@ -80,16 +80,19 @@ namespace braraVia.SelraTix.XPlanGML
             //------ read graphical objects (features) ------
 
             PromptSelectionResult objKeys = null;
+            ObjectId[] objIds = null;
 
             RegAppTable regApps = trans.GetObject(db.RegAppTableId, OpenMode.ForRead) as RegAppTable;
             // SelectAll is only tried when the app name is registered; otherwise objKeys stays
             // null and only the non-graphical records are read.
-            if (regApps.Has(Schema.XDataName))
+            if (regApps.Has(Schema.XDataName) && db != Docs.CurrentDb)
+                objIds = GetTaggedIds(trans, db);
+            else if (regApps.Has(Schema.XDataName))
             {
                 try 
                 { 
-                    // SelectAll goes through the current editor, so graphical objects come from
-                    // the active document even when another db is passed in.
+                    // SelectAll goes through the current editor, so it is only used when db is
+                    // the active document's database.
                     objKeys = Docs.CurrentEd.SelectAll(new SelectionFilter(GetFilter(Schema))); 
                 }
                 catch (Exception e) 
@@ -102,8 +105,10 @@ namespace braraVia.SelraTix.XPlanGML
             }
 
             if (objKeys != null && objKeys.Status == PromptStatus.OK)
+                objIds = objKeys.Value.GetObjectIds();
+            if (objIds != null)
             {
-                foreach (ObjectId objId in objKeys.Value.GetObjectIds())
+                foreach (ObjectId objId in objIds)
                 {
                     try
                     {
@@ -121,6 +126,26 @@ namespace braraVia.SelraTix.XPlanGML
             // read nongraphical data
             try { AddRange(XEntity.Read(trans, db.NamedObjectsDictionaryId, Schema)); }
             catch (Exception e) { Docs.CurrentEd.WriteMessage("\r\nIch kann die nichtgraphischen XPlan-Objekte nicht auslesen: " + e.Message); }
+        }
+
+        private ObjectId[] GetTaggedIds (Transaction trans, Database db)
+        {
+            List<ObjectId> ids = new List<ObjectId>();
+            BlockTable bt = (BlockTable)trans.GetObject(db.BlockTableId, OpenMode.ForRead);
+            foreach (ObjectId btrId in bt)
+            {
+                BlockTableRecord btr = (BlockTableRecord)trans.GetObject(btrId, OpenMode.ForRead);
+                if (!btr.IsLayout) continue;
+                foreach (ObjectId id in btr)
+                {
+                    DBObject obj = trans.GetObject(id, OpenMode.ForRead);
+                    using (ResultBuffer rb = obj.GetXDataForApplication(Schema.XDataName))
+                    {
+                        if (rb != null) ids.Add(id);
+                    }
+                }
+            }
+            return ids.ToArray();
         }
 
         public void CheckIds()
