@@ -100,18 +100,21 @@ namespace braraVia.SelraTix.XPlanGML
                         oIDs.Add(ndic.ObjectId);
                     }
                     // Remove all entries from the feature class dictionary that have been deleted
+                    List<ObjectId> staleIds = new List<ObjectId>();
                     foreach (DBDictionaryEntry dicitem in tdic)
                     {
                         // Entries whose ObjectId was not reused by any position in this pass are
                         // removed from the dictionary and erased, so after five items become
                         // three, keys "4" and "5" are dropped.
                         if (!oIDs.Contains(dicitem.Value))
+                            staleIds.Add(dicitem.Value);
+                    }
+                    foreach (ObjectId staleId in staleIds)
+                    {
+                        tdic.Remove(staleId);
+                        using (DBObject obj = trans.GetObject(staleId, OpenMode.ForWrite))
                         {
-                            tdic.Remove(dicitem.Value);
-                            using (DBObject obj = trans.GetObject(dicitem.Value, OpenMode.ForWrite))
-                            {
-                                obj.Erase();
-                            }
+                            obj.Erase();
                         }
                     }
                 }
