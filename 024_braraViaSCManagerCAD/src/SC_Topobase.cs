@@ -110,6 +110,8 @@ namespace braraVia.SCManager.CAD
 
             DBObject obj;
             Transaction tran = db.TransactionManager.StartTransaction();
+            try
+            {
             obj = tran.GetObject(id, OpenMode.ForWrite);
             // The records are opened for write so that the values assigned below can be stored
             // back with UpdateRecord.
@@ -209,7 +211,11 @@ namespace braraVia.SCManager.CAD
             // The commit comes only after both passes, so the printout shows the values while the
             // transaction is still open.
             tran.Commit();
-            tran.Dispose();
+            }
+            finally
+            {
+                tran.Dispose();
+            }
         }
 
         /// <summary>return a editor</summary>
