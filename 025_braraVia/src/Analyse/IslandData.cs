@@ -164,7 +164,7 @@ namespace braraVia.Analyse
                         }
                         else
                         {
-                            lstPoints = HPVersetz(p, -factVsz, false);
+                            lstPoints = HPVersetz(p, factVsz, false);
                         }
                     }
                     catch (Exception ex)
