@@ -335,7 +335,7 @@ namespace braraVia.Controls
                 public Int32 cbSize;
                 public RECT rcItem;
                 public RECT rcButton;
-                public IntPtr stateButton;
+                public Int32 stateButton;
                 public IntPtr hwndCombo;
                 public IntPtr hwndEdit;
                 public IntPtr hwndList;
