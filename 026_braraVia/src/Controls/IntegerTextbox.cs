@@ -96,7 +96,7 @@ namespace braraVia.Controls
                 if ((this.SelectionStart != 0) || ((strVal.Length != 0) && (this.SelectionLength <= 0) && (!(strVal.Substring(0, 1) != "-"))))
                     e.SuppressKeyPress = true;
             }
-            else if (((e.KeyValue < 48) || (e.KeyValue > 57)) && (e.KeyCode >= Keys.Help))
+            else if (((e.KeyValue < 48) || (e.KeyValue > 57)) && ((e.KeyCode < Keys.NumPad0) || (e.KeyCode > Keys.NumPad9)) && (e.KeyCode >= Keys.Help))
             {
                 // 48 = VK_?0, 57 = VK_?9
                 e.SuppressKeyPress = true;
