@@ -185,8 +185,6 @@ namespace braraVia.Controls
 
                 g.DrawString(strText, this.Font, new SolidBrush(_TextColor), new PointF(0, 0));
             }
-
-            g.Dispose();
         }
 
         /// <summary>
