@@ -59,4 +59,20 @@ public class AutoCADGeometryTests
             tr.Commit();
         }
     }
+
+    [Fact]
+    public void FaceNormalFollowsTheTurnOfItsCorners()
+    {
+        // Counter-clockwise triangles with a right and an obtuse angle at their first corner.
+        Assert.Equal(Vector3d.ZAxis, new Face(new Point3d(0, 0, 0), new Point3d(4, 0, 0), new Point3d(0, 3, 0), new Point3d(0, 3, 0), true, true, true, true).GetNormal());
+        Assert.Equal(Vector3d.ZAxis, new Face(new Point3d(0, 0, 0), new Point3d(4, 0, 0), new Point3d(-2, 3, 0), new Point3d(-2, 3, 0), true, true, true, true).GetNormal());
+    }
+
+    [Fact]
+    public void PointInPolygonKeepsTheDecimals()
+    {
+        var square = new Point2dCollection(new[] { new Point2d(0, 0), new Point2d(0.5, 0), new Point2d(0.5, 0.5), new Point2d(0, 0.5) });
+        Assert.True(Points.Contains(square, new Point2d(0.25, 0.25)));
+        Assert.False(Points.Contains(square, new Point2d(0.25, 0.75)));
+    }
 }

@@ -54,4 +54,31 @@ public class AutoCADLibraryTests
         Assert.Null(args.GetObjectIds(0));
         Assert.Equal(new[] { "f.db", "T" }, args.GetStrings(0));
     }
+
+    [Fact]
+    public void ChainOfTwoSegmentsApartHasAGap()
+    {
+        // The gap lies between the last two segments.
+        var apart = new PlineSegmentCollection { new PlineSegment(new Point2d(0, 0), new Point2d(1, 0)), new PlineSegment(new Point2d(5, 0), new Point2d(6, 0)) };
+        Assert.True(apart.HasGaps);
+        Assert.Equal(2, apart.SplitAtGaps().Length);
+    }
+
+    [Fact]
+    public void BlockEntitiesLieInModelAndOpenCurvesCentreOnTheirMiddle()
+    {
+        var db = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.Add("").Database;
+        using (Transaction tr = db.TransactionManager.StartTransaction())
+        {
+            var block = new BlockTableRecord { Name = "B" };
+            ((BlockTable)tr.GetObject(db.BlockTableId, OpenMode.ForWrite)).Add(block);
+            tr.AddNewlyCreatedDBObject(block, true);
+            var line = new Line(Point3d.Origin, new Point3d(10, 0, 0));
+            block.AppendEntity(line);
+            tr.AddNewlyCreatedDBObject(line, true);
+            Assert.Equal("Model", Objects.DrawnOnLayout(tr, line));
+            Assert.Equal(new Point3d(5, 0, 0), line.GetCenter());
+            tr.Commit();
+        }
+    }
 }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Windows.Forms;
 using braraVia.ADO;
 using braraVia.Common;
 using Xunit;
@@ -66,5 +67,22 @@ public class CommonTests
         Assert.False(FileSystem.WriteTextFile(file, 4, new[] { "x" }));
         Assert.True(FileSystem.WriteTextFile(file, 1, new[] { "new" }));
         Assert.Equal(new[] { "new" }, FileSystem.ReadTextFile(file));
+    }
+
+    // Hands a key press to the box as the keyboard would; answers whether the box refused it.
+    class KeyedIntegerTextbox : braraVia.Controls.IntegerTextbox
+    {
+        public bool Refuses(Keys key) { var e = new KeyEventArgs(key); OnKeyDown(e); return e.SuppressKeyPress; }
+    }
+
+    [Fact]
+    public void IntegerTextboxTakesDigitsOfTheKeypad()
+    {
+        using (var box = new KeyedIntegerTextbox())
+        {
+            Assert.False(box.Refuses(Keys.NumPad7));
+            Assert.False(box.Refuses(Keys.D7));
+            Assert.True(box.Refuses(Keys.A));
+        }
     }
 }

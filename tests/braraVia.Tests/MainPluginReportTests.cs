@@ -110,18 +110,41 @@ public class MainPluginReportTests
     }
 
     [Fact]
+    public void M22_AnIslandOnTheOutlineIsFoundWhicheverWayTheOutlineRuns()
+    {
+        // Each outline has an island in its corner: the first runs counter-clockwise, the second clockwise.
+        string o = Run(Area(0, 0, 100, "1100").Concat(Area(0, 0, 20, "1200")).Concat(new[] { "PLINE 200,0 200,100 300,100 300,0 C", "XDATA L SelraTix_NT 1100",
+            "XDATA L SelraTix_OP " + Prof }).Concat(Area(200, 0, 20, "1200")).Concat(new[] { "(selratix_scanalyse_islands (handent \"22\"))", "(selratix_scanalyse_islands (handent \"26\"))" }).ToArray());
+        Assert.Equal("((\"AREAOBJ\" . 10000.0) (\"AREAISL\" . 9600.0) (\"ISLANDS\" <Entity name: 25>) (\"IGNORED\") (\"EXCLUDE\"))", HostRun.Answer(o, "(selratix_scanalyse_islands (handent \"22\"))"));
+        Assert.Equal("((\"AREAOBJ\" . 10000.0) (\"AREAISL\" . 9600.0) (\"ISLANDS\" <Entity name: 27>) (\"IGNORED\") (\"EXCLUDE\"))", HostRun.Answer(o, "(selratix_scanalyse_islands (handent \"26\"))"));
+    }
+
+    [Fact]
+    public void M22_ASecondRunOfTheIslandObjectsTakesTheMapDataOffTheFirstCopy()
+    {
+        string o = Run(Area(0, 0, 100, "1100").Concat(Area(10, 10, 20, "1200")).Concat(new[] { "(selratix_scanalyse_report_analyse)",
+            "(selratix_scanalyse_report_islandsobjects)", "(selratix_scanalyse_report_islandsobjects)", "LIST" }).ToArray());
+        // The outline and the new copy (28) carry the map data, the first copy (27) no more.
+        Assert.Contains("Handle = 27\n", o);
+        Assert.Equal(2, o.Split(new[] { "(1001 . \"AcMap_E615D161-C9D7-11d3-839F-0060B0FB6B57\")" }, System.StringSplitOptions.None).Length - 1);
+    }
+
+    [Fact]
     public void M22_OpenOrUnknownAreasAreInvalidInTheReport()
     {
         string o = Run(Area(0, 0, 10, "1100").Concat(new[] { "PLINE 20,0 30,0 30,10", "", "XDATA L SelraTix_NT 1100", "XDATA L SelraTix_OP " + Prof }).Concat(Area(40, 0, 10, "4711"))
             .Concat(new[] { "PLINE 60,0 70,0", "", "XDATA L SelraTix_NT 2100", "XDATA L SelraTix_OP " + Prof, "POINT 80,0", "XDATA L SelraTix_NT 3100", "XDATA L SelraTix_OP " + Prof })
             .Concat(new[] { "(selratix_scanalyse_report_analyse)", "(selratix_scanalyse_report_validobjects)", "(selratix_scanalyse_report_invalidobjects)",
-                "(selratix_scanalyse_filterfortopology 7)", "(selratix_scanalyse_filterfortopology 2)", "(selratix_scanalyse_filterfortopology 4)" }).ToArray());
+                "(selratix_scanalyse_filterfortopology 7)", "(selratix_scanalyse_filterfortopology 2)", "(selratix_scanalyse_filterfortopology 4)",
+                "(selratix_scanalyse_report_objects (ssget \"X\"))" }).ToArray());
         Assert.Equal("(<Entity name: 22> <Entity name: 27> <Entity name: 28>)", HostRun.Answer(o, "(selratix_scanalyse_report_validobjects)"));
         Assert.Equal("(<Entity name: 25> <Entity name: 26>)", HostRun.Answer(o, "(selratix_scanalyse_report_invalidobjects)"));
         // Bit 1 lines, bit 2 areas, bit 4 point objects of those with a known code (the open area too, by its code).
         Assert.Equal("(<Entity name: 22> <Entity name: 25> <Entity name: 27> <Entity name: 28>)", HostRun.Answer(o, "(selratix_scanalyse_filterfortopology 7)"));
         Assert.Equal("(<Entity name: 22> <Entity name: 25>)", HostRun.Answer(o, "(selratix_scanalyse_filterfortopology 2)"));
         Assert.Equal("(<Entity name: 28>)", HostRun.Answer(o, "(selratix_scanalyse_filterfortopology 4)"));
+        // A selection set replaces the report's objects and gives the report's id.
+        Assert.Matches("^\"-?[0-9]+\"$", HostRun.Answer(o, "(selratix_scanalyse_report_objects (ssget \"X\"))"));
     }
 
     [Fact]

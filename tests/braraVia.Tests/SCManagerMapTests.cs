@@ -48,6 +48,21 @@ public class SCManagerMapTests
         Assert.Contains("Fehler beim Zuordnen einer Zeichnung", File.ReadAllText(Path.Combine(SCTestData.DBK, "SCError.LOG")));
     }
 
+    // A drawing of another folder later in the session: the alias follows it there.
+    [Fact]
+    public void AttachDWGOfASecondFolderPointsTheAliasThere()
+    {
+        string dir = HostRun.TempDir(), dir2 = Path.Combine(dir, "zwei");
+        Directory.CreateDirectory(dir2);
+        File.WriteAllText(Path.Combine(dir, "a.dwg"), "");
+        File.WriteAllText(Path.Combine(dir2, "b.dwg"), "");
+
+        string output = HostRun.Acad("(SCManager_AttachDWG \"" + dir + "/a.dwg\")\n(SCManager_AttachDWG \"" + dir2 + "/b.dwg\")\n(ade_aliasgetlist)\n(ade_dslist)\n", Map);
+
+        Assert.Contains("\n(\"SelraTix\" . \"" + dir2 + "\")\n", output);
+        Assert.Contains("\"SelraTix:\\\\\\\\b.dwg\"", output);
+    }
+
     [Fact]
     public void SCTopobaseShowsTheTopobaseWindowInThePlugInsApplication()
     {

@@ -23,8 +23,10 @@ static class D {
     AppDomain.CurrentDomain.ExecuteAssembly(a[0]);
   } }";
 
-    [Fact]
-    public void ServerumzugWritesTheNewDataFolderEverywhere()
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)] // no install.ini in the old ClientSetup folder
+    public void ServerumzugWritesTheNewDataFolderEverywhere(bool installIni)
     {
         string dir = HostRun.TempDir(), bin = Path.Combine(dir, "prog", "bin"), old = Path.Combine(dir, @"\server\daten"), neu = Path.Combine(dir, "neu");
         string key = @"SOFTWARE\braraVia\Serverumzug" + Path.GetFileName(dir);
@@ -35,7 +37,7 @@ static class D {
         File.WriteAllText(Path.Combine(bin, "selratix.xml"), @"<SelraTix><Directories><DataDir>\server\daten</DataDir></Directories></SelraTix>");
         foreach (string db in new[] { "SCSys.db", "SCUsers.db" }) File.Copy(Path.Combine(SCTestData.RepoDBK, db), Path.Combine(old, "DBK", db));
         Sql(Path.Combine(old, "DBK", "SCSys.db"), "insert into SETTINGS (CATEGORIE,NAME,VALUE) values ('VERZEICHNISSE','PROGRAMDIR',@p),('SERVERMOVE','DATADIRS','DBK;ClientSetup'),('ALLGEMEIN','REGISTRYKEY',@k)", Path.Combine(dir, "prog"), key);
-        File.WriteAllText(Path.Combine(old, "ClientSetup", "install.ini"), "[Info]\nDataDir=\\server\\daten\nSCLicDir=\\server\\daten\n");
+        if (installIni) File.WriteAllText(Path.Combine(old, "ClientSetup", "install.ini"), "[Info]\nDataDir=\\server\\daten\nSCLicDir=\\server\\daten\n");
         File.WriteAllText(Path.Combine(neu, "ClientSetup", "install.ini"), "[Info]\nDataDir=\\server\\daten\nSCLicDir=\\server\\daten\n");
         File.WriteAllText(Path.Combine(old, "ClientSetup", "sc24_setup.ini"), "[CustomSetup]\nDataDir=\\server\\daten\nSCLicDir=\\server\\daten\n");
         File.WriteAllText(Path.Combine(neu, "DBK", "VERSION.DAT"), "24.0\n");

@@ -22,6 +22,22 @@ public class SCStandardTests
         Assert.Equal(0, SCStd.GetUserSettingAsInt("TESTS", "FEHLT"));
     }
 
+    // An older version's project that lies in no group stays at the root after the takeover.
+    [Fact]
+    public void MigratedRootProjectStaysAtTheRoot()
+    {
+        string old = Path.Combine(SCTestData.DataDir, "Alt");
+        Directory.CreateDirectory(old);
+        File.Copy(Path.Combine(SCTestData.RepoDBK, "SCProjekte.db"), Path.Combine(old, "SCProjekte.db"));
+        using (var p = new JALVOVO(Path.Combine(old, "SCProjekte.db"), "PROJEKTE"))
+            p.Execute("insert into PROJEKTE (NAME,PARENT_ID) values ('Altprojekt',0)");
+
+        SCStd.MigrateProjects(23, old);
+
+        using (var p = new JALVOVO(Path.Combine(SCTestData.DBK, "SCProjekte.db"), "PROJEKTE"))
+            Assert.Equal("0", p.GetString("PARENT_ID", "NAME='Altprojekt'"));
+    }
+
     [Fact]
     public void LogsAreAppended()
     {

@@ -33,6 +33,25 @@ public class SelveDorTests
         Assert.Contains(new[] { "UNIQUEID", "TEXT" }, JALVOVO.GetStructure(db, "PROFILE", true));
     }
 
+    // A column since dropped (NAME) whose name is part of a kept one (PNAME): the rows are copied over.
+    [Fact]
+    public void RebuiltTableKeepsItsRowsWhenADroppedColumnNameIsPartOfAnother()
+    {
+        string dir = NewDBK();
+        string db = Path.Combine(dir, "SCObjects");
+        Assert.True(JALVOVO.ChkDataBase(db));
+        using (var t = new JALVOVO(db, "PROFILE"))
+        {
+            t.Execute("create table PROFILE (ID INTEGER PRIMARY KEY AUTOINCREMENT, UNIQUEID TEXT, PNAME TEXT, NAME TEXT)");
+            t.Execute("insert into PROFILE (UNIQUEID,PNAME,NAME) values ('P1','Straße','alt')");
+        }
+
+        JALVOVO.ChkTable(Path.Combine(dir, "SCSys"), db, "PROFILE");
+
+        using (var t = new JALVOVO(db, "PROFILE"))
+            Assert.Equal("Straße", t.GetString("PNAME", "UNIQUEID='P1'"));
+    }
+
     [Fact]
     public void UpdateScriptRunsOnceAndIsRenamed()
     {

@@ -122,6 +122,25 @@ public class StatisticTests
     }
 
     [Fact]
+    public void OverlayKeyReachesTheSelectedObjectAfterAnErasedOne()
+    {
+        object detailsTab = Field<object>(typeof(StatisticPalette), "_Details");
+        var list = Field<ListView>(detailsTab, "lstObjectList");
+        foreach (ListViewItem i in list.Items) i.Selected = i.SubItems[1].Text == mi || i.SubItems[1].Text == road;
+        ObjectId Id(string handle) => StatisticPalette.CurrentStatistic.Objects.First(o => o.Geometry.Handle == handle).Geometry.ObjectId;
+        ObjectId erased = Id(list.SelectedItems[0].SubItems[1].Text), kept = Id(list.SelectedItems[1].SubItems[1].Text);
+        using (doc.LockDocument())
+        using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
+        {
+            tr.GetObject(erased, OpenMode.ForWrite).Erase();
+            tr.Commit();
+        }
+        detailsTab.GetType().GetMethod("SetOvlKey", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(detailsTab, new object[] { 1 });
+        using (Transaction tr = doc.Database.TransactionManager.StartTransaction())
+            Assert.Contains(tr.GetObject(kept, OpenMode.ForRead).XData.AsArray(), v => v.Value as string == "UEBERL");
+    }
+
+    [Fact]
     public void OverviewGoesToExcel()
     {
         string csv = Export("pbExcel_Click", "Excel");

@@ -1,6 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Xml.Linq;
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.Geometry;
 using braraVia.ADO;
 using braraVia.SelraTix;
 using braraVia.SelraTix.XPlanGML;
@@ -8,6 +11,7 @@ using braraVia.SelraTix.XPlanGML.City;
 using braraVia.SelraTix.XPlanGML.Schema;
 using Xunit;
 using GeometryType = braraVia.SelraTix.XPlanGML.GeometryType;
+using LispDataType = Autodesk.AutoCAD.Runtime.LispDataType;
 
 // The XPlanGML core on the small schema of data/: the schema database made by SchemaReader in the
 // tests' DataDir, the XSD folder copied beside it.
@@ -156,6 +160,77 @@ public class XPlanGMLCoreTests
         Assert.Equal("IMP", back.Code.Prof);
         Assert.Equal("BG", back.Code.Code);
         Assert.Equal("Baugrenze", back.Text);
+    }
+
+    static ObjectId Add(Database db, Entity e)
+    {
+        using (Transaction tr = db.TransactionManager.StartTransaction())
+        {
+            ObjectId id = ((BlockTableRecord)tr.GetObject(db.CurrentSpaceId, OpenMode.ForWrite)).AppendEntity(e);
+            tr.AddNewlyCreatedDBObject(e, true);
+            tr.Commit();
+            return id;
+        }
+    }
+
+    static ObjectId Pline(Database db, bool closed, double bulge, params double[] xy)
+    {
+        var p = new Polyline { Closed = closed };
+        for (int i = 0; i < xy.Length / 2; i++) p.AddVertexAt(i, new Point2d(xy[2 * i], xy[2 * i + 1]), bulge, 0, 0);
+        return Add(db, p);
+    }
+
+    /// <summary>xplangml_geom_asgml on objects, a GML version (double) and a geometry type (short).</summary>
+    static XElement AsGml(params object[] args)
+    {
+        var rb = new ResultBuffer(args.Select(a => a is ObjectId ? new TypedValue((int)LispDataType.ObjectId, a)
+            : a is double ? new TypedValue((int)LispDataType.Double, a) : new TypedValue((int)LispDataType.Int16, a)).ToArray());
+        return XElement.Parse(((string)ScXPlanGMLExtension.LispScXPlanGMLGeomAsGml(rb)).Replace("gml:", ""));
+    }
+
+    static string[] Rings(XElement gml) =>
+        gml.DescendantsAndSelf().Where(e => e.Name == "exterior" || e.Name == "interior").Select(e => e.Elements().Single().Name.LocalName).ToArray();
+
+    [Fact]
+    public void SelectionsBecomeValidGmlGeometries()
+    {
+        Assert.NotNull(schema.Value);
+        Database db = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.Add("").Database;
+        ObjectId dim = Add(db, new AlignedDimension(new Point3d(0, -20, 0), new Point3d(10, -20, 0), new Point3d(5, -18, 0), "", ObjectId.Null));
+        Assert.Equal("LineString", AsGml(dim).Name);
+
+        ObjectId a = Pline(db, true, 0, 0, 0, 10, 0, 10, 10, 0, 10), b = Pline(db, true, 0, 20, 0, 30, 0, 30, 10, 20, 10);
+        // one outline beside an open line is a polygon; rings are linear rings, also in a multi-surface of lines
+        XElement polygon = AsGml(a, Pline(db, false, 0, 0, 20, 10, 20));
+        Assert.Equal("Polygon", polygon.Name);
+        Assert.Equal(new[] { "LinearRing" }, Rings(polygon));
+        Assert.Equal(new[] { "LinearRing", "LinearRing" }, Rings(AsGml(a, b)));
+        // GML 3.1 writes arcs as straight segments
+        Assert.Equal(new[] { "LinearRing" }, Rings(AsGml(Pline(db, true, 0.5, 40, 0, 50, 0, 50, 10), 3.1, (short)GeometryType.Polygon)));
+    }
+
+    [Fact]
+    public void DeletingOneTextSectionKeepsTheOthers()
+    {
+        SchemaVersion v = schema.Value;
+        Database db = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.Add("").Database;
+        using (Transaction tr = db.TransactionManager.StartTransaction())
+        {
+            var d = (DBDictionary)tr.GetObject(db.NamedObjectsDictionaryId, OpenMode.ForWrite);
+            foreach (string key in new[] { "ScXPlanGML", "Attribs", v.ReleaseString, "BP_TextAbschnitt" })
+                d = braraVia.AutoCAD.ExtDic.GetDictionary(d, tr, key, true);
+            braraVia.AutoCAD.ExtDic.GetDictionary(d, tr, "1", true);
+            braraVia.AutoCAD.ExtDic.GetDictionary(d, tr, "2", true);
+            tr.Commit();
+        }
+        XEntities texts = XEntities.Create(db, v);
+        Assert.Equal(2, texts.Count);
+        using (Transaction tr = db.TransactionManager.StartTransaction())
+        {
+            texts[0].Delete(tr);
+            tr.Commit();
+        }
+        Assert.Single(XEntities.Create(db, v));
     }
 
     [Fact]

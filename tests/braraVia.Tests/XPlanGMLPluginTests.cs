@@ -225,6 +225,16 @@ public class XPlanGMLPluginTests
     }
 
     [Fact]
+    public void ANewTextAfterKeyFourNineGetsKeyFiveZero()
+    {
+        var d = new Drawing();
+        d.PlanType(2);
+        d.Text("BP_TextAbschnitt", "GML_T1", "schluessel", "§ 4.9", "text", "Nur Wohngebäude");
+        string output = Run(d.Save("newkey.dwg"), "(xplangml_gettexts T)", "Neu...", "OK", "(xplangml_gettexts \"*\" nil)", "(xplangml_data_reset)");
+        Assert.Contains("\"§ 5.0: \"", Answer(output, "(xplangml_gettexts \"*\""));
+    }
+
+    [Fact]
     public void PickingShowsTheObjectUnderTheCursorAndReturnsIt()
     {
         Drawing d = AreaWithHole(out ObjectId area);
