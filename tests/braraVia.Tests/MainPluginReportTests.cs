@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using Xunit;
 
-// The main plug-in's reports, SQLite functions, object catalogue, profiles and projects (M22-M26),
+// The main plug-in's reports, SQLite functions, object catalogue, profiles and projects,
 // through braraVia.dll loaded into the host stand-in, started from its folder as the program is, each
 // test on an installation of its own: the program files and a DataDir made from data/DBK.
 public class MainPluginReportTests
@@ -65,7 +65,7 @@ public class MainPluginReportTests
 
 
     [Fact]
-    public void M22_ReportSubtractsTheIslandAndWritesSummaryAndDxf()
+    public void ReportSubtractsTheIslandAndWritesSummaryAndDxf()
     {
         string db = Path.Combine(dir, "plan_stat_ov.sqlite");
         string o = Run(Area(0, 0, 100, "1100").Concat(Area(10, 10, 20, "1200")).Concat(new[] { "PLINE 200,0 210,0 210,10 C", "XDATA L SelraTix_NT 9999",
@@ -85,7 +85,7 @@ public class MainPluginReportTests
     }
 
     [Fact]
-    public void M22_OnlyTheOutermostIslandIsSubtractedAndAnEqualAreaIsIgnored()
+    public void OnlyTheOutermostIslandIsSubtractedAndAnEqualAreaIsIgnored()
     {
         string o = Run(Area(0, 0, 100, "1100").Concat(Area(10, 10, 40, "1200")).Concat(Area(20, 20, 10, "1200")).Concat(Area(60, 60, 10, "1200")).Concat(Area(60, 60, 10, "1100"))
             .Concat(new[] { "(selratix_scanalyse_report_analyse)", "(selratix_scanalyse_report_validpolygons)" }).ToArray());
@@ -97,7 +97,7 @@ public class MainPluginReportTests
     }
 
     [Fact]
-    public void M22_AnOverlayOfTheSameObjectIsSubtractedAndTheOverlapTableNamesBothPartners()
+    public void AnOverlayOfTheSameObjectIsSubtractedAndTheOverlapTableNamesBothPartners()
     {
         Sql("SCObjects.db", $"INSERT INTO OBJEKTE (UNIQUEID,CODE_NR,PARENT_ID,TYPUS,FLAECHE,INSEL_KENN) VALUES ('{Prof}','1300','1000','Gewerbegebiet',1,'0')");
         string ovl = Path.Combine(dir, "plan_ovl.sqlite");
@@ -110,7 +110,7 @@ public class MainPluginReportTests
     }
 
     [Fact]
-    public void M22_AnIslandOnTheOutlineIsFoundWhicheverWayTheOutlineRuns()
+    public void AnIslandOnTheOutlineIsFoundWhicheverWayTheOutlineRuns()
     {
         // Each outline has an island in its corner: the first runs counter-clockwise, the second clockwise.
         string o = Run(Area(0, 0, 100, "1100").Concat(Area(0, 0, 20, "1200")).Concat(new[] { "PLINE 200,0 200,100 300,100 300,0 C", "XDATA L SelraTix_NT 1100",
@@ -120,7 +120,7 @@ public class MainPluginReportTests
     }
 
     [Fact]
-    public void M22_ASecondRunOfTheIslandObjectsTakesTheMapDataOffTheFirstCopy()
+    public void ASecondRunOfTheIslandObjectsTakesTheMapDataOffTheFirstCopy()
     {
         string o = Run(Area(0, 0, 100, "1100").Concat(Area(10, 10, 20, "1200")).Concat(new[] { "(selratix_scanalyse_report_analyse)",
             "(selratix_scanalyse_report_islandsobjects)", "(selratix_scanalyse_report_islandsobjects)", "LIST" }).ToArray());
@@ -130,7 +130,7 @@ public class MainPluginReportTests
     }
 
     [Fact]
-    public void M22_OpenOrUnknownAreasAreInvalidInTheReport()
+    public void OpenOrUnknownAreasAreInvalidInTheReport()
     {
         string o = Run(Area(0, 0, 10, "1100").Concat(new[] { "PLINE 20,0 30,0 30,10", "", "XDATA L SelraTix_NT 1100", "XDATA L SelraTix_OP " + Prof }).Concat(Area(40, 0, 10, "4711"))
             .Concat(new[] { "PLINE 60,0 70,0", "", "XDATA L SelraTix_NT 2100", "XDATA L SelraTix_OP " + Prof, "POINT 80,0", "XDATA L SelraTix_NT 3100", "XDATA L SelraTix_OP " + Prof })
@@ -148,7 +148,7 @@ public class MainPluginReportTests
     }
 
     [Fact]
-    public void M23_SQLiteFunctionsCreateFillQueryAndChangeATable()
+    public void SQLiteFunctionsCreateFillQueryAndChangeATable()
     {
         string db = Path.Combine(dir, "m23.db");
         string o = Run($"(sqlite_create \"{db}\")", $"(sqlite_execute \"{db}\" \"create table T (ID integer primary key, NAME text, AREA real)\")",
@@ -162,7 +162,7 @@ public class MainPluginReportTests
     }
 
     [Fact]
-    public void M23_AnSQLErrorGivesNilAndItsMessage()
+    public void AnSQLErrorGivesNilAndItsMessage()
     {
         string db = Path.Combine(dir, "m23.db");
         string o = Run($"(sqlite_create \"{db}\")", $"(sqlite_execute \"{db}\" \"select * from NIX\")", "(sqlite_error)");
@@ -172,7 +172,7 @@ public class MainPluginReportTests
     }
 
     [Fact]
-    public void M24_CatalogueEntriesAreAddedPickedAndExportedToExcel()
+    public void CatalogueEntriesAreAddedPickedAndExportedToExcel()
     {
         string o = Run("(selratix_objmanager_addorupdate '((\"CODE_NR\" . \"1300\") (\"PARENT_ID\" . \"1000\") (\"TYPUS\" . \"Gewerbegebiet\") (\"FLAECHE\" . 1)))",
             "(selratix_objmanager_rename \"1300\" \"Gewerbe\")", "(selratix_objmanager_getfields \"1300\" '(\"TYPUS\" \"FLAECHE\"))", "(selratix_objmanager_rootitem \"1300\")",
@@ -187,7 +187,7 @@ public class MainPluginReportTests
     }
 
     [Fact]
-    public void M25_ProfilesAreListedDescribedAndProtected()
+    public void ProfilesAreListedDescribedAndProtected()
     {
         string o = Run("(selratix_objprof_list)", "(selratix_objprof_props)", "(selratix_objprof_currentid \"NIX\")", "(selratix_objprof_password \"geheim\")",
             "(selratix_objprof_login)", "falsch", "OK", "(selratix_objprof_login)", "geheim", "OK", "(selratix_objprof_select)", "Bauleitplanung", "OK");
@@ -200,7 +200,7 @@ public class MainPluginReportTests
     }
 
     [Fact]
-    public void M26_ProjectFoldersProductSettingsAndTheDataFolder()
+    public void ProjectFoldersProductSettingsAndTheDataFolder()
     {
         string p = Path.Combine(dir, "Nord");
         Sql("SCProjekte.db", "INSERT INTO PROJEKTE (NAME,Z_PFAD,R_PFAD) VALUES ('Nord','" + Path.Combine(p, "Zeichnungen") + "','" + Path.Combine(p, "Grundlagen") + "')");

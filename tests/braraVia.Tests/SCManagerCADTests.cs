@@ -65,7 +65,7 @@ public class SCManagerCADTests
     }
 
     [Fact]
-    public void S1_StartImportsMissingStandardProfileRunsUpdateScriptsAndStops()
+    public void StartImportsMissingStandardProfileRunsUpdateScriptsAndStops()
     {
         File.WriteAllText(Path.Combine(DBK, "update_SCProjekte.sql"), "UPDATE PROJEKTE SET INFO='aktualisiert' WHERE NAME='Musterstadt';\n");
         // the update's result box comes when the start is done: it is answered after the rest
@@ -80,7 +80,7 @@ public class SCManagerCADTests
     }
 
     [Fact]
-    public void S2_ExportedProfileIsReadBackByTheImport()
+    public void ExportedProfileIsReadBackByTheImport()
     {
         string oedx = Path.Combine(DBK, "PROFILE", "Bauleitplanung.oedx");
         string o = Run("(SCManager_StartObjVW \"7DC071B071F1D32E000F\" \"1100\")", "Exportieren...", oedx, "Save", "OK");
@@ -93,7 +93,7 @@ public class SCManagerCADTests
     }
 
     [Fact]
-    public void S3_ObjectManagementAnswersFromTheCurrentProfile()
+    public void ObjectManagementAnswersFromTheCurrentProfile()
     {
         string o = Run("CIRCLE 5,5 2", "XDATA L SelraTix_OP 5A2E9C41B7D04F18A3C6", "(SCManager_GetUsedProfiles)",
             "(SCManager_SetActiveProfileByID \"UNBEKANNT\")", "(SCManager_SetActiveProfileByID \"7DC071B071F1D32E000F\")",
@@ -105,7 +105,7 @@ public class SCManagerCADTests
     }
 
     [Fact]
-    public void S4_BalanceValuesOfADrawingAreWrittenAndAWrongKindIsRefused()
+    public void BalanceValuesOfADrawingAreWrittenAndAWrongKindIsRefused()
     {
         string o = Run("(SCManager_SetUserSetting \"PROJEKTMAPPE\" \"AKTIVESPROJEKT\" \"Musterstadt\")", "(SCManager_CreateDB \"Plan1.dwg\" \"FL\")",
             "(SCManager_WriteDB \"1100\" \"WA\" 1250.5 \"BP_WA\" \"\" \"Planung\" 1 1 1 1 \"7DC071B071F1D32E000F\" 0 0 \"\" \"\" \"\" \"\" \"\" \"\" \"\" 145.2 1)",
@@ -116,7 +116,7 @@ public class SCManagerCADTests
     }
 
     [Fact]
-    public void S5_ArchivedProjectIsRestoredWithItsFiles()
+    public void ArchivedProjectIsRestoredWithItsFiles()
     {
         string p = Path.Combine(dir, "Nord");
         string[] f = { "Zeichnungen", "Grundlagen", "Dokumentation", "Verfahren", "JPG_PDF", "Plot" };
@@ -138,7 +138,7 @@ public class SCManagerCADTests
     }
 
     [Fact]
-    public void S6_LispHelpersKeepSettingsFilesAndSecrets()
+    public void LispHelpersKeepSettingsFilesAndSecrets()
     {
         string file = Path.Combine(dir, "notiz.txt"), dwg = Path.Combine(dir, "a.dwg");
         Run("SAVE " + dwg);
@@ -153,7 +153,7 @@ public class SCManagerCADTests
     }
 
     [Fact]
-    public void S7_CodeListsAreImportedAndTheImportTableIsFilledOnce()
+    public void CodeListsAreImportedAndTheImportTableIsFilledOnce()
     {
         string cl = Path.Combine(dir, "BP_DetailArtDerBaulNutzung");
         Directory.CreateDirectory(cl);
@@ -170,7 +170,7 @@ public class SCManagerCADTests
     }
 
     [Fact]
-    public void S8_TheLicenceServerRefusesAndNothingIsRegistered()
+    public void TheLicenceServerRefusesAndNothingIsRegistered()
     {
         var l = new TcpListener(IPAddress.Loopback, 0);
         l.Start();
