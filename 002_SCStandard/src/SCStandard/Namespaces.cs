@@ -1,4 +1,4 @@
-// Namespaces that SCStd.4.cs imports; no type of them is used.
+// Namespaces that SCStd.OfficeModulesAndExport.cs imports; no type of them is used.
 namespace HPGlobal { }
 namespace SC.Resources { }
 namespace SCMANAGER { }
