@@ -37,8 +37,8 @@ namespace braraVia.SCManager.CAD {
         private dlgObjectManagment m_dlgOV;
         private string m_dlgOVCaption;
         private Editor m_Editor;
-        private JALVOVO m_dbBalance;
-        private JALVOVO m_dbProfiles;
+        private SQLiteTable m_dbBalance;
+        private SQLiteTable m_dbProfiles;
 
         // APPLICATION MGR METHODS
         // Called when the application is initialized
@@ -116,7 +116,7 @@ namespace braraVia.SCManager.CAD {
             string objectsXMLFile = Path.Combine(tmpDir, "OED_OBJECTS.XML");
             if (File.Exists(objectsXMLFile)) {
                 string fldList =
-                    JALVOVO.GetFieldList(Path.Combine(SCStd.GetDBKDir(), "SCObjects.db"), "OBJEKTE", false);
+                    SQLiteTable.GetFieldList(Path.Combine(SCStd.GetDBKDir(), "SCObjects.db"), "OBJEKTE", false);
                 fldList = fldList.ToUpper();
                 XmlDocument xDoc = new XmlDocument();
                 xDoc.XmlResolver = null;
@@ -160,7 +160,7 @@ namespace braraVia.SCManager.CAD {
                         "(wenn Sie <Nein> wählen, erhält das importierte Objektprofil eine neue Kennung)?",
                         "Objektprofil importieren",
                         MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes) {
-                    using (JALVOVO dbProfiles = new JALVOVO(SCStd.GetDBKDir() + "SCObjects.db", "PROFILE")) {
+                    using (SQLiteTable dbProfiles = new SQLiteTable(SCStd.GetDBKDir() + "SCObjects.db", "PROFILE")) {
                         dbProfiles.Execute("delete from profile where UNIQUEID='" + SqlText(sID) + "'");
                     }
                 }
@@ -324,7 +324,7 @@ namespace braraVia.SCManager.CAD {
             if (File.Exists(Path.Combine(tmpDir, "OED_OBJECTS.XML"))) {
                 System.Data.SQLite.SQLiteConnection scon = new System.Data.SQLite.SQLiteConnection();
                 scon.ConnectionString =
-                    "Data Source=" + JALVOVO.ChkDBFileName(Path.Combine(SCStd.GetDBKDir(), "SCObjects.db"));
+                    "Data Source=" + SQLiteTable.ChkDBFileName(Path.Combine(SCStd.GetDBKDir(), "SCObjects.db"));
                 scon.Open();
                 System.Data.SQLite.SQLiteCommand com = new System.Data.SQLite.SQLiteCommand(scon);
                 DataSet dsXML = new DataSet();
@@ -438,7 +438,7 @@ namespace braraVia.SCManager.CAD {
                 }
 
                 string strProjectDir = string.Empty;
-                using (JALVOVO dbProject = new JALVOVO(Path.Combine(SCStd.GetDBKDir(), "SCProjekte.db"), "PROJEKTE")) {
+                using (SQLiteTable dbProject = new SQLiteTable(Path.Combine(SCStd.GetDBKDir(), "SCProjekte.db"), "PROJEKTE")) {
                     strProjectDir = dbProject.GetString("K_PFAD", "UPPER(NAME)='" + SqlText(strCurrentProject.ToUpper()) + "'");
                 }
 
@@ -568,8 +568,8 @@ namespace braraVia.SCManager.CAD {
                         FeldName = "M_PFAD";
                     }
 
-                    using (JALVOVO db =
-                           new JALVOVO(SCStd.GetProjectDBDir() + "SCProjekte.db", "PROJEKTE")) {
+                    using (SQLiteTable db =
+                           new SQLiteTable(SCStd.GetProjectDBDir() + "SCProjekte.db", "PROJEKTE")) {
                         ret = db.GetString(FeldName, "UPPER(NAME)='" + SqlText(projektName) + "'");
                     }
                 }
@@ -853,7 +853,7 @@ namespace braraVia.SCManager.CAD {
             if (rb != null) {
                 TypedValue[] args = rb.AsArray();
                 if (args.Length > 0) {
-                    JALVOVO.ChkTable(Path.Combine(SCStd.GetDBKDir(), "SCSys.db"),
+                    SQLiteTable.ChkTable(Path.Combine(SCStd.GetDBKDir(), "SCSys.db"),
                         Path.Combine(SCStd.GetDBKDir(), "SCProjekte.db"), "BILANZWERTE");
                     string zName = args[0].Value.ToString().ToUpper();
                     if (zName.EndsWith(".DWG")) {
@@ -873,7 +873,7 @@ namespace braraVia.SCManager.CAD {
                     int projektID = 0;
                     strProject = SCStd.GetUserSettingAsString("PROJEKTMAPPE", "AKTIVESPROJEKT");
                     if (strProject.Length > 0) {
-                        using (JALVOVO db = new JALVOVO(SCStd.GetProjectDBDir() + "SCProjekte.db", "PROJEKTE")) {
+                        using (SQLiteTable db = new SQLiteTable(SCStd.GetProjectDBDir() + "SCProjekte.db", "PROJEKTE")) {
                             projektID = Convert.ToInt32(db.GetValue("ID", "NAME='" + SqlText(strProject) + "'").ToString());
                         }
                     }
@@ -881,7 +881,7 @@ namespace braraVia.SCManager.CAD {
                     m_ProjectID = projektID.ToString();
 
                     try {
-                        using (JALVOVO db = new JALVOVO(SCStd.GetProjectDBDir() + "SCProjekte.db", "ZEICHNUNGEN")) {
+                        using (SQLiteTable db = new SQLiteTable(SCStd.GetProjectDBDir() + "SCProjekte.db", "ZEICHNUNGEN")) {
                             m_DrawingID = db.GetString("ID",
                                 "PROJEKT_ID=" + projektID.ToString() + " AND Z_NAME='" + SqlText(zName) + "'");
                             if (m_DrawingID == string.Empty || m_DrawingID == "0") {
@@ -898,7 +898,7 @@ namespace braraVia.SCManager.CAD {
                             }
                         }
 
-                        m_dbBalance = new JALVOVO(SCStd.GetProjectDBDir() + "SCProjekte.db", "BILANZWERTE");
+                        m_dbBalance = new SQLiteTable(SCStd.GetProjectDBDir() + "SCProjekte.db", "BILANZWERTE");
                         m_dbBalance.Execute("delete from BILANZWERTE WHERE PROJEKT_ID=" + projektID.ToString() +
                                             " and ZEICHNUNG_ID=" +
                                             m_DrawingID + " AND ART='" + m_BalanceType + "'");
@@ -907,7 +907,7 @@ namespace braraVia.SCManager.CAD {
                         ex.WriteSCErrorLog("Fehler beim Erstellen der Bilanz");
                     }
 
-                    m_dbProfiles = new JALVOVO(SCStd.GetDBKDir() + "SCObjects.db", "PROFILE");
+                    m_dbProfiles = new SQLiteTable(SCStd.GetDBKDir() + "SCObjects.db", "PROFILE");
                 }
             }
         }
@@ -1005,13 +1005,13 @@ namespace braraVia.SCManager.CAD {
                     int projektID = 0;
                     strProject = SCStd.GetUserSettingAsString("PROJEKTMAPPE", "AKTIVESPROJEKT");
                     if (strProject.Length > 0) {
-                        using (JALVOVO db = new JALVOVO(SCStd.GetProjectDBDir() + "SCProjekte.db", "PROJEKTE")) {
+                        using (SQLiteTable db = new SQLiteTable(SCStd.GetProjectDBDir() + "SCProjekte.db", "PROJEKTE")) {
                             projektID = Convert.ToInt32(db.GetString("ID", "NAME='" + SqlText(strProject) + "'"));
                         }
                     }
 
                     string zID;
-                    using (JALVOVO db = new JALVOVO(SCStd.GetProjectDBDir() + "SCProjekte.db", "ZEICHNUNGEN")) {
+                    using (SQLiteTable db = new SQLiteTable(SCStd.GetProjectDBDir() + "SCProjekte.db", "ZEICHNUNGEN")) {
                         zID = db.GetString("ID",
                             "PROJEKT_ID=" + projektID.ToString() + " AND upper(Z_NAME)='" + SqlText(zName.ToUpper()) + "'");
                     }
@@ -1139,7 +1139,7 @@ namespace braraVia.SCManager.CAD {
                             strWhere = "UNIQUEID='" + SqlText(strCurrentProfile) + "' AND " + (string)args[1].Value;
                         }
 
-                        using (JALVOVO db = new JALVOVO(SCStd.GetDBKDir() + "SCObjects.db", "OBJEKTE")) {
+                        using (SQLiteTable db = new SQLiteTable(SCStd.GetDBKDir() + "SCObjects.db", "OBJEKTE")) {
                             string sFieldList = strFields;
                             if (!sFieldList.Contains("CODE_NR")) {
                                 sFieldList += ",CODE_NR";
@@ -1194,7 +1194,7 @@ namespace braraVia.SCManager.CAD {
                         string strCode = (string)args[1].Value;
                         string strCurrentProfile =
                             SCStd.GetUserSettingAsString("OBJEKTVERWALTUNG", "AKTUELLESPROFIL");
-                        using (JALVOVO db = new JALVOVO(SCStd.GetDBKDir() + "SCObjects.db", "OBJEKTE")) {
+                        using (SQLiteTable db = new SQLiteTable(SCStd.GetDBKDir() + "SCObjects.db", "OBJEKTE")) {
                             using (DataSet ds = db.GetData(strField,
                                        "UNIQUEID='" + SqlText(strCurrentProfile) + "' AND CODE_NR='" + SqlText(strCode) + "'")) {
                                 if (ds.Tables[0].Rows.Count > 0) {
@@ -1576,8 +1576,8 @@ namespace braraVia.SCManager.CAD {
                             return false;
                         }
 
-                        JALVOVO dbAttribList = new JALVOVO(strxPlanDB, "DEF_ATTLIST");
-                        JALVOVO dbAttrib = new JALVOVO(strxPlanDB, "DEF_ATTVALUE");
+                        SQLiteTable dbAttribList = new SQLiteTable(strxPlanDB, "DEF_ATTLIST");
+                        SQLiteTable dbAttrib = new SQLiteTable(strxPlanDB, "DEF_ATTVALUE");
                         using (StreamWriter sw = new StreamWriter(
                                    Path.Combine(SCStd.GetDBKDir(), "CodeListImport_V" + versXPlan + ".txt"), false)) {
                             sw.WriteLine("Suche Codelisten für XPlan Version " + versXPlan + "(" + strxPlanDB + ")");
@@ -1754,13 +1754,13 @@ namespace braraVia.SCManager.CAD {
                             return;
                         }
 
-                        JALVOVO dbObjects = new JALVOVO(strObjDB, "OBJEKTE");
+                        SQLiteTable dbObjects = new SQLiteTable(strObjDB, "OBJEKTE");
                         string s = "XPL" + versXPlan.Replace(".", "") + "ID";
                         var dt = dbObjects.GetDataTable(s + ",CODE_NR", s + ">0 and UNIQUEID='" + SqlText(strUID) + "'");
                         if (dt.Rows.Count > 0) {
                             string strInsert =
                                 "insert into CONV_IMPORT (SCHEMA_ID,SC_PROF,SC_CODE,CASE_ID) values ({0},'{1}','{2}',{3})";
-                            JALVOVO dbImport = new JALVOVO(strxPlanDB, "CONV_IMPORT");
+                            SQLiteTable dbImport = new SQLiteTable(strxPlanDB, "CONV_IMPORT");
                             int i = 0;
                             string sSI = "1";
                             foreach (DataRow dr in dt.Rows) {
@@ -1783,7 +1783,7 @@ namespace braraVia.SCManager.CAD {
                         if (dt.Rows.Count > 0) {
                             string strInsert =
                                 "insert into CONV_IMPORT (SCHEMA_ID,SC_PROF,SC_CODE,CASE_ID) values ({0},'{1}','{2}',{3})";
-                            JALVOVO dbImport = new JALVOVO(strxPlanDB, "CONV_IMPORT");
+                            SQLiteTable dbImport = new SQLiteTable(strxPlanDB, "CONV_IMPORT");
                             int i = 0;
                             string sSI = "2";
                             foreach (DataRow dr in dt.Rows) {
@@ -2057,7 +2057,7 @@ namespace braraVia.SCManager.CAD {
                             string projektName = items.First().Value;
                             xml.WriteElementString("ProjectName", projektName);
                             bool toProject = false;
-                            using (JALVOVO db = new JALVOVO(Path.Combine(SCStd.GetProjectDBDir(), "SCProjekte.db"),
+                            using (SQLiteTable db = new SQLiteTable(Path.Combine(SCStd.GetProjectDBDir(), "SCProjekte.db"),
                                        "PROJEKTE")) {
                                 if (db.Exists("NAME", projektName)) {
                                     if (MessageBox.Show("Ich habe das Projekt " + projektName +
@@ -2232,9 +2232,9 @@ namespace braraVia.SCManager.CAD {
                                 }
                             }
 
-                            using (JALVOVO db = new JALVOVO(
+                            using (SQLiteTable db = new SQLiteTable(
                                        Path.Combine(SCStd.GetDBKDir(), "SCObjects.db"), "PROFILE")) {
-                                using (JALVOVO dbObjects = new JALVOVO(
+                                using (SQLiteTable dbObjects = new SQLiteTable(
                                            Path.Combine(SCStd.GetDBKDir(), "SCObjects.db"), "OBJEKTE")) {
                                     foreach (string[] profile in profiles) {
                                         bool importProfile = true;
@@ -2491,7 +2491,7 @@ namespace braraVia.SCManager.CAD {
             string[] projektVerzeichnisse = new string[6];
             string[] feldNamen = SCStd.GetUserSettingAsString("FELDER", "PROJEKTVERZEICHNISSE").Split(',');
             string[] feldInhalte = new string[6];
-            using (JALVOVO db = new JALVOVO(Path.Combine(SCStd.GetProjectDBDir(), "SCProjekte.db"), "PROJEKTE")) {
+            using (SQLiteTable db = new SQLiteTable(Path.Combine(SCStd.GetProjectDBDir(), "SCProjekte.db"), "PROJEKTE")) {
                 for (int i = 0; i <= 5; i++) {
                     projektVerzeichnisse[i] = SCStd.GetUserSettingAsString("PROJEKTMAPPE_NAMEN", (i + 1).ToString("D2"));
                     feldInhalte[i] = (string)db.GetValue(feldNamen[i], "NAME='" + SqlText(ProjectName) + "'");
@@ -2563,8 +2563,8 @@ namespace braraVia.SCManager.CAD {
                 }
 
                 List<string> lstProfiles = SCManager_GetUsedProfiles(null);
-                using (JALVOVO dbProfile =
-                       new JALVOVO(Path.Combine(SCStd.GetDBKDir(), "SCObjects.db"), "PROFILE")) {
+                using (SQLiteTable dbProfile =
+                       new SQLiteTable(Path.Combine(SCStd.GetDBKDir(), "SCObjects.db"), "PROFILE")) {
                     foreach (string strID in lstProfiles) {
                         string strName = (string)dbProfile.GetValue("PNAME", "UNIQUEID='" + SqlText(strID) + "'");
                         if (strName == null || strName.Length == 0) {

@@ -926,7 +926,7 @@ namespace SCLicense
             {
                 // The second GetValue call repeats the query so that ToString is only called on a
                 // non-null result.
-                using (JALVOVO masterdb = new JALVOVO(Path.Combine(SCStd.GetDBKDir(), "charon.db"), "acheron"))
+                using (SQLiteTable masterdb = new SQLiteTable(Path.Combine(SCStd.GetDBKDir(), "charon.db"), "acheron"))
                 {
                     if (masterdb.GetValue("virgin", "styx=128") != null)
                     {

@@ -1,4 +1,4 @@
--- SCSys.db: system settings (defaults for SCUsers.db), ACI colours, and the metadata from which SelveDor.JALVOVO.ChkTable/ChkTrigger/ChkViews build the tables of the other databases; PROFILES lists the standard object profiles with their descriptions (IMPORT=1: imported from DBK/PROFILE/<NAME>.oedx when missing). One statement a line.
+-- SCSys.db: system settings (defaults for SCUsers.db), ACI colours, and the metadata from which SelveDor.SQLiteTable.ChkTable/ChkTrigger/ChkViews build the tables of the other databases; PROFILES lists the standard object profiles with their descriptions (IMPORT=1: imported from DBK/PROFILE/<NAME>.oedx when missing). One statement a line.
 CREATE TABLE SETTINGS (ID INTEGER PRIMARY KEY AUTOINCREMENT, CATEGORIE TEXT, NAME TEXT, VALUE TEXT DEFAULT '', POSITION INTEGER DEFAULT 0);
 CREATE TABLE ACI_COLORS (ACI INTEGER PRIMARY KEY, RED INTEGER, GREEN INTEGER, BLUE INTEGER, NAME TEXT);
 CREATE TABLE DATABASE (ID INTEGER PRIMARY KEY AUTOINCREMENT, NAME TEXT UNIQUE);

@@ -11,7 +11,7 @@ public class SCStandardTests
     [Fact]
     public void UserSettingOverridesSystemDefault()
     {
-        using (var sys = new JALVOVO(Path.Combine(SCTestData.DBK, "SCSys.db"), "SETTINGS"))
+        using (var sys = new SQLiteTable(Path.Combine(SCTestData.DBK, "SCSys.db"), "SETTINGS"))
             sys.Execute("insert into SETTINGS (CATEGORIE,NAME,VALUE) values ('TESTS','FARBE','rot')");
 
         Assert.Equal("rot", SCStd.GetUserSettingAsString("tests", "FARBE"));
@@ -29,12 +29,12 @@ public class SCStandardTests
         string old = Path.Combine(SCTestData.DataDir, "Alt");
         Directory.CreateDirectory(old);
         File.Copy(Path.Combine(SCTestData.RepoDBK, "SCProjekte.db"), Path.Combine(old, "SCProjekte.db"));
-        using (var p = new JALVOVO(Path.Combine(old, "SCProjekte.db"), "PROJEKTE"))
+        using (var p = new SQLiteTable(Path.Combine(old, "SCProjekte.db"), "PROJEKTE"))
             p.Execute("insert into PROJEKTE (NAME,PARENT_ID) values ('Altprojekt',0)");
 
         SCStd.MigrateProjects(23, old);
 
-        using (var p = new JALVOVO(Path.Combine(SCTestData.DBK, "SCProjekte.db"), "PROJEKTE"))
+        using (var p = new SQLiteTable(Path.Combine(SCTestData.DBK, "SCProjekte.db"), "PROJEKTE"))
             Assert.Equal("0", p.GetString("PARENT_ID", "NAME='Altprojekt'"));
     }
 

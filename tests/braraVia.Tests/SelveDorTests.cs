@@ -18,10 +18,10 @@ public class SelveDorTests
     {
         string dir = NewDBK();
         string db = Path.Combine(dir, "SCObjects");
-        Assert.True(JALVOVO.ChkDataBase(db));
-        JALVOVO.ChkTable(Path.Combine(dir, "SCSys"), db, "PROFILE");
+        Assert.True(SQLiteTable.ChkDataBase(db));
+        SQLiteTable.ChkTable(Path.Combine(dir, "SCSys"), db, "PROFILE");
 
-        using (var t = new JALVOVO(db, "PROFILE"))
+        using (var t = new SQLiteTable(db, "PROFILE"))
         {
             Assert.Equal(1, t.Execute("insert into PROFILE (UNIQUEID,PNAME) values (@id,@name)",
                 new List<KeyValuePair<string, object>> { new KeyValuePair<string, object>("@id", "P1"), new KeyValuePair<string, object>("@name", "Straße") }));
@@ -30,7 +30,7 @@ public class SelveDorTests
             Assert.True(t.Exists("UNIQUEID", "P1", true));
             Assert.False(t.Exists("UNIQUEID", "P2", true));
         }
-        Assert.Contains(new[] { "UNIQUEID", "TEXT" }, JALVOVO.GetStructure(db, "PROFILE", true));
+        Assert.Contains(new[] { "UNIQUEID", "TEXT" }, SQLiteTable.GetStructure(db, "PROFILE", true));
     }
 
     // A column since dropped (NAME) whose name is part of a kept one (PNAME): the rows are copied over.
@@ -39,16 +39,16 @@ public class SelveDorTests
     {
         string dir = NewDBK();
         string db = Path.Combine(dir, "SCObjects");
-        Assert.True(JALVOVO.ChkDataBase(db));
-        using (var t = new JALVOVO(db, "PROFILE"))
+        Assert.True(SQLiteTable.ChkDataBase(db));
+        using (var t = new SQLiteTable(db, "PROFILE"))
         {
             t.Execute("create table PROFILE (ID INTEGER PRIMARY KEY AUTOINCREMENT, UNIQUEID TEXT, PNAME TEXT, NAME TEXT)");
             t.Execute("insert into PROFILE (UNIQUEID,PNAME,NAME) values ('P1','Straße','alt')");
         }
 
-        JALVOVO.ChkTable(Path.Combine(dir, "SCSys"), db, "PROFILE");
+        SQLiteTable.ChkTable(Path.Combine(dir, "SCSys"), db, "PROFILE");
 
-        using (var t = new JALVOVO(db, "PROFILE"))
+        using (var t = new SQLiteTable(db, "PROFILE"))
             Assert.Equal("Straße", t.GetString("PNAME", "UNIQUEID='P1'"));
     }
 
@@ -59,12 +59,12 @@ public class SelveDorTests
         string script = Path.Combine(dir, "update_SCSys.sql");
         File.WriteAllLines(script, new[] { "-- neue Einstellung", "insert into SETTINGS (CATEGORIE,NAME,VALUE) values ('TEST','A','1');" });
 
-        string updated = JALVOVO.UpdateSQLDb(dir, "");
+        string updated = SQLiteTable.UpdateSQLDb(dir, "");
 
         Assert.False(File.Exists(script));
         Assert.Single(Directory.GetFiles(dir, "*.Run_*"));
         Assert.Contains("SCSys", updated, System.StringComparison.OrdinalIgnoreCase);
-        using (var t = new JALVOVO(Path.Combine(dir, "SCSys.db"), "SETTINGS"))
+        using (var t = new SQLiteTable(Path.Combine(dir, "SCSys.db"), "SETTINGS"))
             Assert.Equal("1", t.GetString("VALUE", "CATEGORIE='TEST' and NAME='A'"));
     }
 }

@@ -31,7 +31,7 @@ namespace SCStandard
                 {
                     try
                     {
-                        using (SQLiteConnection conn = new SQLiteConnection("Data Source=" + SelveDor.JALVOVO.ChkDBFileName(m_sl_DB) + ";Pooling=True"))
+                        using (SQLiteConnection conn = new SQLiteConnection("Data Source=" + SelveDor.SQLiteTable.ChkDBFileName(m_sl_DB) + ";Pooling=True"))
                         {
                             conn.Open();
                             if (conn.State == ConnectionState.Open)
@@ -92,7 +92,7 @@ namespace SCStandard
                                     }
                                     // Projekte
                                     // Die neuen Projekte aufnehmen
-                                    String sFields = SelveDor.JALVOVO.GetFieldList(m_oldDB, "PROJEKTE", true);
+                                    String sFields = SelveDor.SQLiteTable.GetFieldList(m_oldDB, "PROJEKTE", true);
                                     // Projects whose name already exists in the current database
                                     // are skipped, so names stay unique for the name lookup at
                                     // line 165. PARENT_ID gets the same offset as the groups.
@@ -160,7 +160,7 @@ namespace SCStandard
                                         sqlcmd.ExecuteNonQuery();
                                     }
                                     // Zeichnungen
-                                    sFields = SelveDor.JALVOVO.GetFieldList(m_oldDB, "ZEICHNUNGEN", true);
+                                    sFields = SelveDor.SQLiteTable.GetFieldList(m_oldDB, "ZEICHNUNGEN", true);
 
 
                                     // Drawings whose PROJEKT_ID is not empty and holds any
@@ -277,7 +277,7 @@ namespace SCStandard
                                     // put in the map. Its children then fall back to parent 0.
                                     if (!SCStd.ProjectGroupExists(groupname))
                                     {
-                                        using (SelveDor.JALVOVO m_oldgroups = new SelveDor.JALVOVO(SCStd.GetProjectDBDir() + "SCPROJEKTE.DB", "GRUPPEN"))
+                                        using (SelveDor.SQLiteTable m_oldgroups = new SelveDor.SQLiteTable(SCStd.GetProjectDBDir() + "SCPROJEKTE.DB", "GRUPPEN"))
                                         {
                                             string newparentid = "0";
                                             // A parent is only found if it was read earlier in the
@@ -401,7 +401,7 @@ namespace SCStandard
                                         fields[fields.Length - 2] = SCStd.MakeDateTimeString(dStr, tStr);
                                         fields[fields.Length - 1] = fields[fields.Length - 2];
 
-                                        using (SelveDor.JALVOVO m_oldgroups = new SelveDor.JALVOVO(SCStd.GetProjectDBDir() + "SCPROJEKTE.DB", "PROJEKTE"))
+                                        using (SelveDor.SQLiteTable m_oldgroups = new SelveDor.SQLiteTable(SCStd.GetProjectDBDir() + "SCPROJEKTE.DB", "PROJEKTE"))
                                         {
                                             // Single quotes are doubled because values are placed
                                             // straight into the SQL text.
@@ -505,7 +505,7 @@ namespace SCStandard
                                     fields[fields.Length - 2] = SCStd.MakeDateTimeString(dStr, tStr);
                                     fields[fields.Length - 1] = fields[fields.Length - 2];
 
-                                    using (SelveDor.JALVOVO m_oldgroups = new SelveDor.JALVOVO(SCStd.GetProjectDBDir() + "SCPROJEKTE.DB", "ZEICHNUNGEN"))
+                                    using (SelveDor.SQLiteTable m_oldgroups = new SelveDor.SQLiteTable(SCStd.GetProjectDBDir() + "SCPROJEKTE.DB", "ZEICHNUNGEN"))
                                     {
                                         m_oldgroups.Execute(String.Format(sqlstring, Array.ConvertAll(fields, f => f == null ? f : f.Replace("'", "''"))));
                                     }
@@ -547,7 +547,7 @@ namespace SCStandard
                 {
                     string SCSysDB = Path.Combine(GetDBKDir(), "SCSys.db");
                     SCSysDB = SQLiteChkUNCFileName(SCSysDB);
-                    using (SQLiteConnection conn = new SQLiteConnection("Data Source=" + SelveDor.JALVOVO.ChkDBFileName(SCSysDB)))
+                    using (SQLiteConnection conn = new SQLiteConnection("Data Source=" + SelveDor.SQLiteTable.ChkDBFileName(SCSysDB)))
                     {
                         conn.Open();
                         if (conn.State == ConnectionState.Open)
@@ -592,7 +592,7 @@ namespace SCStandard
             {
                 string SCObjectDB = Path.Combine(GetDBKDir(), "SCObjects.db");
                 SCObjectDB = SQLiteChkUNCFileName(SCObjectDB);
-                using (SQLiteConnection conn = new SQLiteConnection("Data Source=" + SelveDor.JALVOVO.ChkDBFileName(SCObjectDB)))
+                using (SQLiteConnection conn = new SQLiteConnection("Data Source=" + SelveDor.SQLiteTable.ChkDBFileName(SCObjectDB)))
                 {
                     conn.Open();
                     if (conn.State == ConnectionState.Open)
@@ -667,13 +667,13 @@ namespace SCStandard
         public static void CheckSCObjetcsDB(String DBKDir)
         {
             // Prüfung der SCObjektDB
-            SelveDor.JALVOVO.ChkDataBase(DBKDir + "SCObjects");
-            SelveDor.JALVOVO.ChkTable(DBKDir + "SCSys", DBKDir + "SCObjects", "PROFILE");
-            SelveDor.JALVOVO.ChkTable(DBKDir + "SCSys", DBKDir + "SCObjects", "OBJEKTE");
-            SelveDor.JALVOVO.ChkTable(DBKDir + "SCSys", DBKDir + "SCObjects", "BILANZEN");
-            SelveDor.JALVOVO.ChkTable(DBKDir + "SCSys", DBKDir + "SCObjects", "BILANZDEFINITION");
+            SelveDor.SQLiteTable.ChkDataBase(DBKDir + "SCObjects");
+            SelveDor.SQLiteTable.ChkTable(DBKDir + "SCSys", DBKDir + "SCObjects", "PROFILE");
+            SelveDor.SQLiteTable.ChkTable(DBKDir + "SCSys", DBKDir + "SCObjects", "OBJEKTE");
+            SelveDor.SQLiteTable.ChkTable(DBKDir + "SCSys", DBKDir + "SCObjects", "BILANZEN");
+            SelveDor.SQLiteTable.ChkTable(DBKDir + "SCSys", DBKDir + "SCObjects", "BILANZDEFINITION");
             SCStd.WriteSCLog("vor ChkTrigger SCObjects");
-            SelveDor.JALVOVO.ChkTrigger(DBKDir, "SCSys", "SCObjects");
+            SelveDor.SQLiteTable.ChkTrigger(DBKDir, "SCSys", "SCObjects");
             SCStd.WriteSCLog("CheckSCObjetcsDB fertig " + DBKDir);
 
         }
@@ -688,7 +688,7 @@ namespace SCStandard
             {
                 try 
                 {
-                    SQLiteConnection conn = new SQLiteConnection("Data Source=" + ProjectDir + SelveDor.JALVOVO.ChkDBFileName("SCProjekte.db"));
+                    SQLiteConnection conn = new SQLiteConnection("Data Source=" + ProjectDir + SelveDor.SQLiteTable.ChkDBFileName("SCProjekte.db"));
                     string[] tables={"GRUPPEN","PROJEKTE","ZEICHNUNGEN"};
                     conn.Open();
                     if (conn.State == ConnectionState.Open)

@@ -12,7 +12,6 @@ using System.IO.Compression;
 using System.Net.NetworkInformation;
 using System.Threading.Tasks;
 
-using IXVEVO = SelveDor;
 using HPC = JalviNia;
 
 namespace SCStandard
@@ -53,7 +52,7 @@ public partial class SCStd
     {
         List<KeyValuePair<string, string>> DiffFields = new List<KeyValuePair<string, string>>();
 
-        string Fieldlist = IXVEVO.JALVOVO.GetFieldList(SCStd.GetDBKDir() + @"SCObjects.db", "OBJEKTE", true);
+        string Fieldlist = SelveDor.SQLiteTable.GetFieldList(SCStd.GetDBKDir() + @"SCObjects.db", "OBJEKTE", true);
         // Each name is removed only when a comma follows it, so a listed column that comes last in
         // the list stays in.
         Fieldlist = Fieldlist.Replace("UNIQUEID,", "");
@@ -62,7 +61,7 @@ public partial class SCStd
         Fieldlist = Fieldlist.Replace("DATEMODIFIED,", "");
         string[] FieldArray = Fieldlist.Split(',');
 
-        using (IXVEVO.JALVOVO db = new IXVEVO.JALVOVO(SCStd.GetDBKDir() + @"SCObjects.db", "OBJEKTE"))
+        using (SelveDor.SQLiteTable db = new SelveDor.SQLiteTable(SCStd.GetDBKDir() + @"SCObjects.db", "OBJEKTE"))
         {
             DataSet ds1 = db.GetData(Fieldlist, "UNIQUEID='" + EscapeSQLText(UniqueID1) + "' and CODE_NR='" + EscapeSQLText(CodeNr) + "'");
             DataSet ds2 = db.GetData(Fieldlist, "UNIQUEID='" + EscapeSQLText(UniqueID2) + "' and CODE_NR='" + EscapeSQLText(CodeNr) + "'");
@@ -91,7 +90,7 @@ public partial class SCStd
     {
         string SQLStatement = "update objekte set ";
         bool HasUpdates = false;
-        List<string[]> Structure = IXVEVO.JALVOVO.GetStructure(SCStd.GetDBKDir() + @"SCObjects.db", "OBJEKTE", true);
+        List<string[]> Structure = SelveDor.SQLiteTable.GetStructure(SCStd.GetDBKDir() + @"SCObjects.db", "OBJEKTE", true);
         //Auszulassende Felder
         List<string> SkipFields = new List<string>();
         SkipFields.Add("CODE_NR");
@@ -154,7 +153,7 @@ public partial class SCStd
     }
     public static string GetObjectFieldListForInsert(string Alias)
     {
-        List<string[]> Structure = IXVEVO.JALVOVO.GetStructure(SCStd.GetDBKDir() + @"SCObjects", "OBJEKTE", true);
+        List<string[]> Structure = SelveDor.SQLiteTable.GetStructure(SCStd.GetDBKDir() + @"SCObjects", "OBJEKTE", true);
         string Result = String.Empty;
 
         //Einstellungen laden
@@ -184,14 +183,14 @@ public partial class SCStd
     public static string GetProfileDescription(string UniqueID)
     {
         string Result = String.Empty;
-        using (IXVEVO.JALVOVO ProfilInfo = new IXVEVO.JALVOVO(Path.Combine(GetDBKDir(), "SCObjects.db"), "PROFILE"))
+        using (SelveDor.SQLiteTable ProfilInfo = new SelveDor.SQLiteTable(Path.Combine(GetDBKDir(), "SCObjects.db"), "PROFILE"))
         {
             // When the profile in SCObjects.db has no INFO, the description falls back to the
             // profile library in SCSys.db.
             Result = ProfilInfo.GetString("INFO", "UNIQUEID='" + EscapeSQLText(UniqueID) + "'");
             if (Result.Length == 0)
             {
-                using (IXVEVO.JALVOVO ProfilBib = new IXVEVO.JALVOVO(Path.Combine(GetDBKDir(), "SCSys.db"), "PROFILES"))
+                using (SelveDor.SQLiteTable ProfilBib = new SelveDor.SQLiteTable(Path.Combine(GetDBKDir(), "SCSys.db"), "PROFILES"))
                 {
                     Result = ProfilBib.GetString("DESCRIPTION", "UNIQUEID='" + EscapeSQLText(UniqueID) + "'");
                 }
@@ -202,7 +201,7 @@ public partial class SCStd
     public static string[] GetVisualizationNames(string UniqueID)
     {
         string[] Result = new string[2];
-        using (IXVEVO.JALVOVO ProfilInfo = new IXVEVO.JALVOVO(Path.Combine(GetDBKDir(), "SCObjects.db"), "PROFILE"))
+        using (SelveDor.SQLiteTable ProfilInfo = new SelveDor.SQLiteTable(Path.Combine(GetDBKDir(), "SCObjects.db"), "PROFILE"))
         {
             string CommaText = ProfilInfo.GetString("VISUALISIERUNG1", "UNIQUEID='" + EscapeSQLText(UniqueID) + "'");
             // An empty value falls back to a fixed default name, and the same happens for the
@@ -230,7 +229,7 @@ public partial class SCStd
     public static int SetVisualizationNames(string UniqueID,string Name1,string Name2)
     {
         int Result = 0;
-        using (IXVEVO.JALVOVO ProfilInfo = new IXVEVO.JALVOVO(Path.Combine(GetDBKDir(), "SCObjects.db"), "PROFILE"))
+        using (SelveDor.SQLiteTable ProfilInfo = new SelveDor.SQLiteTable(Path.Combine(GetDBKDir(), "SCObjects.db"), "PROFILE"))
         {
             // The number returned is whatever Execute reports for this update statement.
             Result = ProfilInfo.Execute("update PROFILE set VISUALISIERUNG1='" + EscapeSQLText(Name1) + "',VISUALISIERUNG2='" + EscapeSQLText(Name2) + "' where uniqueid='" + EscapeSQLText(UniqueID) + "';");
@@ -589,7 +588,7 @@ public partial class SCStd
         string UpdatedFiles;
         try
         {
-            UpdatedFiles = await Task.Run(() => IXVEVO.JALVOVO.UpdateSQLDb(GetDBKDir(), GetPreviousVersion()));
+            UpdatedFiles = await Task.Run(() => SelveDor.SQLiteTable.UpdateSQLDb(GetDBKDir(), GetPreviousVersion()));
         }
         catch (Exception Exp)
         {

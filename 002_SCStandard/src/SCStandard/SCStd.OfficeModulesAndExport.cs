@@ -31,8 +31,8 @@ namespace SCStandard
             int ObjCount = 0;
             try
             {
-                using (JALVOVO m_ConnProfiles = new JALVOVO(Path.Combine(GetDBKDir(), "SCObjects"), "PROFILE"))
-                using (JALVOVO m_ConnObjects = new JALVOVO(Path.Combine(GetDBKDir(), "SCObjects"), "OBJEKTE"))
+                using (SQLiteTable m_ConnProfiles = new SQLiteTable(Path.Combine(GetDBKDir(), "SCObjects"), "PROFILE"))
+                using (SQLiteTable m_ConnObjects = new SQLiteTable(Path.Combine(GetDBKDir(), "SCObjects"), "OBJEKTE"))
                 {
                     // "*" means all profiles. A profile name that is not found leaves ProfileNr at
                     // "*", and that is then compared literally as UniqueID='*'.
@@ -309,7 +309,7 @@ namespace SCStandard
 
             try
             {
-                using (JALVOVO SCModules = new JALVOVO(Path.Combine(GetDBKDir(), "SCSys.db"), "MODULES"))
+                using (SQLiteTable SCModules = new SQLiteTable(Path.Combine(GetDBKDir(), "SCSys.db"), "MODULES"))
                 using (DataTable dt = SCModules.GetDataTable("NAME,SHORTNAME", "", "POS"))
                 {
                     foreach (DataRow dr in dt.Rows)
@@ -615,7 +615,7 @@ namespace SCStandard
             {
                 try
                 {
-                    using (JALVOVO SCObjects = new JALVOVO(Path.Combine(GetDBKDir(), "SCObjects"), "OBJEKTE"))
+                    using (SQLiteTable SCObjects = new SQLiteTable(Path.Combine(GetDBKDir(), "SCObjects"), "OBJEKTE"))
                     {
                         string Filter = "UNIQUEID='" + EscapeSqlValue(UniqueID) + "'";
                         // Without a code list the objects are sorted by their code.
@@ -896,7 +896,7 @@ namespace SCStandard
             string OldUsersDB = Path.Combine(OldDBKDir, "SCUsers.db");
             if (File.Exists(OldUsersDB))
             {
-                using (JALVOVO conn = new JALVOVO(OldUsersDB, "SETTINGS"))
+                using (SQLiteTable conn = new SQLiteTable(OldUsersDB, "SETTINGS"))
                 {
                     // The project folder is read from the older version's user database, using the
                     // current user name.

@@ -346,9 +346,9 @@ namespace SCStandard
             System.Data.DataSet DS = new System.Data.DataSet();
             // The colour table is read from the ACI_COLORS table of the SCSys database on every
             // call.
-            JALVOVO oJALVOVO = new JALVOVO(Path.Combine(GetDBKDir(), "SCSys"), "ACI_COLORS");
+            SQLiteTable oTable = new SQLiteTable(Path.Combine(GetDBKDir(), "SCSys"), "ACI_COLORS");
 
-            DS = oJALVOVO.GetAllData("ACI");
+            DS = oTable.GetAllData("ACI");
             var mySR = DS.CreateDataReader();
             if (mySR.HasRows)
             {
@@ -367,7 +367,7 @@ namespace SCStandard
             }
             mySR = null;
             DS = null;
-            oJALVOVO = null;
+            oTable = null;
             return C;
         }
 
@@ -485,17 +485,17 @@ namespace SCStandard
         public static bool ProfileExists(string ProfileID)
         {
             bool lReturn = false;
-            JALVOVO oJALVOVO = new JALVOVO(Path.Combine(GetDBKDir(), "SCObjects"), "PROFILE");
-            if (!(oJALVOVO == null))
+            SQLiteTable oTable = new SQLiteTable(Path.Combine(GetDBKDir(), "SCObjects"), "PROFILE");
+            if (!(oTable == null))
             {
-                System.Data.DataSet myDS = oJALVOVO.GetData("*", "UNIQUEID='" + SqlEscape(ProfileID) + "'");
+                System.Data.DataSet myDS = oTable.GetData("*", "UNIQUEID='" + SqlEscape(ProfileID) + "'");
                 if ((myDS != null) && (myDS.Tables.Count > 0))
                 {
                     lReturn = (myDS.Tables[0].Rows.Count > 0);
                     myDS.Dispose();
                     myDS = null;
                 }
-                oJALVOVO = null;
+                oTable = null;
             }
             return lReturn;
         }
@@ -506,7 +506,7 @@ namespace SCStandard
             string returnValue = string.Empty;
             try
             {
-                JALVOVO myDB = new JALVOVO(Path.Combine(GetDBKDir(), "SCObjects"), "PROFILE");
+                SQLiteTable myDB = new SQLiteTable(Path.Combine(GetDBKDir(), "SCObjects"), "PROFILE");
                 if (!(myDB == null))
                 {
                     System.Data.DataSet myDS = myDB.GetData("*", "UNIQUEID='" + SqlEscape(ProfileID) + "'");
@@ -536,7 +536,7 @@ namespace SCStandard
             string returnValue = string.Empty;
             try
             {
-                JALVOVO myDB = new JALVOVO(Path.Combine(GetDBKDir(), "SCSys"), "PROFILES");
+                SQLiteTable myDB = new SQLiteTable(Path.Combine(GetDBKDir(), "SCSys"), "PROFILES");
                 if (!(myDB == null))
                 {
                     System.Data.DataSet myDS = myDB.GetData("*", "UNIQUEID='" + SqlEscape(ProfileID) + "'");
@@ -568,17 +568,17 @@ namespace SCStandard
         public static bool ProfileNameExists(string ProfileName)
         {
             bool lReturn = false;
-            JALVOVO oJALVOVO = new JALVOVO(Path.Combine(GetDBKDir(), "SCObjects"), "PROFILE");
-            if (!(oJALVOVO == null))
+            SQLiteTable oTable = new SQLiteTable(Path.Combine(GetDBKDir(), "SCObjects"), "PROFILE");
+            if (!(oTable == null))
             {
-                var DS = oJALVOVO.GetData("*", "PNAME='" + SqlEscape(ProfileName) + "'");
+                var DS = oTable.GetData("*", "PNAME='" + SqlEscape(ProfileName) + "'");
                 if ((DS != null) && (DS.Tables.Count > 0))
                 {
                     lReturn = (DS.Tables[0].Rows.Count > 0);
                     DS.Dispose();
                     DS = null;
                 }
-                oJALVOVO = null;
+                oTable = null;
             }
             return lReturn;
         }
@@ -590,21 +590,21 @@ namespace SCStandard
 
         public static bool ProfileCreate(string ProfileID, string ProfileName, string ProfileInfo, string ProfileLeg1, string ProfileLeg2, string ProfileWert1, string ProfileWert2, string ProfileWert3, string Visualisierung1, string Visualisierung2)
         {
-            using (JALVOVO oJALVOVO = new JALVOVO(Path.Combine(GetDBKDir(), "SCObjects"), "PROFILE"))
+            using (SQLiteTable oTable = new SQLiteTable(Path.Combine(GetDBKDir(), "SCObjects"), "PROFILE"))
             {
-                if (!(oJALVOVO == null))
+                if (!(oTable == null))
                 {
-                    oJALVOVO.Execute("insert into profile (UNIQUEID,PNAME,INFO,LEG1,LEG2,WERT1,WERT2,WERT3) values ('" + SqlEscape(ProfileID) + "','" + SqlEscape(ProfileName) + "','" + SqlEscape(ProfileInfo) + "','" + SqlEscape(ProfileLeg1) + "','" + SqlEscape(ProfileLeg2) + "','" + SqlEscape(ProfileWert1) + "','" + SqlEscape(ProfileWert2) + "','" + SqlEscape(ProfileWert3) + "')");
+                    oTable.Execute("insert into profile (UNIQUEID,PNAME,INFO,LEG1,LEG2,WERT1,WERT2,WERT3) values ('" + SqlEscape(ProfileID) + "','" + SqlEscape(ProfileName) + "','" + SqlEscape(ProfileInfo) + "','" + SqlEscape(ProfileLeg1) + "','" + SqlEscape(ProfileLeg2) + "','" + SqlEscape(ProfileWert1) + "','" + SqlEscape(ProfileWert2) + "','" + SqlEscape(ProfileWert3) + "')");
 
                     // The visualisation columns are written only when non-empty; an empty string
                     // leaves the column at its database default. Null here throws.
                     if (Visualisierung1.Length > 0)
                     {
-                        oJALVOVO.Execute("update profile set VISUALISIERUNG1='" + SqlEscape(Visualisierung1) + "' where UNIQUEID='" + SqlEscape(ProfileID) + "';");
+                        oTable.Execute("update profile set VISUALISIERUNG1='" + SqlEscape(Visualisierung1) + "' where UNIQUEID='" + SqlEscape(ProfileID) + "';");
                     }
                     if (Visualisierung2.Length > 0)
                     {
-                        oJALVOVO.Execute("update profile set VISUALISIERUNG2='" + SqlEscape(Visualisierung2) + "' where UNIQUEID='" + SqlEscape(ProfileID) + "';");
+                        oTable.Execute("update profile set VISUALISIERUNG2='" + SqlEscape(Visualisierung2) + "' where UNIQUEID='" + SqlEscape(ProfileID) + "';");
                     }
                 }
             }
@@ -615,23 +615,23 @@ namespace SCStandard
 
         public static void ProfileDelete(string ProfileID)
         {
-            using (JALVOVO oJALVOVO = new JALVOVO(Path.Combine(GetDBKDir(), "SCObjects"), "PROFILE"))
+            using (SQLiteTable oTable = new SQLiteTable(Path.Combine(GetDBKDir(), "SCObjects"), "PROFILE"))
             {
-                if (!(oJALVOVO == null))
+                if (!(oTable == null))
                 {
                     string mySQL = "delete from PROFILE where UNIQUEID='" + SqlEscape(ProfileID) + "'";
-                    oJALVOVO.Execute(mySQL);
+                    oTable.Execute(mySQL);
                 }
             }
         }
         public static void ObjectDelete(string ProfileID, string CodeNr)
         {
-            using (JALVOVO oJALVOVO = new JALVOVO(Path.Combine(GetDBKDir(), "SCObjects"), "OBJEKTE"))
+            using (SQLiteTable oTable = new SQLiteTable(Path.Combine(GetDBKDir(), "SCObjects"), "OBJEKTE"))
             {
-                if (!(oJALVOVO == null))
+                if (!(oTable == null))
                 {
                     string mySQL = "delete from objekte where UNIQUEID='" + SqlEscape(ProfileID) + "' and CODE_NR='" + SqlEscape(CodeNr) + "'";
-                    oJALVOVO.Execute(mySQL);
+                    oTable.Execute(mySQL);
                 }
             }
         }
@@ -666,17 +666,17 @@ namespace SCStandard
         public static bool ObjectExists(string ProfileID, string CodeNr)
         {
             bool lReturn = false;
-            JALVOVO oJALVOVO = new JALVOVO(Path.Combine(GetDBKDir(), "SCObjects"), "OBJEKTE");
-            if (!(oJALVOVO == null))
+            SQLiteTable oTable = new SQLiteTable(Path.Combine(GetDBKDir(), "SCObjects"), "OBJEKTE");
+            if (!(oTable == null))
             {
-                var DS = oJALVOVO.GetData("*", "UNIQUEID='" + SqlEscape(ProfileID) + "' AND CODE_NR='" + SqlEscape(CodeNr) + "'");
+                var DS = oTable.GetData("*", "UNIQUEID='" + SqlEscape(ProfileID) + "' AND CODE_NR='" + SqlEscape(CodeNr) + "'");
                 if ((DS != null) && (DS.Tables.Count > 0))
                 {
                     lReturn = (DS.Tables[0].Rows.Count > 0);
                     DS.Dispose();
                     DS = null;
                 }
-                oJALVOVO = null;
+                oTable = null;
             }
             return lReturn;
         }
@@ -684,10 +684,10 @@ namespace SCStandard
         public static string GetObjectTypus(string ProfileID, string CodeNr)
         {
             string cReturn = string.Empty;
-            JALVOVO oJALVOVO = new JALVOVO(Path.Combine(GetDBKDir(), "SCObjects"), "OBJEKTE");
-            if (!(oJALVOVO == null))
+            SQLiteTable oTable = new SQLiteTable(Path.Combine(GetDBKDir(), "SCObjects"), "OBJEKTE");
+            if (!(oTable == null))
             {
-                var DS = oJALVOVO.GetData("TYPUS", "UNIQUEID='" + SqlEscape(ProfileID) + "' AND CODE_NR='" + SqlEscape(CodeNr) + "'");
+                var DS = oTable.GetData("TYPUS", "UNIQUEID='" + SqlEscape(ProfileID) + "' AND CODE_NR='" + SqlEscape(CodeNr) + "'");
                 if (!(DS == null) && DS.Tables.Count > 0)
                 {
                     if (DS.Tables[0].Rows.Count > 0)
@@ -697,7 +697,7 @@ namespace SCStandard
                         DS = null;
                     }
                 }
-                oJALVOVO = null;
+                oTable = null;
             }
             return cReturn;
         }
@@ -715,11 +715,11 @@ namespace SCStandard
         public static bool ProjectExists(string ProjectName)
         {
             bool lReturn = false;
-            using (JALVOVO oJALVOVO = new JALVOVO(Path.Combine(GetProjectDBDir(), "SCProjekte"), "PROJEKTE"))
+            using (SQLiteTable oTable = new SQLiteTable(Path.Combine(GetProjectDBDir(), "SCProjekte"), "PROJEKTE"))
             {
-                if (!(oJALVOVO == null))
+                if (!(oTable == null))
                 {
-                    using (var DS = oJALVOVO.GetData("*", "UPPER(NAME)='" + SqlEscape(ProjectName.ToUpper()) + "'"))
+                    using (var DS = oTable.GetData("*", "UPPER(NAME)='" + SqlEscape(ProjectName.ToUpper()) + "'"))
                     {
                         if ((DS != null) && (DS.Tables.Count > 0))
                         {
@@ -734,11 +734,11 @@ namespace SCStandard
         public static bool ProjectGroupExists(string ProjectGroupName)
         {
             bool lReturn = false;
-            using (JALVOVO oJALVOVO = new JALVOVO(Path.Combine(GetProjectDBDir(), "SCProjekte"), "GRUPPEN"))
+            using (SQLiteTable oTable = new SQLiteTable(Path.Combine(GetProjectDBDir(), "SCProjekte"), "GRUPPEN"))
             {
-                if (!(oJALVOVO == null))
+                if (!(oTable == null))
                 {
-                    using (var DS = oJALVOVO.GetData("*", "UPPER(NAME)='" + SqlEscape(ProjectGroupName.ToUpper()) + "'"))
+                    using (var DS = oTable.GetData("*", "UPPER(NAME)='" + SqlEscape(ProjectGroupName.ToUpper()) + "'"))
                     {
                         if ((DS != null) && (DS.Tables.Count > 0))
                         {
@@ -754,11 +754,11 @@ namespace SCStandard
         public static int GetProjectGroupID(string ProjectGroupName)
         {
             int lReturn = 0;
-            using (JALVOVO oJALVOVO = new JALVOVO(Path.Combine(GetProjectDBDir(), "SCProjekte"), "GRUPPEN"))
+            using (SQLiteTable oTable = new SQLiteTable(Path.Combine(GetProjectDBDir(), "SCProjekte"), "GRUPPEN"))
             {
-                if (!(oJALVOVO == null))
+                if (!(oTable == null))
                 {
-                    using (var DS = oJALVOVO.GetData("*", "NAME='" + SqlEscape(ProjectGroupName) + "'"))
+                    using (var DS = oTable.GetData("*", "NAME='" + SqlEscape(ProjectGroupName) + "'"))
                     {
                         if (!(DS == null) && DS.Tables.Count > 0)
                         {
@@ -777,11 +777,11 @@ namespace SCStandard
         public static int GetProjectID(string ProjectName)
         {
             int lReturn = 0;
-            using (JALVOVO oJALVOVO = new JALVOVO(Path.Combine(GetProjectDBDir(), "SCProjekte"), "PROJEKTE"))
+            using (SQLiteTable oTable = new SQLiteTable(Path.Combine(GetProjectDBDir(), "SCProjekte"), "PROJEKTE"))
             {
-                if (!(oJALVOVO == null))
+                if (!(oTable == null))
                 {
-                    using (var DS = oJALVOVO.GetData("*", "NAME='" + SqlEscape(ProjectName) + "'"))
+                    using (var DS = oTable.GetData("*", "NAME='" + SqlEscape(ProjectName) + "'"))
                     {
                         if (!(DS == null) && DS.Tables.Count > 0)
                         {
@@ -804,11 +804,11 @@ namespace SCStandard
         public static string GetProjectFromDirectory(string ProjectDir)
         {
             string ProjectName = string.Empty;
-            using (JALVOVO oJALVOVO = new JALVOVO(Path.Combine(GetProjectDBDir(), "SCProjekte"), "PROJEKTE"))
+            using (SQLiteTable oTable = new SQLiteTable(Path.Combine(GetProjectDBDir(), "SCProjekte"), "PROJEKTE"))
             {
-                if (!(oJALVOVO == null))
+                if (!(oTable == null))
                 {
-                    using (var DS = oJALVOVO.GetData("*", "Z_PFAD='" + SqlEscape(ProjectDir) + "'"))
+                    using (var DS = oTable.GetData("*", "Z_PFAD='" + SqlEscape(ProjectDir) + "'"))
                     {
                         if ((DS != null) && (DS.Tables[0].Rows.Count > 0))
                         {
@@ -827,9 +827,9 @@ namespace SCStandard
         ///' <returns></returns>
         public static bool ProjectCreate(string ProjectName, string DrawingDirectory)
         {
-            using (JALVOVO oJALVOVO = new JALVOVO(System.IO.Path.Combine(GetProjectDBDir(), "SCProjekte"), "PROJEKTE"))
+            using (SQLiteTable oTable = new SQLiteTable(System.IO.Path.Combine(GetProjectDBDir(), "SCProjekte"), "PROJEKTE"))
             {
-                if (!(oJALVOVO == null))
+                if (!(oTable == null))
                 {
                     string[] ProjectDirs = GetUserSettingsAsList("PROJEKTMAPPE_NAMEN");
                     string[] ProjectDirNamen = new string[ProjectDirs.Length];
@@ -859,7 +859,7 @@ namespace SCStandard
                     }
                     mySQL += "'" + SqlEscape(System.Environment.MachineName) + "','" + SqlEscape(SCStd.ShortUserName()) + "','" + SqlEscape(System.Environment.MachineName) + "','" + SqlEscape(SCStd.ShortUserName()) + "','";
                     mySQL += "Automatisch vom Zeichnungseditor generiertes Projekt',0)";
-                    oJALVOVO.Execute(mySQL);
+                    oTable.Execute(mySQL);
                 }
                 return ProjectExists(ProjectName);
             }
@@ -921,10 +921,10 @@ namespace SCStandard
             {
                 try
                 {
-                    using (JALVOVO oJALVOVO = new JALVOVO(myErrorFileName, "ERRORLOG"))
+                    using (SQLiteTable oTable = new SQLiteTable(myErrorFileName, "ERRORLOG"))
                     {
                         string mySQL = "insert into ERRORLOG (ERRORDATE,MESSAGE,DESCRIPTION) values ('" + System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "','" + SqlEscape(ex.Message) + "','" + SqlEscape(InfoText) + "')";
-                        oJALVOVO.Execute(mySQL);
+                        oTable.Execute(mySQL);
                     }
                 }
                 finally
@@ -1103,11 +1103,11 @@ namespace SCStandard
 
             try
             {
-                using (var oJALVOVO = new JALVOVO(Path.Combine(GetDBKDir(), "SCObjects"), "PROFILE"))
+                using (var oTable = new SQLiteTable(Path.Combine(GetDBKDir(), "SCObjects"), "PROFILE"))
                 {
-                    using (var oJALVOVO2 = new JALVOVO(Path.Combine(GetDBKDir(), "SCObjects"), "OBJEKTE"))
+                    using (var oTable2 = new SQLiteTable(Path.Combine(GetDBKDir(), "SCObjects"), "OBJEKTE"))
                     {
-                        using (var myDT = oJALVOVO.GetDataTable("*", "", "UPPER(PNAME)"))
+                        using (var myDT = oTable.GetDataTable("*", "", "UPPER(PNAME)"))
                         {
                             // On any error the result is null, not an empty array, and profiles
                             // read so far are lost.
@@ -1118,13 +1118,13 @@ namespace SCStandard
                                 SCObjectProfile Profile = new SCObjectProfile();
                                 Profile.Name = (string)row["PNAME"];
                                 Profile.UniqueID = (string)row["UNIQUEID"];
-                                Profile.Count = Convert.ToInt32(oJALVOVO2.GetValue("count(*)", "UNIQUEID='" + SqlEscape(Profile.UniqueID) + "'").ToString());
+                                Profile.Count = Convert.ToInt32(oTable2.GetValue("count(*)", "UNIQUEID='" + SqlEscape(Profile.UniqueID) + "'").ToString());
                                 // max(date_modified) is queried only when objects exist, since for
                                 // zero objects it would be null; empty profiles get
                                 // DateTime.MinValue.
                                 if (Profile.Count > 0)
                                 {
-                                    Profile.LastChanged = Convert.ToDateTime(oJALVOVO2.GetValue("max(date_modified)", "UNIQUEID='" + SqlEscape(Profile.UniqueID) + "'").ToString());
+                                    Profile.LastChanged = Convert.ToDateTime(oTable2.GetValue("max(date_modified)", "UNIQUEID='" + SqlEscape(Profile.UniqueID) + "'").ToString());
                                 }
                                 else
                                 {

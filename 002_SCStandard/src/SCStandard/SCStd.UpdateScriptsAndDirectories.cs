@@ -39,7 +39,7 @@ namespace SCStandard
                 // returns -1 and Substring throws, and the catch below logs the error.
                 string OldID = OldProfile.Substring(0, OldProfile.IndexOf("|"));
                 string NewID = NewProfile.Substring(0, NewProfile.IndexOf("|"));
-                List<string[]> ObjectTableStructure = JALVOVO.GetStructure(GetDBKDir() + "SCObjects", "OBJEKTE", true);
+                List<string[]> ObjectTableStructure = SQLiteTable.GetStructure(GetDBKDir() + "SCObjects", "OBJEKTE", true);
                 string SQLNewObjects = "select {0} from objekte where uniqueid='" + NewID +
                                        "' and code_nr not in (Select code_nr from objekte where uniqueid='" + OldID + "')";
                 string AllObjectFields = string.Empty;
@@ -62,7 +62,7 @@ namespace SCStandard
                 }
 
                 SQLiteConnection DBSQL;
-                DBSQL = new SQLiteConnection("Data Source=" + GetDBKDir() + JALVOVO.ChkDBFileName("SCObjects.db"));
+                DBSQL = new SQLiteConnection("Data Source=" + GetDBKDir() + SQLiteTable.ChkDBFileName("SCObjects.db"));
                 DBSQL.Open();
                 if (DBSQL.State == ConnectionState.Open)
                 {
@@ -232,7 +232,7 @@ namespace SCStandard
                 {
                     SQLiteConnection DBSQL;
                     DBSQL = new SQLiteConnection("Data Source=" +
-                                JALVOVO.ChkDBFileName(OldXPlanDB));
+                                SQLiteTable.ChkDBFileName(OldXPlanDB));
                     DBSQL.Open();
                     if (DBSQL.State == ConnectionState.Open)
                     {
@@ -273,7 +273,7 @@ namespace SCStandard
                             // A second connection with its own attach reads the attributes while
                             // the case reader is still open on the first connection.
                             SQLiteConnection DBSQLAttribs = new SQLiteConnection("Data Source=" +
-                                JALVOVO.ChkDBFileName(OldXPlanDB));
+                                SQLiteTable.ChkDBFileName(OldXPlanDB));
                             DBSQLAttribs.Open();
                             if (DBSQLAttribs.State == ConnectionState.Open)
                             {
@@ -320,7 +320,7 @@ namespace SCStandard
                 {
                     SQLiteConnection DBSQL;
                     DBSQL = new SQLiteConnection("Data Source=" +
-                                JALVOVO.ChkDBFileName(SCObjectsDB));
+                                SQLiteTable.ChkDBFileName(SCObjectsDB));
                     DBSQL.Open();
                     if (DBSQL.State == ConnectionState.Open)
                     {
@@ -393,12 +393,12 @@ namespace SCStandard
                 {
                     SQLiteConnection DBSQL;
                     DBSQL = new SQLiteConnection("Data Source=" +
-                                JALVOVO.ChkDBFileName(SCObjectsDB));
+                                SQLiteTable.ChkDBFileName(SCObjectsDB));
                     DBSQL.Open();
                     if (DBSQL.State == ConnectionState.Open)
                     {
                         //Datenbank  holen und Struktur der Objekttabelle ermitteln.
-                        List<string[]> OTS = JALVOVO.GetStructure(SCObjectsDB, "OBJEKTE", true);
+                        List<string[]> OTS = SQLiteTable.GetStructure(SCObjectsDB, "OBJEKTE", true);
                         string SQLInsertHead = string.Empty;
                         string SQLInsertFields = string.Empty;
                         int i = 0;
@@ -666,7 +666,7 @@ namespace SCStandard
                     //UNC in Pfadnamen wandeln 
                     DBSDB = SQLiteChkUNCFileName(DBSDB);
                     SQLiteConnection objConnection =
-                        new SQLiteConnection("Data Source=" + JALVOVO.ChkDBFileName(DBSDB));
+                        new SQLiteConnection("Data Source=" + SQLiteTable.ChkDBFileName(DBSDB));
                     objConnection.Open();
                     if (objConnection.State == ConnectionState.Open)
                     {

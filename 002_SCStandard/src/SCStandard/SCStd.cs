@@ -54,7 +54,7 @@ namespace SCStandard
             if (File.Exists(oldFile) && File.Exists(xFile))
             {
                 // alte DB öffnen
-                var objDBConn = new SQLiteConnection("Data Source=" + SelveDor.JALVOVO.ChkDBFileName(oldFile));
+                var objDBConn = new SQLiteConnection("Data Source=" + SelveDor.SQLiteTable.ChkDBFileName(oldFile));
                 objDBConn.Open();
 
                 if (objDBConn.State == ConnectionState.Open)
@@ -142,7 +142,7 @@ namespace SCStandard
                         i++;
 
                         // Attribute zum nicht hinzugefügten Karteneintrag finden und ins call file schreiben
-                        var objDBConn2 = new SQLiteConnection("Data Source=" + SelveDor.JALVOVO.ChkDBFileName(oldFile));
+                        var objDBConn2 = new SQLiteConnection("Data Source=" + SelveDor.SQLiteTable.ChkDBFileName(oldFile));
                         objDBConn2.Open();
                         if (objDBConn2.State == ConnectionState.Open)
                         {

@@ -352,7 +352,7 @@ namespace SCStandard
             xdbi = Path.Combine(GetDBKDir(), "SCSys.db");
             xdbi = SQLiteChkUNCFileName(xdbi);
             //--- Personalisiertes Menu ---
-            using (SQLiteConnection cnn = new SQLiteConnection("Data Source=" + JALVOVO.ChkDBFileName(xdbs)))
+            using (SQLiteConnection cnn = new SQLiteConnection("Data Source=" + SQLiteTable.ChkDBFileName(xdbs)))
             {
                 cnn.Open();
                 SQLiteCommand cmd = new SQLiteCommand(cnn);
@@ -375,7 +375,7 @@ namespace SCStandard
             else
             {
                 xmn.Clear();
-                using (SQLiteConnection cni = new SQLiteConnection("Data Source=" + JALVOVO.ChkDBFileName(xdbi)))
+                using (SQLiteConnection cni = new SQLiteConnection("Data Source=" + SQLiteTable.ChkDBFileName(xdbi)))
                 {
                     cni.Open();
                     SQLiteCommand cmi = new SQLiteCommand(cni);
@@ -419,7 +419,7 @@ namespace SCStandard
 
             //--- Personalisierte Dateinamen
             mdbs = SQLiteChkUNCFileName(mdbs);
-            using (SQLiteConnection cnn = new SQLiteConnection(@"Data Source=" + JALVOVO.ChkDBFileName(mdbs)))
+            using (SQLiteConnection cnn = new SQLiteConnection(@"Data Source=" + SQLiteTable.ChkDBFileName(mdbs)))
             {
                 cnn.Open();
                 SQLiteCommand cmd = new SQLiteCommand(cnn);
@@ -460,7 +460,7 @@ namespace SCStandard
             string xdbs = Path.Combine(GetDBKDir(), "SCSys.db");
             xdbs = SQLiteChkUNCFileName(xdbs);
             //--- Systemsetings laden ---
-            SQLiteConnection cnn = new SQLiteConnection(@"Data Source=" + JALVOVO.ChkDBFileName(xdbs));
+            SQLiteConnection cnn = new SQLiteConnection(@"Data Source=" + SQLiteTable.ChkDBFileName(xdbs));
             cnn.Open();
             SQLiteCommand cmd = new SQLiteCommand(cnn);
             cmd.CommandText = "select value from settings where categorie='FELDER' and name='PROJEKTVERZEICHNISSE'";
@@ -508,7 +508,7 @@ namespace SCStandard
             if (File.Exists(r_SCUsers))
             {
                 r_SCUsers = SQLiteChkUNCFileName(r_SCUsers);
-                SQLiteConnection cnn = new SQLiteConnection(@"Data Source=" + JALVOVO.ChkDBFileName(r_SCUsers));
+                SQLiteConnection cnn = new SQLiteConnection(@"Data Source=" + SQLiteTable.ChkDBFileName(r_SCUsers));
                 cnn.Open();
                 cUsername = cUsername.ToUpper();
                 if (cnn.State == ConnectionState.Open)
@@ -537,7 +537,7 @@ namespace SCStandard
                 {
                     r_SCUsers = Path.Combine(GetDBKDir(), "SCSys.db");
                     r_SCUsers = SQLiteChkUNCFileName(r_SCUsers);
-                    cnn = new SQLiteConnection(@"Data Source=" + JALVOVO.ChkDBFileName(r_SCUsers));
+                    cnn = new SQLiteConnection(@"Data Source=" + SQLiteTable.ChkDBFileName(r_SCUsers));
                     cnn.Open();
                     if (cnn.State == ConnectionState.Open)
                     {
@@ -596,7 +596,7 @@ namespace SCStandard
             int cnt = 0;
             string r_SCUsers = Path.Combine(GetDBKDir(), "SCUsers.db");
             r_SCUsers = SQLiteChkUNCFileName(r_SCUsers);
-            SQLiteConnection cnn = new SQLiteConnection(@"Data Source=" + JALVOVO.ChkDBFileName(r_SCUsers));
+            SQLiteConnection cnn = new SQLiteConnection(@"Data Source=" + SQLiteTable.ChkDBFileName(r_SCUsers));
             cnn.Open();
             if (cnn.State == ConnectionState.Open)
             {
@@ -640,7 +640,7 @@ namespace SCStandard
             {
                 string r_SysSettings = Path.Combine(GetDBKDir(), "SCSys.db");
                 r_SysSettings = SQLiteChkUNCFileName(r_SysSettings);
-                cnn = new SQLiteConnection(@"Data Source=" + JALVOVO.ChkDBFileName(r_SysSettings));
+                cnn = new SQLiteConnection(@"Data Source=" + SQLiteTable.ChkDBFileName(r_SysSettings));
                 cnn.Open();
                 if (cnn.State == ConnectionState.Open)
                 {
@@ -683,7 +683,7 @@ namespace SCStandard
             if (GetUserSettingAsString("ALLGEMEIN", "CAPITALNAME", "ALLUSERS") == "2") return true;
             try
             {
-                using (JALVOVO mdConn = new JALVOVO(Path.Combine(GetDBKDir(), "SCUsers.db"), "SETTINGS"))
+                using (SQLiteTable mdConn = new SQLiteTable(Path.Combine(GetDBKDir(), "SCUsers.db"), "SETTINGS"))
                 {
                     // Rows are processed by descending ID, so the newest entry per category, name
                     // and upper-cased user is kept and older duplicates are deleted.
@@ -745,7 +745,7 @@ namespace SCStandard
                 // Underscores separate BricsCAD versions, so "V21_V22" becomes "'V21','V22'".
                 xbcv = xbcv.Replace("_", ",");
                 xbcv = "'" + xbcv.Replace(",", "','") + "'";
-                using (JALVOVO cdc = new JALVOVO(Path.Combine(GetDBKDir(), "SCSys.db"), "CADNAMES"))
+                using (SQLiteTable cdc = new SQLiteTable(Path.Combine(GetDBKDir(), "SCSys.db"), "CADNAMES"))
                 {
                     DataTable dt = cdc.GetDataTable("NAME,VERSION,COMPANY",
                                                    "VERSION IN (" + xacv + ") OR VERSION in (" + xbcv + ")",
@@ -796,7 +796,7 @@ namespace SCStandard
         {
             try
             {
-                using (JALVOVO xsc = new JALVOVO(Path.Combine(GetDBKDir(), "SCObjects.db"), "OBJEKTE"))
+                using (SQLiteTable xsc = new SQLiteTable(Path.Combine(GetDBKDir(), "SCObjects.db"), "OBJEKTE"))
                 {
                     // A null profile ID is treated as empty, and then only objects with an empty
                     // UNIQUEID are updated.
@@ -825,7 +825,7 @@ namespace SCStandard
             if (GetUserSettingAsString("ALLGEMEIN", "VERSATZVALUES", "ALLUSERS") == "1") return;
             try
             {
-                using (JALVOVO xsc = new JALVOVO(Path.Combine(GetDBKDir(), "SCObjects.db"), "OBJEKTE"))
+                using (SQLiteTable xsc = new SQLiteTable(Path.Combine(GetDBKDir(), "SCObjects.db"), "OBJEKTE"))
                 {
                     string[] xcols = {"RSFP1VSZ","RSFP3VSZ"};
                     foreach (string xcol in xcols)
@@ -851,7 +851,7 @@ namespace SCStandard
 
             try
             {
-                using (JALVOVO xsc = new JALVOVO(Path.Combine(GetDBKDir(), "SCObjects.db"), "OBJEKTE"))
+                using (SQLiteTable xsc = new SQLiteTable(Path.Combine(GetDBKDir(), "SCObjects.db"), "OBJEKTE"))
                 {
                     // In SQL, the literal '''' is a single apostrophe. Fields holding only an
                     // apostrophe are cleared inside one transaction.

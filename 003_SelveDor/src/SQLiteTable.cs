@@ -8,7 +8,7 @@ using System.Text;
 
 namespace SelveDor
 {
-    public class JALVOVO : IDisposable
+    public class SQLiteTable : IDisposable
     {
         private string _cDataBaseFile;
         private string _cTable;
@@ -22,7 +22,7 @@ namespace SelveDor
         public string ErrorString => _cError;
         private bool disposed = false;
 
-        public JALVOVO(string cDataBaseFile, string cTable)
+        public SQLiteTable(string cDataBaseFile, string cTable)
         {
 
 
@@ -204,7 +204,7 @@ namespace SelveDor
                                         }
 
                                         //Felder haben sich geändert
-                                        using (JALVOVO DB = new JALVOVO(DataBase, Table))
+                                        using (SQLiteTable DB = new SQLiteTable(DataBase, Table))
                                         {
 
                                             foreach (string Name in Views)
@@ -387,7 +387,7 @@ namespace SelveDor
                                             }
         
 
-                                            using (JALVOVO DB = new JALVOVO(DataBase, Table))
+                                            using (SQLiteTable DB = new SQLiteTable(DataBase, Table))
                                             {
                                                 DB.Execute("insert into " + Table + " (" + OLDFields + ") select " + OLDFields + " from " + Table + "_OLD");
                                                 DB.Execute("drop table " + Table + "_OLD");
@@ -397,7 +397,7 @@ namespace SelveDor
                                 }
                                 if (Triggers.Count > 0)
                                 {
-                                    using (JALVOVO DB = new JALVOVO(DataBase, Table))
+                                    using (SQLiteTable DB = new SQLiteTable(DataBase, Table))
                                     {
                                         foreach (string Trigger in Triggers)
                                         {
@@ -982,7 +982,7 @@ namespace SelveDor
 
                                     string[] SQLStatements = File.ReadAllLines(file, Encoding.GetEncoding("iso-8859-1"));
 
-                                    using (JALVOVO DB = new JALVOVO(DBFile, ""))
+                                    using (SQLiteTable DB = new SQLiteTable(DBFile, ""))
                                     {
                                         try
                                         {
