@@ -13,11 +13,9 @@ namespace HPClasses
         /// <returns>Verzeichnisname inkl abschließendem Backslash</returns>
         public static String CreateNewTempDirName()
         {
-            // The name comes from the current date and time with culture formatting and has
-            // one-second resolution, so two calls within the same second give the same name.
-            String cTempDir = "IXVEVO" + DateTime.Now.ToShortDateString() + DateTime.Now.ToLongTimeString();
-            // The dots and colons from the date and time parts are removed. Other separators, such
-            // as '/' in some cultures, are kept and would create nested folders.
+            // The name comes from the current date and time in digits only, and a new GUID keeps two
+            // calls within the same second apart.
+            String cTempDir = "IXVEVO" + DateTime.Now.ToString("yyyyMMddHHmmss") + Guid.NewGuid().ToString("N");
             cTempDir = cTempDir.Replace(".", String.Empty); // remove dots
             cTempDir = cTempDir.Replace(":", String.Empty); // remove colons
 
@@ -36,8 +34,7 @@ namespace HPClasses
         {
             String cTempDir = CreateNewTempDirName();
 
-            // CreateDirectory succeeds even if the folder already exists, so the "new" folder may
-            // not be empty.
+            // The name is new on every call, so the folder made here is empty.
             if (Directory.CreateDirectory(cTempDir).Exists)
             {
                 return cTempDir;
@@ -86,10 +83,8 @@ namespace HPClasses
                 oFbDlg.SelectedPath = BaseDir;
             }
 
-            // The dialog result is ignored. After Cancel, SelectedPath still holds BaseDir or an
-            // empty string, and that value is returned.
-            oFbDlg.ShowDialog();
-            String strPath = oFbDlg.SelectedPath;
+            // Cancel returns an empty string, even when BaseDir was given.
+            String strPath = oFbDlg.ShowDialog() == DialogResult.OK ? oFbDlg.SelectedPath : String.Empty;
 
             // Only a non-empty path gets a trailing backslash, so an empty string still means
             // nothing was chosen.

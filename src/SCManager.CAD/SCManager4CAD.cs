@@ -1038,8 +1038,8 @@ namespace braraVia.SCManager.CAD {
                 TypedValue[] args = rb.AsArray();
                 if (args.Length > 0) {
                     strProjektName = args[0].Value.ToString();
-                    if (args.Length > 0) {
-                        zName = args[0].Value.ToString();
+                    if (args.Length > 1) {
+                        zName = args[1].Value.ToString();
                     }
                 }
             }
@@ -1049,9 +1049,11 @@ namespace braraVia.SCManager.CAD {
 
             if (strProjektName.Length > 0) {
                 if (!SCStd.ProjectExists(strProjektName) & zName != string.Empty) {
-                    strProjektName = SCStd.GetProjectFromDirectory(zName);
-                    if (strProjektName == string.Empty)
+                    string strFromDirectory = SCStd.GetProjectFromDirectory(zName);
+                    if (strFromDirectory == string.Empty)
                         SCStd.ProjectCreate(strProjektName, zName);
+                    else
+                        strProjektName = strFromDirectory;
                 }
             }
 
@@ -2238,6 +2240,7 @@ namespace braraVia.SCManager.CAD {
                                            Path.Combine(SCStd.GetDBKDir(), "SCObjects.db"), "OBJEKTE")) {
                                     foreach (string[] profile in profiles) {
                                         bool importProfile = true;
+                                        bool overwriteProfile = false;
                                         xml.WriteStartElement("ObjectProfile");
                                         xml.WriteElementString("ObjectProfileName", profile[0]);
                                         xml.WriteElementString("ObjectProfileID", profile[1]);
@@ -2251,13 +2254,17 @@ namespace braraVia.SCManager.CAD {
                                                     "Projektwiederherstellung", MessageBoxButtons.YesNo,
                                                     MessageBoxIcon.Question) == DialogResult.Yes) {
                                                 db.Execute("delete from profile where uniqueid='" + SqlText(profile[1]) + "'");
+                                                overwriteProfile = true;
+                                            }
+                                            else {
                                                 importProfile = false;
                                             }
                                         }
 
                                         if (importProfile) {
                                             xml.WriteStartElement("ObjectProfileCreation");
-                                            string profileID = SCStd.CreateUniqueID();
+                                            // An overwritten profile comes back under its own ID, so its objects stay with it.
+                                            string profileID = overwriteProfile ? profile[1] : SCStd.CreateUniqueID();
                                             try {
                                                 string insProfile =
                                                     "insert into profile (UNIQUEID,PNAME,INFO) values ('{0}','{1}','{2}')";
@@ -2288,8 +2295,8 @@ namespace braraVia.SCManager.CAD {
                                                     xml.WriteElementString("PreviewFileName", preFile[1]);
                                                     xml.WriteElementString("SourceDirectory", strTempPath);
                                                     xml.WriteElementString("TargetDirectory", previewDir);
-                                                    string previewFileName = previewDir + preFile[1];
-                                                    if (profile[0] == preFile[0] && !File.Exists(previewFileName)) {
+                                                    string previewFileName = Path.Combine(previewDir, preFile[1]);
+                                                    if (profile[1] == preFile[0] && !File.Exists(previewFileName)) {
                                                         xml.WriteElementString("AlreadyExists", "No");
                                                         File.Copy(Path.Combine(strTempPath, preFile[1]),
                                                             previewFileName);

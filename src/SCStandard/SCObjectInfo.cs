@@ -183,9 +183,8 @@ namespace SCStandard
                 // The six digits DDMMYY are rearranged to "DD.MM.20YY", e.g. "011110" becomes
                 // "01.11.2010"; this assumes at least six characters and a 21st-century year.
                 m_VersionDateAsString = m_VersionDateAsString.Substring(0, 2) + "." + m_VersionDateAsString.Substring(2, 2) + ".20" + m_VersionDateAsString.Substring(4, 2);
-                // Convert.ToDateTime parses using the current culture, so "DD.MM.YYYY" is read
-                // correctly only where that culture accepts this order.
-                m_VersionDate = Convert.ToDateTime(m_VersionDateAsString);                
+                // The date is read as "DD.MM.YYYY" whatever the current culture.
+                m_VersionDate = DateTime.ParseExact(m_VersionDateAsString, "dd.MM.yyyy", System.Globalization.CultureInfo.InvariantCulture);                
             }
         }
     }

@@ -186,7 +186,7 @@ namespace SCStandard
                                         while (reader5.Read())
                                         {
                                             string oldprojectname = (string)reader5["PARENTNAME"];
-                                            string real_pid = mg_id + (string)reader5["PROJEKT_ID"];
+                                            string real_pid = mg_id + reader5["PROJEKT_ID"].ToString();
                                             // An old project ID of "0" means the drawing has no
                                             // project, so it is not looked up.
                                             if (real_pid != mg_id + "0")
@@ -214,10 +214,10 @@ namespace SCStandard
                                             }
                                         }
                                         reader5.Close();
-                                        // Drawings whose old PROJEKT_ID was empty end up as just
-                                        // the marker and are cleared to ''. Marked IDs that never
-                                        // matched a project are left as they are.
-                                        sqlcmd.CommandText = "update zeichnungen set projekt_id='' where PROJEKT_ID='" + mg_id + "'";
+                                        // Drawings whose old PROJEKT_ID was empty or 0, or whose
+                                        // project was not found, still hold the marker and are
+                                        // cleared to ''.
+                                        sqlcmd.CommandText = "update zeichnungen set projekt_id='' where substr(PROJEKT_ID,1," + mg_id.Length + ")='" + mg_id + "'";
                                         sqlcmd.ExecuteNonQuery();
 
                                     }

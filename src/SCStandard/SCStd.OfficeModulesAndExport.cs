@@ -661,10 +661,10 @@ namespace SCStandard
                             foreach (DataRow dr in ds.Tables[0].Rows)
                             {
                                 // Preview files are taken from the profile's own folder under
-                                // GFK\PREVIEWS. Rows whose preview does not exist are skipped
-                                // without notice.
+                                // GFK\PREVIEWS, each once. Rows whose preview does not exist are
+                                // skipped without notice.
                                 string PreviewFile = Path.Combine(PreviewDir, (string)dr["PREVIEW"] + ".DWG");
-                                if (File.Exists(PreviewFile))
+                                if (File.Exists(PreviewFile) && !PreviewFiles.Contains(PreviewFile))
                                 {
                                     PreviewFiles.Add(PreviewFile);
                                 }
@@ -673,8 +673,6 @@ namespace SCStandard
                             foreach (string FullFilename in PreviewFiles)
                             {
                                 string Filename = Path.GetFileName(FullFilename);
-                                // If two rows share the same preview name, the second copy throws
-                                // because the target already exists, and the whole export fails.
                                 File.Copy(FullFilename, Path.Combine(TmpDir, Filename));
                                 SW.WriteLine(Filename);
                             }

@@ -125,15 +125,15 @@ namespace SCStandard
                             SR_Objekte1.Flush();
 
                             // For every new object that has a preview drawing, the .dwg file is
-                            // copied out so it can ship along with the script.
+                            // copied to NewPreviewFiles beside the script so it can ship along with it.
                             string previewFile = objSQLiteDataReader["PREVIEW"].ToString();
                             if (previewFile.Length > 0)
                             {
                                 previewFile = Path.Combine(PreviewPath, previewFile + ".dwg");
                                 if (File.Exists(previewFile))
                                 {
-                                    File.Copy(previewFile, "E:\\SelraTix\\SelraTix" + GetMainVersionNumber().ToString() 
-                                        + "\\NewPreviewFiles\\" + Path.GetFileName(previewFile), true);
+                                    File.Copy(previewFile, Path.Combine(Directory.CreateDirectory(Path.Combine(GetDBKDir(), "NewPreviewFiles")).FullName,
+                                        Path.GetFileName(previewFile)), true);
                                     newPreviews = newPreviews + Path.GetFileName(previewFile) + "\r\n";
                                 }
                             }

@@ -25,16 +25,16 @@ namespace braraVia.AutoCAD
 		public const string acedInitDialog = "?acedInitDialog@@YA_N_N@Z";
 
 		/// <summary>
-		/// The x86 and x64 forms differ only in the pointer qualifier (PB versus PEB) of the
-		/// mangled signature.
+		/// The x86 and x64 forms differ in the pointer and reference qualifiers (PB versus PEB, AA
+		/// versus AEA) of the mangled signature, and ads_name holds long (J) versus __int64 (_J).
 		/// </summary>
 		public const string acedPromptx86 = "?acedPostCommand@@YA_NPB_W@Z";
 		public const string acedPromptx64 = "?acedPostCommand@@YA_NPEB_W@Z";
 
-		public const string acdbGetAdsNamex86 = "?acdbGetAdsName@@YA?AW4ErrorStatus@Acad@@AEAY01_JVAcDbObjectId@@@Z";
+		public const string acdbGetAdsNamex86 = "?acdbGetAdsName@@YA?AW4ErrorStatus@Acad@@AAY01JVAcDbObjectId@@@Z";
 		public const string acdbGetAdsNamex64 = "?acdbGetAdsName@@YA?AW4ErrorStatus@Acad@@AEAY01_JVAcDbObjectId@@@Z";
 
-		public const string acedGetSysvarListx86 = "?acedGetSysvarList@@YAHPEB_WAEAV?$AcArray@VAcString@@V?$AcArrayObjectCopyReallocator@VAcString@@@@@@@Z";
+		public const string acedGetSysvarListx86 = "?acedGetSysvarList@@YAHPB_WAAV?$AcArray@VAcString@@V?$AcArrayObjectCopyReallocator@VAcString@@@@@@@Z";
 		public const string acedGetSysvarListx64 = "?acedGetSysvarList@@YAHPEB_WAEAV?$AcArray@VAcString@@V?$AcArrayObjectCopyReallocator@VAcString@@@@@@@Z";
 
 		public const string acedRegisterFilterWinMsgx86 = "?acedRegisterFilterWinMsg@@YA_NQ6A_NPAUtagMSG@@@Z@Z";

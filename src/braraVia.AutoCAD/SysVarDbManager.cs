@@ -437,7 +437,10 @@ namespace braraVia.AutoCAD
         // a row edit is committed.
         braraVia.ADO.SQLite.Update(braraVia.AutoCAD.SysVar.DatabaseFile, "SYSVAR", "ID", oVar.Id, "HTML", oVar.Html, out strError);
         if (!string.IsNullOrEmpty(strError))
-          throw new InvalidOperationException("Update war nicht erfolgreich: " + strError);
+        {
+          MessageBox.Show("Update war nicht erfolgreich: " + strError);
+          return;
+        }
         // With no argument, the preview is built from the grid's current selection.
         UpdatePreview();
       }
@@ -502,6 +505,8 @@ namespace braraVia.AutoCAD
       List<string> oList = SysVar.SupportedReleases.ToList<string>();
       oList.Sort();
       string strRelease = SysVar.CurrentReleaseFieldName;
+      // Without an earlier release there is nothing to compare with.
+      if (oList.IndexOf(strRelease) < 1) return;
       string strLastRel = oList[oList.IndexOf(strRelease) - 1];
       // The filter keeps variables flagged for the current release but not the previous one, and
       // skips names that start with '*'.

@@ -693,13 +693,13 @@ namespace braraVia.Office
 		/// Kalkulationstabelle an aktueller Stelle teilen
 		/// </summary>
 		/// <param name="oDoc">Dokument</param>
-		/// <param name="nCol">Spaltenummer</param>
-		/// <param name="nRow">Zeilennummer</param>
+		/// <param name="nCol">Abstand vom linken Rand in Pixeln</param>
+		/// <param name="nRow">Abstand vom oberen Rand in Pixeln</param>
 		public static void Split (object oDoc, int nCol = 0, int nRow = 0)
 		{
 			object oCtrl = Get (oDoc, "CurrentController");
-			// Splits the view at the given column and row. The default 0,0 passes no split
-			// position.
+			// Splits the view at the given pixel offsets from the top left corner. The default 0,0
+			// passes no split position.
 			Do (oCtrl, "SplitAtPosition", nCol, nRow);
 			Release (oCtrl);
 		}

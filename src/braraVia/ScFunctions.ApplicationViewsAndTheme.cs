@@ -643,6 +643,8 @@ namespace braraVia
                 // The mask and the objects may come in either order. Only an Int16 is read as a
                 // mask, and a later object argument replaces objects taken from an earlier one.
                 nType = arrArgs[0].TypeCode; // 1. Parameter
+                // After an object list the second parameter follows its end.
+                int nSecond = nType == (short)LispDataType.ListBegin ? Array.FindIndex(arrArgs, tv => tv.TypeCode == (short)LispDataType.ListEnd) + 1 : 1;
 
                 if (nType == (short)LispDataType.Int16)
                     nTopology = System.Convert.ToInt32(arrArgs[0].Value);
@@ -658,16 +660,16 @@ namespace braraVia
                     if (arrObjects == null || arrObjects.Length == 0)
                         localFunc1();
                 }
-                else
+                else if (nSecond < nArgLength)
                 {
-                    nType = arrArgs[1].TypeCode; // 2. Parameter
+                    nType = arrArgs[nSecond].TypeCode; // 2. Parameter
 
                     if (nType == (short)LispDataType.Int16)
-                        nTopology = System.Convert.ToInt32(arrArgs[1].Value);
+                        nTopology = System.Convert.ToInt32(arrArgs[nSecond].Value);
                     else if (nType == (short)LispDataType.SelectionSet)
-                        localFunc2(1);
+                        localFunc2(nSecond);
                     else if (nType == (short)LispDataType.ListBegin)
-                        arrObjects = arrArgs.GetObjectIds(1);
+                        arrObjects = arrArgs.GetObjectIds(nSecond);
                 }
             }
             else // Kein Parameter -> gesamte Zeichnung

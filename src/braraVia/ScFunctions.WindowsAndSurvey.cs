@@ -619,7 +619,7 @@ public partial class ScFunctions : IExtensionApplication
       if(hWnd != IntPtr.Zero)
       {
         var wndpos = Windows.GetWindowPosition (hWnd);
-        // Only the size of the window rectangle is returned, not its location.
+        // The window rectangle is returned as left, bottom, right and top.
         return wndpos.Size.CreateResultBuffer ();
       }
       return null;

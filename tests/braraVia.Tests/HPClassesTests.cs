@@ -13,4 +13,10 @@ public class HPClassesTests
         try { wrong = HPGeneral.Decrypt(secret, "anderer"); } catch (System.Security.Cryptography.CryptographicException) { wrong = null; }
         Assert.NotEqual("RECHNER-01 äöü", wrong);
     }
+
+    [Fact]
+    public void TempFolderNamesAreNewOnEveryCall()
+    {
+        Assert.NotEqual(HPDirectory.CreateNewTempDirName(), HPDirectory.CreateNewTempDirName());
+    }
 }

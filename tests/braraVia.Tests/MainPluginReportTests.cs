@@ -136,6 +136,7 @@ public class MainPluginReportTests
             .Concat(new[] { "PLINE 60,0 70,0", "", "XDATA L SelraTix_NT 2100", "XDATA L SelraTix_OP " + Prof, "POINT 80,0", "XDATA L SelraTix_NT 3100", "XDATA L SelraTix_OP " + Prof })
             .Concat(new[] { "(selratix_scanalyse_report_analyse)", "(selratix_scanalyse_report_validobjects)", "(selratix_scanalyse_report_invalidobjects)",
                 "(selratix_scanalyse_filterfortopology 7)", "(selratix_scanalyse_filterfortopology 2)", "(selratix_scanalyse_filterfortopology 4)",
+                "(selratix_scanalyse_filterfortopology (list (handent \"22\") (handent \"28\")) 4)",
                 "(selratix_scanalyse_report_objects (ssget \"X\"))" }).ToArray());
         Assert.Equal("(<Entity name: 22> <Entity name: 27> <Entity name: 28>)", HostRun.Answer(o, "(selratix_scanalyse_report_validobjects)"));
         Assert.Equal("(<Entity name: 25> <Entity name: 26>)", HostRun.Answer(o, "(selratix_scanalyse_report_invalidobjects)"));
@@ -143,6 +144,8 @@ public class MainPluginReportTests
         Assert.Equal("(<Entity name: 22> <Entity name: 25> <Entity name: 27> <Entity name: 28>)", HostRun.Answer(o, "(selratix_scanalyse_filterfortopology 7)"));
         Assert.Equal("(<Entity name: 22> <Entity name: 25>)", HostRun.Answer(o, "(selratix_scanalyse_filterfortopology 2)"));
         Assert.Equal("(<Entity name: 28>)", HostRun.Answer(o, "(selratix_scanalyse_filterfortopology 4)"));
+        // The mask may follow an object list.
+        Assert.Equal("(<Entity name: 28>)", HostRun.Answer(o, "(selratix_scanalyse_filterfortopology (list (handent \"22\") (handent \"28\")) 4)"));
         // A selection set replaces the report's objects and gives the report's id.
         Assert.Matches("^\"-?[0-9]+\"$", HostRun.Answer(o, "(selratix_scanalyse_report_objects (ssget \"X\"))"));
     }

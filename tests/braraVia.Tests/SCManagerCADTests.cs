@@ -83,6 +83,10 @@ public class SCManagerCADTests
     public void ExportedProfileIsReadBackByTheImport()
     {
         string oedx = Path.Combine(DBK, "PROFILE", "Bauleitplanung.oedx");
+        // two objects share one preview drawing (in the folder as the export names it)
+        Directory.CreateDirectory(Path.Combine(dir, "data", "GFK\\PREVIEWS", "7DC071B071F1D32E000F"));
+        File.WriteAllText(Path.Combine(dir, "data", "GFK\\PREVIEWS", "7DC071B071F1D32E000F", "WOHNEN.DWG"), "");
+        Sql("SCObjects.db", "update OBJEKTE set PREVIEW='WOHNEN' where UNIQUEID='7DC071B071F1D32E000F' and CODE_NR in ('1100','1200')");
         string o = Run("(SCManager_StartObjVW \"7DC071B071F1D32E000F\" \"1100\")", "Exportieren...", oedx, "Save", "OK");
         Assert.True(File.Exists(oedx), o);
         Sql("SCObjects.db", "delete from OBJEKTE where UNIQUEID='7DC071B071F1D32E000F'; delete from PROFILE where UNIQUEID='7DC071B071F1D32E000F'");
@@ -123,18 +127,36 @@ public class SCManagerCADTests
         foreach (string s in f) Directory.CreateDirectory(Path.Combine(p, s));
         Sql("SCProjekte.db", "insert into PROJEKTE (NAME,Z_PFAD,R_PFAD,S_PFAD,T_PFAD,K_PFAD,M_PFAD) values ('Nord','" + string.Join("','", f.Select(s => Path.Combine(p, s))) + "')");
         string zip = Path.Combine(dir, "Nord.zip");
+        string preview = Path.Combine(dir, "data", "GFK", "PREVIEWS", "7DC071B071F1D32E000F", "WA.dwg");
+        Directory.CreateDirectory(Path.GetDirectoryName(preview));
+        File.WriteAllText(preview, "");
         string o = Run("LINE 0,0 9,0", "", "SAVE " + Path.Combine(p, "Grundlagen", "Kataster.dwg"), "TEXT 0,5", "", "../Grundlagen/Kataster.dwg",
+            "CIRCLE 5,5 2", "XDATA L SelraTix_OP 7DC071B071F1D32E000F",
             "SAVE " + Path.Combine(p, "Zeichnungen", "Plan1.dwg"), "OPEN " + Path.Combine(p, "Grundlagen", "Kataster.dwg"), "(SCManager_GetProjectInfo \"Nord\" \"GRUNDLAGEN\")",
             "(SCManager_ProjectArchiv \"Nord\")", "Archivieren...", zip, "Save", "OK");
         Assert.True(o.Contains("(SCManager_GetProjectInfo \"Nord\" \"GRUNDLAGEN\")\n\"" + Path.Combine(p, "Grundlagen") + "\"\n") && File.Exists(zip), o);
         Directory.Delete(p, true);
         Sql("SCProjekte.db", "delete from PROJEKTE where NAME='Nord'");
-        o = Run("SC_ProjectRestore", zip, "Open", "(SCManager_GetProjectInfo \"Nord\" \"PLANUNG\")", "(SCManager_GetSystemInfo \"PRG-PFAD\")", "(SCManager_GetSystemInfo \"GFK-PFAD\")");
+        File.Delete(preview);
+        // the archived profile overwrites the one in the list: it stays, with its ID and its preview
+        o = Run("SC_ProjectRestore", zip, "Open", "Yes", "(SCManager_GetProjectInfo \"Nord\" \"PLANUNG\")", "(SCManager_GetSystemInfo \"PRG-PFAD\")", "(SCManager_GetSystemInfo \"GFK-PFAD\")");
         Assert.True(o.Contains("Projektwiederherstellung abgeschlossen"), o);
         Assert.True(File.Exists(Path.Combine(p, "Zeichnungen", "Plan1.dwg")) && File.Exists(Path.Combine(p, "Grundlagen", "Kataster.dwg")), o);
         Assert.Contains("(SCManager_GetProjectInfo \"Nord\" \"PLANUNG\")\n\"" + Path.Combine(p, "Zeichnungen") + "\"\n", o);
+        Assert.Equal("Bauleitplanung", Sql("SCObjects.db", "select PNAME from PROFILE where UNIQUEID='7DC071B071F1D32E000F'"));
+        Assert.True(File.Exists(preview), o);
         Assert.Contains("(SCManager_GetSystemInfo \"PRG-PFAD\")\n\"" + Path.Combine(dir, "PRG") + Path.DirectorySeparatorChar + "\"\n", o);
         Assert.Contains("(SCManager_GetSystemInfo \"GFK-PFAD\")\n\"" + Path.Combine(dir, "data", "GFK") + Path.DirectorySeparatorChar + "\"\n", o);
+    }
+
+    // A project name with a drawing folder that no project has: the project is made under that name.
+    [Fact]
+    public void ShownUnknownProjectIsMadeForItsDrawingFolder()
+    {
+        string z = Path.Combine(dir, "Sued", "Zeichnungen");
+        Run("(SCManager_ShowProject \"Süd\" \"" + z + "\")");
+        Assert.Equal(z, Sql("SCProjekte.db", "select Z_PFAD from PROJEKTE where NAME='Süd'"));
+        Assert.Equal("", Sql("SCProjekte.db", "select ID from PROJEKTE where NAME=''"));
     }
 
     [Fact]

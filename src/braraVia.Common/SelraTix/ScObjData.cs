@@ -209,9 +209,8 @@ namespace braraVia.SelraTix
 					_Value1          = braraVia.Common.Convert.ToDouble(record["WERT1"]);
 					_Value2          = braraVia.Common.Convert.ToDouble(record["WERT2"]);
 					_Value3          = braraVia.Common.Convert.ToDouble(record["WERT3"]);
-					// A folder is only a topology of None; Get never yields None, so this stays
-					// false for records read here.
-					_IsFolder        = _Topology == GeometryType.None;
+					// A folder record has geometry code 0, which Get reads as Folder.
+					_IsFolder        = _Topology == GeometryType.Folder;
 					_Name            = record["TYPUS"].ToString();
 					_IslandDetection = record["INSEL_KENN"].ToString() == "1";
 					_IsOverlayObject = record["UEBERL"].ToString() == "1";
