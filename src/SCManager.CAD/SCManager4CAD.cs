@@ -2177,7 +2177,7 @@ namespace braraVia.SCManager.CAD {
                                     Directory.CreateDirectory(project[1]);
                                 }
 
-                                if (Directory.Exists(project[1]) && !File.Exists(project[1] + CopyFile[0]) &&
+                                if (Directory.Exists(project[1]) && !File.Exists(Path.Combine(project[1], CopyFile[0])) &&
                                     IsInDirectory(strTempPath, Path.Combine(strTempPath, CopyFile[0])) &&
                                     IsInDirectory(project[1], Path.Combine(project[1], CopyFile[0]))) {
                                     xml.WriteStartElement("ProjectFile");

@@ -147,6 +147,10 @@ public class SCManagerCADTests
         Assert.True(File.Exists(preview), o);
         Assert.Contains("(SCManager_GetSystemInfo \"PRG-PFAD\")\n\"" + Path.Combine(dir, "PRG") + Path.DirectorySeparatorChar + "\"\n", o);
         Assert.Contains("(SCManager_GetSystemInfo \"GFK-PFAD\")\n\"" + Path.Combine(dir, "data", "GFK") + Path.DirectorySeparatorChar + "\"\n", o);
+        // a second restore goes into the existing project, whose files are there already; the profile is kept
+        o = Run("SC_ProjectRestore", zip, "Open", "Yes", "No");
+        Assert.True(o.Contains("Projektwiederherstellung abgeschlossen"), o);
+        Assert.Equal("Bauleitplanung", Sql("SCObjects.db", "select PNAME from PROFILE where UNIQUEID='7DC071B071F1D32E000F'"));
     }
 
     // A project name with a drawing folder that no project has: the project is made under that name.
