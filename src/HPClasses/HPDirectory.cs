@@ -16,8 +16,6 @@ namespace HPClasses
             // The name comes from the current date and time in digits only, and a new GUID keeps two
             // calls within the same second apart.
             String cTempDir = "IXVEVO" + DateTime.Now.ToString("yyyyMMddHHmmss") + Guid.NewGuid().ToString("N");
-            cTempDir = cTempDir.Replace(".", String.Empty); // remove dots
-            cTempDir = cTempDir.Replace(":", String.Empty); // remove colons
 
             cTempDir = Path.GetTempPath() + cTempDir + @"\";
 
